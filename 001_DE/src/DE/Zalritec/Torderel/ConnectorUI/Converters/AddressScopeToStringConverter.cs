@@ -1,0 +1,60 @@
+using DE.Zalritec.Torderel.TorderelLib.Models;
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace DE.Zalritec.Torderel.ConnectorUI.Converters
+{
+    public class AddressScopeToStringConverter : IValueConverter
+    {
+        /// <summary>
+        /// A value that is not an AddressScope, null included, gives an empty string.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            AddressScope? scope;
+            if (value is AddressScope)
+            {
+                scope = (AddressScope?)value;
+            }
+            else
+            {
+                return "";
+            }
+            return ScopeToString(scope);
+        }
+
+        private static object ScopeToString(AddressScope? scope)
+        {
+            switch (scope)
+            {
+                case AddressScope.MANDANT:
+                    return "Mandant";
+                case AddressScope.CHECKLIST_CONTACT:
+                    return "Kanzlei - Zuständigkeit";
+                case AddressScope.CHECKLIST_BRANCH:
+                    return "Kanzlei - Niederlassung";
+                case AddressScope.ORDER_CONTACT:
+                    return "Auftrag - Zuständigkeit (EO comfort)";
+                case AddressScope.PREDEFINED:
+                    return "Vordefiniert";
+                case AddressScope.CHECKLIST_ACCOUNT:
+                    return "Kanzlei - Akte";
+                case AddressScope.PARTIES:
+                    return "Parteien";
+                // Any scope not listed, including values added to the enum later, is shown as
+                // "Unbekannt".
+                default:
+                    return "Unbekannt";
+            }
+        }
+
+        /// <summary>
+        /// One-way converter only; binding it TwoWay throws.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using DE.Zalritec.Torderel.CommonLib.helpers;
+using DE.Zalritec.Torderel.TorderelLib;
+using DE.Zalritec.Torderel.TorderelLib.Exceptions;
+using DE.Zalritec.Torderel.TorderelLib.Models;
+using DE.Zalritec.Torderel.Storage.Dao;
+using Newtonsoft.Json;
+using RestSharp;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace TorderelConnectorService
+{
+    public partial class DocumentApi
+    {
+        public List<DocumentInfo> GetDocumentInfosWithoutFileContent(string torderelDocumentId)
+        {
+            RestClient client = connectionFactory.GetDmsClient();
+            List<DocumentInfo> documentInfos = new List<DocumentInfo>();
+            DocumentInfo baseDocumentInfo = GetBaseDocumentInfo(torderelDocumentId, client);
+
+            string structureId = baseDocumentInfo.StructureItemId;
+
+            RestRequest structureRequest = new RestRequest(string.Format("documents/{0}/structure-items/{1}", torderelDocumentId, structureId));
+            RestResponse<Object> structureResponse = client.Execute<Object>(structureRequest);
+
+            TorderelResponseValidator.Validate(structureResponse);
+
+            dynamic structureResponseReloaded = JsonConvert.DeserializeObject(structureResponse.Content);
+            if (structureResponseReloaded == null || structureResponseReloaded?.Count == 0)
+            {
+                log.Info("Unsupported amount of structure items: " + structureResponseReloaded?.Count);
+                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_CORRUPTED, DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE);
+            }
+
+            foreach (var entry in structureResponseReloaded)
+            {
+                if (entry.type != 1)
+                {
+                    log.Info("Skipping structure-item " + entry.id + " with type " + entry.type);
+                }
+                else
+                {
+                    if (entry.document_link == null)
+                    {
+                        DocumentInfo docInfo = baseDocumentInfo.ShallowCopy();
+                        docInfo.LorreTixCustomerIdentifier = Guid.NewGuid().ToString();
+                        docInfo.SelectedFilename = FilenameUtils.RemoveExtension(entry.name.Value);
+                        docInfo.FileExtension = FilenameUtils.GetExtension(entry.name.Value).Replace(".", "");
+                        docInfo.StructureItemId = entry.id;
+                        documentInfos.Add(docInfo);
+                    }
+                    else
+                    {
+                        if (structureResponseReloaded.Count == 1)
+                        {
+                            log.Warn("Sie haben versucht einen Dokumenten-Link zu verarbeiten");
+                        }
+                        log.Info("Skipping link-item " + entry.id + " with type " + entry.type);
+                    }
+                }
+            }
+
+            return documentInfos;
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using TorderelConnectorService.Torderel.TorderelXo;
+using DE.Zalritec.Torderel.TorderelLib;
+using DE.Zalritec.Torderel.TorderelLib.Exceptions;
+using DE.Zalritec.Torderel.TorderelLib.Models;
+using DE.Zalritec.Torderel.TelbeLia;
+using log4net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RestSharp;
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using DE.Zalritec.Torderel.Configuration;
+using Update;
+using TorderelConnectorService.Torderel;
+using DE.Zalritec.Torderel.CommonLib;
+using static DE.Zalritec.Torderel.CommonLib.Tools;
+using DE.Zalritec.Torderel.TorderelLib.Documents;
+using FileCache;
+
+namespace TorderelConnectorService
+{
+    public partial class DocumentApi
+    {
+        #region Methods
+
+        #region Private Methods
+
+        /// <summary>
+        /// Loads one document's metadata and rejects it if it is checked out or read-only. A
+        /// rejected document throws TorderelDocumentException with ErrorContext.IGNORE.
+        /// </summary>
+        private DocumentInfo GetBaseDocumentInfo(string torderelDocumentId, RestClient apiClient)
+        {
+            RestRequest docRequest = new RestRequest($"documents/{torderelDocumentId}");
+
+            log.Info($"Loading Torderel Document {torderelDocumentId} from torderel/api / {apiClient.BuildUri(docRequest)}");
+            var docResponse = apiClient.Execute<object>(docRequest);
+            TorderelResponseValidator.Validate(docResponse);
+            var documentInfo = new DocumentInfo();
+            // Parsed as dynamic, so a missing JSON field yields null through the ?. chains and
+            // nothing is checked against a schema.
+            dynamic ddata = JsonConvert.DeserializeObject(docResponse.Content);
+
+            documentInfo.Id = ddata?.id;
+            documentInfo.UserUid = ddata?.user?.id;
+            documentInfo.ClientId = ddata?.correspondence_partner_guid;
+            documentInfo.CheckedOut = ddata?.checked_out;
+            documentInfo.ReadOnly = ddata?.read_only;
+            documentInfo.Description = ddata?.description;
+            documentInfo.FileExtension = ddata?.extension;
+            // If the response has no extension, FileExtension is null and this call throws before
+            // the lock checks run.
+            documentInfo.SelectedFilename = $"{documentInfo.Description}.{documentInfo.FileExtension.ToLowerInvariant()}"
+                .SanitizeFilename();
+            documentInfo.DomainName = ddata?.domain?.name;
+            documentInfo.DomainId = ddata?.domain?.id;
+            documentInfo.DmsNumber = ddata?.number;
+            documentInfo.OrderId = ddata?.order?.number;
+            documentInfo.OrderYear = ddata?.order?.assessment_year;
+            // This overwrites the assessment year set just above, so OrderYear always ends up as
+            // the creation year.
+            documentInfo.OrderYear = ddata?.order?.creation_year;
+            // Needs ClientId and DomainId already filled in. The law check runs only when the
+            // client check returns false.
+            documentInfo.IsClientAddressesSupported =
+                domainsService.ClientAdressesSupported(documentInfo) ||
+                domainsService.LawAddressesSupported(documentInfo);
+            log.Info("clientId: " + documentInfo.ClientId);
+
+            // Compared with true so that a missing or null flag does not block the document.
+            if (documentInfo.CheckedOut == true)
+            {
+                log.Warn($"Document {torderelDocumentId} is checked out");
+                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.Locked, ErrorContext.IGNORE);
+            }
+
+            if (documentInfo.ReadOnly == true)
+            {
+                log.Warn($"Document {torderelDocumentId} is readonly");
+                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.Readonly, ErrorContext.IGNORE);
+            }
+
+            return documentInfo;
+        }
+        #endregion
+        #endregion Methods
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorderelConnectorService
+{
+    public partial class DocumentApi
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace TorderelAgentWorker;
+
+/// <summary>
+/// Holds the run mode fixed at construction so other parts can read it.
+/// </summary>
+public class AgentWorkerModeProvider
+{
+    public AgentWorkerModeProvider(AgentWorkerMode agentWorkerMode)
+    {
+        AgentWorkerMode = agentWorkerMode;
+    }
+
+    public AgentWorkerMode AgentWorkerMode { get; }
+}

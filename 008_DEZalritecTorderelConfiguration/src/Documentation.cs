@@ -1,0 +1,23 @@
+using System;
+
+namespace DE.Zalritec.Torderel.Configuration
+{
+    /// <summary>
+    /// Describes a setting for generated documentation; IncludeInDocumentation set to false leaves
+    /// the property out.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
+    public class Documentation : Attribute
+    {
+        public Documentation(string text = null, string possibleValues = null, bool includeInDocumentation = true)
+        {
+            Text = text;
+            PossibleValues = possibleValues;
+            IncludeInDocumentation = includeInDocumentation;
+        }
+
+        public string Text { get; set; }
+        public string PossibleValues { get; set; }
+        public bool IncludeInDocumentation { get; set; }
+    }
+}
