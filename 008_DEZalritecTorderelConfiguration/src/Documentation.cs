@@ -9,11 +9,11 @@ namespace DE.Zalritec.Torderel.Configuration
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
     public class Documentation : Attribute
     {
-        public Documentation(string text = null, string possibleValues = null, bool includeInDocumentation = true)
+        public Documentation(string description = null, string range = null, bool hideComments = false)
         {
-            Text = text;
-            PossibleValues = possibleValues;
-            IncludeInDocumentation = includeInDocumentation;
+            Text = description;
+            PossibleValues = range;
+            IncludeInDocumentation = !hideComments;
         }
 
         public string Text { get; set; }

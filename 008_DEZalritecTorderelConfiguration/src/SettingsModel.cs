@@ -53,12 +53,12 @@ namespace DE.Zalritec.Torderel.Configuration {
         public bool? LocalWordConversionEnabled { get; set; }
 
         [Registry("PdfFix", WriteToRegistry = true, SectionPropertyName = nameof(Sections.Document))]
-        [DefaultValue(PdfFixBehaviour.ByDocumentFingerprint)]
+        [DefaultValue(PdfFixBehaviour.FIX_SILENTLY)]
         [Documentation("Die Anwendung versuchen Dokumente mit bekannten Problemen automatisch zu reparieren.")]
         public PdfFixBehaviour? PdfFix { get; set; }
 
         [Registry("ConvertFormFields", WriteToRegistry = true, SectionPropertyName = nameof(Sections.Document))]
-        [DefaultValue(PdfFormConversionBehaviour.DetectAndConvert)]
+        [DefaultValue(PdfFormConversionBehaviour.CREATE)]
         [Documentation(
             description:
             "Aktiviert die Unterstützung von Formularen bei der Konvertierung von Word-Dokumenten. Dies kann Auswirkungen auf das Layout im späteren PDF haben, da in diesem Format nicht alle Funktionen unterstützt werden.")]
@@ -299,7 +299,7 @@ namespace DE.Zalritec.Torderel.Configuration {
 
         [Registry("PlaceholderPosition", SectionPropertyName = nameof(Sections.Placeholders))]
         [Documentation(description: "Einstellung, wo der Platzhalter-Begriff im Verhältnis zur platzierten Signaturposition steht")]
-        [DefaultValue(SignaturePosition.Angular)]
+        [DefaultValue(SignaturePosition.MIDDLE_CENTER)]
         public SignaturePosition? PlaceholderSignaturePosition { get; set; }
 
         #region Data sources
@@ -417,7 +417,7 @@ namespace DE.Zalritec.Torderel.Configuration {
 
         [JsonProperty("DefaultLorreTixSignatureLevel")]
         [Registry("LorreTixDefaultSignature", SectionPropertyName = nameof(Sections.LorreTixSettings))]
-        [DefaultValue(SignatureOption.QES)]
+        [DefaultValue(SignatureOption.QualifiedSignatureSignMe)]
         [Documentation(
             description:
             "Vorgabe des Standard-Signaturniveaus für FP Sign Workflow-Empfänger.\r\n" +
@@ -458,7 +458,7 @@ namespace DE.Zalritec.Torderel.Configuration {
 
         [Registry("SignatureMetadataEmbedMode", SectionPropertyName = nameof(Sections.LorreTixSettings))]
         [Documentation(description: "Vorgabe, ob Metadaten in das Signaturbild eingebettet werden sollen.")]
-        [DefaultValue(SignatureMetadataEmbedMode.NoPreset)]
+        [DefaultValue(Models.SignatureMetadataEmbedMode.NoPreset)]
         public SignatureMetadataEmbedMode? SignatureMetadataEmbedMode { get; set; }
 
         [JsonProperty("CleanupAfterDays")]
