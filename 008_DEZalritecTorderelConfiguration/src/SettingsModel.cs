@@ -509,7 +509,7 @@ namespace DE.Zalritec.Torderel.Configuration {
         [Documentation(
             description:
             "Sollte das ursprüngliche Dokument im DMS nicht gefunden werden, wird die Datei separat in der Vorgangsmappe gespeichert. Funktioniert nur, wenn TORDEREL DMS eingesetzt wird.")]
-        public bool UploadNewIfDmsDocumentIsMissing { get; set; }
+        public bool UploadNewIfDmsDocumentIsMissing { get; set; } = true;
 
         [JsonIgnore]
         [Registry("TorderelCacheDuration", WriteToRegistry = false)]

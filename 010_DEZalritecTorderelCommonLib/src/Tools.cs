@@ -144,7 +144,11 @@ namespace DE.Zalritec.Torderel.CommonLib
         public static string GetCommentedOutRegistryEntry(string key, bool forceAddComment)
         {
             string comment = String.Empty;
-
+            // An empty setting that must still be shown in the export becomes a commented-out line.
+            if (forceAddComment)
+            {
+                comment += ";\"" + key + "\"=\"\"\r\n";
+            }
             return comment;
         }
 

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Reflection;
+using DE.Zalritec.Torderel.Configuration;
+using Microsoft.Win32;
+
+namespace Torderel.Tests
+{
+    /// <summary>
+    /// Gives a test its own user profile folders (Mono reads them from the XDG variables), an
+    /// empty HKLM preset key and a fresh SettingsService; restores everything on Dispose.
+    /// </summary>
+    public sealed class TestProfile : IDisposable
+    {
+        public const string PresetKey = @"SOFTWARE\Zalritec\FP Sign TORDEREL Connector";
+        private static readonly string[] Variables = { "XDG_CONFIG_HOME", "XDG_DATA_HOME" };
+        private readonly string[] saved = new string[Variables.Length];
+
+        public string Root { get; } = Path.Combine(Path.GetTempPath(), "torderel-test-" + Guid.NewGuid().ToString("N"));
+
+        public TestProfile()
+        {
+            for (int i = 0; i < Variables.Length; i++)
+            {
+                saved[i] = Environment.GetEnvironmentVariable(Variables[i]);
+                Environment.SetEnvironmentVariable(Variables[i], Path.Combine(Root, Variables[i]));
+            }
+            Registry.LocalMachine.DeleteSubKeyTree(PresetKey, false);
+            ResetSettingsService();
+        }
+
+        public RegistryKey Presets() => Registry.LocalMachine.CreateSubKey(PresetKey);
+
+        public static void ResetSettingsService()
+        {
+            typeof(SettingsService).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (var section in typeof(Sections).GetProperties(BindingFlags.Public | BindingFlags.Static))
+            {
+                section.SetValue(null, true);
+            }
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(PresetKey, false);
+            ResetSettingsService();
+            for (int i = 0; i < Variables.Length; i++)
+            {
+                Environment.SetEnvironmentVariable(Variables[i], saved[i]);
+            }
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+}
