@@ -72,7 +72,7 @@ namespace TorderelConnectorService
                 documentInfo.FileContent.Length == 0)
             {
                 log.Warn("File content not found for DocumentFileId " + documentFileId);
-                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.NO_PDF_CONTENT,
+                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.NO_DATA,
                     ErrorContext.TORDEREL_DMS_NO_DATA);
             }
 

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 
 namespace TorderelConnectorService
@@ -30,7 +31,7 @@ namespace TorderelConnectorService
             if (structureResponseReloaded == null || structureResponseReloaded?.Count == 0)
             {
                 log.Info("Unsupported amount of structure items: " + structureResponseReloaded?.Count);
-                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_CORRUPTED, DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE);
+                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.NO_STRUCTURE_ELEMENT, DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE);
             }
 
             foreach (var entry in structureResponseReloaded)
@@ -48,6 +49,8 @@ namespace TorderelConnectorService
                         docInfo.SelectedFilename = FilenameUtils.RemoveExtension(entry.name.Value);
                         docInfo.FileExtension = FilenameUtils.GetExtension(entry.name.Value).Replace(".", "");
                         docInfo.StructureItemId = entry.id;
+                        // Its own list with the item's name: the shallow copy would share the base's empty one.
+                        docInfo.AvailableFilenames = new ObservableCollection<string> { docInfo.SelectedFilename };
                         documentInfos.Add(docInfo);
                     }
                     else

@@ -1,4 +1,3 @@
-using TorderelConnectorService.Torderel.TorderelXo;
 using DE.Zalritec.Torderel.TorderelLib;
 using DE.Zalritec.Torderel.TorderelLib.Exceptions;
 using DE.Zalritec.Torderel.TorderelLib.Models;
@@ -15,8 +14,6 @@ using Update;
 using TorderelConnectorService.Torderel;
 using DE.Zalritec.Torderel.CommonLib;
 using static DE.Zalritec.Torderel.CommonLib.Tools;
-using DE.Zalritec.Torderel.TorderelLib.Documents;
-using FileCache;
 
 namespace TorderelConnectorService
 {
@@ -72,13 +69,13 @@ namespace TorderelConnectorService
             if (documentInfo.CheckedOut == true)
             {
                 log.Warn($"Document {torderelDocumentId} is checked out");
-                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.Locked, ErrorContext.IGNORE);
+                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.CHECKED_OUT, ErrorContext.IGNORE);
             }
 
             if (documentInfo.ReadOnly == true)
             {
                 log.Warn($"Document {torderelDocumentId} is readonly");
-                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.Readonly, ErrorContext.IGNORE);
+                throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.READONLY, ErrorContext.IGNORE);
             }
 
             return documentInfo;

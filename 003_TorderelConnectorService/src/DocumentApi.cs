@@ -11,9 +11,6 @@ using System.Collections.Generic;
 using log4net;
 using System.Runtime.Caching;
 using TorderelConnectorService.Torderel;
-using ItemState = DE.Zalritec.Torderel.TorderelLib.Models.ItemState;
-using static DE.Zalritec.Torderel.TorderelLib.Util.Extensions;
-using static TorderelConnectorService.Utility;
 
 namespace TorderelConnectorService
 {

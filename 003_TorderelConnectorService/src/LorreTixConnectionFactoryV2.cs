@@ -23,17 +23,25 @@ namespace TorderelConnectorService
             return instance;
         }
 
+        private readonly SettingsModel settings;
+
+        /// <summary>
+        /// Address of the web application the browser opens for a token.
+        /// </summary>
+        public string AppUrl => settings.LorreTixAppUrl;
+
         private LorreTixConnectionFactoryV2(SettingsModel settings) : base(settings)
         {
+            this.settings = settings;
             // Overrides whatever base URL the base constructor set; the license, user and auth
             // clients below use their own hosts instead.
-            BaseUrl = new Uri("https://workflow.fp-sign.com/api/v2");
+            BaseUrl = new Uri(settings.LorreTixWorkflowUrl);
         }
 
         public RestClient GetLicenseRestClient()
         {
             return GetRestClient(
-                new Uri("https://license.fp-dbs.net/fp-sign"),
+                new Uri(settings.LicenseUrl),
                 true,
                 true,
                 true
@@ -43,7 +51,7 @@ namespace TorderelConnectorService
         public RestClient GetUserRestClient()
         {
             return GetRestClient(
-                new Uri("https://user.fp-sign.com/api/v2"),
+                new Uri(settings.LorreTixUserUrl),
                 true,
                 true,
                 true
@@ -53,7 +61,7 @@ namespace TorderelConnectorService
         public RestClient GetAuthRestClient()
         {
             return GetRestClient(
-                new Uri("https://auth.fp-sign.com/api/v2"),
+                new Uri(settings.LorreTixAuthUrl),
                 true,
                 true,
                 true

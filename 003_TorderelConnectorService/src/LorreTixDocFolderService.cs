@@ -2,16 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.lorretix.apiv2.Models.DocumentFolder;
-using com.lorretix.apiv2.Models.Common;
 using TorderelConnectorService.Model;
 using System.Text.Json;
 using DE.Zalritec.Torderel.Configuration;
 using DE.Zalritec.Torderel.TorderelConnectorService;
 using DE.Zalritec.Torderel.TelbeLia.Signature;
-using DE.Zalritec.Torderel.TelbeLia.System;
 using DE.Zalritec.Torderel.TelbeLia.APIv2;
 using RestSharp;
-using com.lorretix.apiv2.Models;
+using SignaturePosition = com.lorretix.apiv2.Models.DocumentFolder.SignaturePosition;
 using log4net;
 
 namespace TorderelConnectorService
@@ -34,7 +32,7 @@ namespace TorderelConnectorService
             DocumentFolder documentFolder = ToDocumentFolder(workflowData, settings);
             using (RestClient client = ConnectionFactory.GetRestClient())
             {
-                RestRequest request = new("https://workflow.fp-sign.com/api/v2/intents/document-folder", Method.Post);
+                RestRequest request = new("intents/document-folder", Method.Post);
                 request.AddJsonBody(documentFolder);
                 if (log.IsDebugEnabled)
                 {
@@ -47,7 +45,7 @@ namespace TorderelConnectorService
                 // error response is not parsed as a token.
                 var result = JsonSerializer.Deserialize<DocumentFolderIntentResponse>(response.Content);
                 string token = result.Token;
-                string redirectUrl = $"https://app.fp-sign.com/token/{token}";
+                string redirectUrl = $"{ConnectionFactory.AppUrl}/token/{token}";
 
                 log.Info($"Starting browser with url {redirectUrl}");
                 // The service page opens in the user's default browser, keyed by the token from
@@ -120,7 +118,7 @@ namespace TorderelConnectorService
                 workflow.Originator = new Originator()      // Ein Unterzeichnungsauftrag (Workflow) kann nur von einem Originator kommen
                 {
                     EMail = workflowData.UserMailAddress,
-                    OriginatorSettings = new OriginatorSettings { Infrastructure = InfrastructureType.LORRETIX, SignatureType = OriginatorSignatureType.SimpleElectronicSignature, Authentication = OriginatorAuthenticationType.None }
+                    OriginatorSettings = new OriginatorSettings { Infrastructure = InfrastructureType.LorreTix, SignatureType = OriginatorSignatureType.Simple, Authentication = OriginatorAuthenticationType.None }
                 };
                 
                 workflow.RecipientGroups = ToRecipientGroups(workflowData, document);
@@ -200,7 +198,7 @@ namespace TorderelConnectorService
                         strippedTag = strippedTag.Substring(0, 189);
                     }
 
-                    wf.tags.Add(new WorkflowTag() { type = WorkflowTagType.Unspecified, Name = strippedTag });
+                    wf.tags.Add(new WorkflowTag() { type = WorkflowTagType.Private, Name = strippedTag });
                 }
             }
         }
@@ -301,61 +299,61 @@ namespace TorderelConnectorService
             log.Debug($"GetSignatureSettings({selectedSignatureOption})");
 
             // These defaults hold for every option unless a case below overrides them: login
-            // required, no extra authentication, LORRETIX infrastructure.
+            // required, no extra authentication, LorreTix infrastructure.
             SignatureSettings signatureSettings = new()
             {
                 Authentication = AuthenticationType.None,
                 FillPdfForm = false,
                 LoginRequired = true,
-                Infrastructure = InfrastructureType.LORRETIX
+                Infrastructure = InfrastructureType.LorreTix
             };
 
             switch (selectedSignatureOption)
             {
-                case SignatureOption.SimpleElectronicSignature:
-                    signatureSettings.SignatureType = SignatureType.SimpleElectronicSignature;
+                case SignatureOption.Confirmation:
+                    signatureSettings.SignatureType = SignatureType.Simple;
                     break;
 
-                case SignatureOption.ESignature2025:
-                    signatureSettings.SignatureType = SignatureType.AdvancedElectronicSignature;
+                case SignatureOption.AdvancedSignature:
+                    signatureSettings.SignatureType = SignatureType.Advanced;
                     break;
 
-                // Despite the name, this option maps to an advanced signature with an e-mail PIN
-                // and no login, the same level the signature checker tests it against.
-                case SignatureOption.SimpleElectronicSignatureWithoutAttachment:
+                // This option is sent as an advanced signature with an e-mail PIN and no login; the
+                // signature checker tests it as the same option with login.
+                case SignatureOption.AdvancedSignatureMobileTanNoAuth:
                     signatureSettings.LoginRequired = false;
-                    signatureSettings.SignatureType = SignatureType.AdvancedElectronicSignature;
+                    signatureSettings.SignatureType = SignatureType.Advanced;
                     signatureSettings.Authentication = AuthenticationType.EmailPin;
                     break;
 
-                case SignatureOption.AdvancedElectronicSignature:
-                    signatureSettings.SignatureType = SignatureType.AdvancedElectronicSignature;
+                case SignatureOption.AdvancedSignatureMobileTan:
+                    signatureSettings.SignatureType = SignatureType.Advanced;
                     signatureSettings.Authentication = AuthenticationType.EmailPin;
                     break;
 
-                case SignatureOption.SimpleElectronicSignatureForLoginToPortal:       // Simple Electronic Signature (für Login in Portal)
+                case SignatureOption.Information:
                     signatureSettings.LoginRequired = false;
                     signatureSettings.SignatureType = SignatureType.ElectronicParaphSignature;
                     break;
 
-                case SignatureOption.SimpleElectronicSignatureWithAttachment:             // Simple Electronic Signature with attachments
+                case SignatureOption.AdvancedSignatureNoAuth:
                     signatureSettings.LoginRequired = false;
-                    signatureSettings.SignatureType = SignatureType.AdvancedElectronicSignature;
+                    signatureSettings.SignatureType = SignatureType.Advanced;
                     break;
 
-                case SignatureOption.EZXSign:
-                    signatureSettings.Infrastructure = InfrastructureType.EZXSign;
-                    signatureSettings.SignatureType = SignatureType.QualifiedElectronicSignature;
+                case SignatureOption.QualifiedSignatureSignMe:
+                    signatureSettings.Infrastructure = InfrastructureType.SignMe;
+                    signatureSettings.SignatureType = SignatureType.Qualified;
                     break;
 
-                case SignatureOption.VitSecRemoteSignature:
-                    signatureSettings.Infrastructure = InfrastructureType.EZXSign;
-                    signatureSettings.SignatureType = SignatureType.AdvancedElectronicSignature;
+                case SignatureOption.AdvancedSignatureSignMe:
+                    signatureSettings.Infrastructure = InfrastructureType.SignMe;
+                    signatureSettings.SignatureType = SignatureType.Advanced;
                     break;
 
-                case SignatureOption.AssureSignQES:
-                    signatureSettings.Infrastructure = InfrastructureType.Assurepay;
-                    signatureSettings.SignatureType = SignatureType.QualifiedElectronicSignature;
+                case SignatureOption.QualifiedSignatureSwisscom:
+                    signatureSettings.Infrastructure = InfrastructureType.Swisscom;
+                    signatureSettings.SignatureType = SignatureType.Qualified;
                     break;
 
                 default:

@@ -66,7 +66,7 @@ namespace TorderelConnectorService
 
             var groupInfo = new GroupInformation ();
 
-            var request = new RestRequest ( $"https://workflow.fp-sign.com/api/v2/workflows/token/{groupToken}" );
+            var request = new RestRequest ( $"workflows/token/{groupToken}" );
             var response = connectionFactoryV2.GetRestClient ().Execute ( request );
 
             var apiError = LorreTixApiv2ErrorHelper.TryParse ( response );
@@ -134,7 +134,7 @@ namespace TorderelConnectorService
         {
             log.Debug ( "DownloadDocument(" + workflowId + ")" );
             // Relative resources resolve against the base URL of the client from the connection
-            // factory. Other methods use absolute service URLs instead.
+            // factory.
             var request = new RestRequest ( "/workflows/{workflowId}/documents/current" );
             request.AddUrlSegment ( "workflowId", workflowId );
             log.Debug ( connectionFactoryV2.GetRestClient ().BuildUri ( request ) );
@@ -190,12 +190,12 @@ namespace TorderelConnectorService
                 var workflowCreation = ToWorkflowIntent ( workflowData );
 
                 // After creation the service redirects to the configured landing page.
-                workflowCreation.OnCreatedSettings = new com.lorretix.apiv2.Models.OnCreatedSettings ()
+                workflowCreation.OnCreatedSettings = new com.lorretix.apiv2.Models.DocumentFolder.OnCreatedSettings ()
                 {
                     Url = settings.LandingPageWorkflowCreation,
                 };
 
-                var request = new RestRequest ( $"https://workflow.fp-sign.com/api/v2/intents/workflow", Method.Post );
+                var request = new RestRequest ( $"intents/workflow", Method.Post );
                 string intent = workflowCreation.ToJson ();
                 // The full intent, including the base64 document content, is logged only at debug
                 // level because it can be very large.
@@ -212,7 +212,7 @@ namespace TorderelConnectorService
                 // The returned token opens the workflow in the web app. The user finishes creating
                 // it there, so the workflow exists only after the browser step completes.
                 string token = returned.Token;
-                string browserUrl = $@"https://app.fp-sign.com/token/{token}";
+                string browserUrl = $@"{connectionFactoryV2.AppUrl}/token/{token}";
 
                 log.Info ( "Starting browser with url " + browserUrl );
                 // Process.Start with a URL opens the system default browser through shell
@@ -238,7 +238,7 @@ namespace TorderelConnectorService
 
             var workflowCreation = new com.lorretix.apiv2.Models.WorkflowCreateIntent ()
             {
-                ESealAfterFinishSetting         = com.lorretix.apiv2.Models.ESealType.Cades,
+                ESealAfterFinishSetting         = com.lorretix.apiv2.Models.ESealType.AdvancedESeal,
                 ESealAfterFinishVisualSignature = null,
                 IsDelegable                     = workflowSettings.IsDelegable,
                 NotifyAll                       = workflowSettings.NotifyAll,
@@ -249,7 +249,7 @@ namespace TorderelConnectorService
                     OriginatorSettings = new com.lorretix.apiv2.Models.OriginatorSignatureSettings ()
                     {
                         Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.LorreTix,
-                        SignatureType  = com.lorretix.apiv2.Models.OriginatorSignatureType.Ades,
+                        SignatureType  = com.lorretix.apiv2.Models.OriginatorSignatureType.Advanced,
                     },
                 },
                 RecipientGroups = new List<com.lorretix.apiv2.Models.RecipientGroup> (),
@@ -399,7 +399,7 @@ namespace TorderelConnectorService
 
                     wf.tags.Add ( new com.lorretix.apiv2.Models.DocumentFolder.WorkflowTag ()
                     {
-                        type = com.lorretix.apiv2.Models.DocumentFolder.WorkflowTagType.Custom,
+                        type = com.lorretix.apiv2.Models.DocumentFolder.WorkflowTagType.Private,
                         Name = trimmedTag,
                     } );
                 }
@@ -416,7 +416,7 @@ namespace TorderelConnectorService
             log.Debug ( $"GetSignatureSettings({selectedSignatureOption})" );
             var settings = new com.lorretix.apiv2.Models.RecipientSignatureSettings
             {
-                Authentication = com.lorretix.apiv2.Models.AuthenticationType.Regular,
+                Authentication = com.lorretix.apiv2.Models.AuthenticationType.None,
                 FillPdfForm = false,
                 LoginRequired = true,
                 Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.LorreTix
@@ -424,50 +424,50 @@ namespace TorderelConnectorService
 
             switch ( selectedSignatureOption )
             {
-                case SignatureOption.EASE:
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Ades;
+                case SignatureOption.Confirmation:
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Simple;
                     break;
 
-                case SignatureOption.ELECTRONIC_SIGNATURE:
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Ees;
+                case SignatureOption.AdvancedSignature:
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Advanced;
                     break;
 
-                case SignatureOption.MOBILE_TAN:
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Ees;
+                case SignatureOption.AdvancedSignatureMobileTan:
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Advanced;
                     settings.Authentication = com.lorretix.apiv2.Models.AuthenticationType.MobileTan;
                     break;
 
-                case SignatureOption.EXTERNAL_EMAIL:
-                    // The EXTERNAL_* options are for signers without an account, so LoginRequired
-                    // is turned off. They differ only in authentication or signature type.
+                case SignatureOption.AdvancedSignatureNoAuth:
+                    // The options without login are for signers without an account, so
+                    // LoginRequired is turned off. They differ only in authentication or signature type.
                     settings.LoginRequired = false;
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Ees;
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Advanced;
                     break;
 
-                case SignatureOption.EXTERNAL_TAN:
+                case SignatureOption.AdvancedSignatureMobileTanNoAuth:
                     settings.LoginRequired = false;
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Ees;
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Advanced;
                     settings.Authentication = com.lorretix.apiv2.Models.AuthenticationType.MobileTan;
                     break;
 
-                case SignatureOption.EXTERNAL_ACCESS_CODE:
+                case SignatureOption.Information:
                     settings.LoginRequired = false;
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.EesAccessCode;
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Information;
                     break;
 
-                case SignatureOption.CLASSIC:
-                    settings.Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.CtSign;
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Aes;
+                case SignatureOption.AdvancedSignatureSignMe:
+                    settings.Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.SignMe;
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Advanced;
                     break;
 
-                case SignatureOption.CLASSIC_EES:
-                    settings.Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.CtSign;
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Ees;
+                case SignatureOption.QualifiedSignatureSignMe:
+                    settings.Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.SignMe;
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Qualified;
                     break;
 
-                case SignatureOption.TABLET:
-                    settings.Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.Signotec;
-                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Aes;
+                case SignatureOption.QualifiedSignatureSwisscom:
+                    settings.Infrastructure = com.lorretix.apiv2.Models.InfrastructureType.Swisscom;
+                    settings.SignatureType = com.lorretix.apiv2.Models.SignatureType.Qualified;
                     break;
 
                 // Any option not listed here stops the whole workflow build with an exception. A
@@ -488,7 +488,7 @@ namespace TorderelConnectorService
             log.Debug ( "PostIntentResponse StartSignature(WorkflowData workflowData)" );
             try
             {
-                var request = new RestRequest ( $"https://workflow.fp-sign.com/api/v2/intents/dss", Method.Post );
+                var request = new RestRequest ( $"intents/dss", Method.Post );
                 var dssIntent = new com.lorretix.apiv2.Models.DssIntent
                 {
                     DocumentContentBase64 = Convert.ToBase64String ( doc.FileContent ),
@@ -533,7 +533,7 @@ namespace TorderelConnectorService
                 var deserialized = JsonConvert.DeserializeObject<com.lorretix.apiv2.Models.PostIntentResponse> ( response.Content );
 
                 var token = deserialized.Token;
-                var browserUrl = $"https://app.fp-sign.com/token/{token}";
+                var browserUrl = $"{connectionFactoryV2.AppUrl}/token/{token}";
 
                 log.Info ( $"Starting browser with url {browserUrl}" );
                 Process.Start ( browserUrl );
@@ -548,13 +548,12 @@ namespace TorderelConnectorService
         }
 
         /// <summary>
-        /// Dismiss goes to an absolute URL, so it does not depend on the base URL of the rest
-        /// client.
+        /// Dismiss resolves against the base URL of the rest client, like the other workflow calls.
         /// </summary>
         public void DeleteWorkflow ( string workflowId )
         {
             log.Debug ( "DeleteWorkflow(" + workflowId + ")" );
-            var request = new RestRequest ( "https://workflow.fp-sign.com/api/v2/workflows/{workflowId}/dismiss", Method.Post );
+            var request = new RestRequest ( "workflows/{workflowId}/dismiss", Method.Post );
             request.AddUrlSegment ( "workflowId", workflowId );
             var response = connectionFactoryV2.GetRestClient ().Execute ( request );
 

@@ -17,9 +17,9 @@ public class LorreTixSignatureChecker
     readonly int cacheDuration = 60;
     private static readonly SignatureOption[] whitelistedOptions =
     {
-        SignatureOption.SimpleElectronicSignature,
-        SignatureOption.ESignature2025,
-        SignatureOption.AdvancedElectronicSignature
+        SignatureOption.Confirmation,
+        SignatureOption.AdvancedSignature,
+        SignatureOption.AdvancedSignatureMobileTan
     };
 
     public LorreTixSignatureChecker(LorreTixService svc)
@@ -49,10 +49,10 @@ public class LorreTixSignatureChecker
         }
 
         SignatureOption signatureOption = signatureOptionParam;
-        if (signatureOption == SignatureOption.SimpleElectronicSignatureWithoutAttachment)
+        if (signatureOption == SignatureOption.AdvancedSignatureMobileTanNoAuth)
         {
             // This option is checked as an advanced signature, the signature type it is sent with.
-            signatureOption = SignatureOption.AdvancedElectronicSignature;
+            signatureOption = SignatureOption.AdvancedSignatureMobileTan;
         }
 
         int[] allowedOptions;

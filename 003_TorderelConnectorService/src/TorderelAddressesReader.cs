@@ -10,6 +10,7 @@ using DE.Zalritec.Torderel.TelbeLia.Signature;
 using TorderelConnectorService.Torderel;
 using TorderelConnectorService.Model;
 using DE.Zalritec.Torderel.CommonLib;
+using DE.Zalritec.Torderel.CommonLib.Models;
 
 namespace TorderelConnectorService;
 
@@ -329,7 +330,7 @@ public class TorderelAddressesReader
 
             var addressee = torderelConnector.GetAddresseeForNaturalPerson(employee.NaturalPersonId);
             // The addressee may be null here; it is passed through unchecked.
-            AddressInformation addressInformation = new(AddressScope.Sachbearbeiter, addressee, true);
+            AddressInformation addressInformation = new(AddressScope.LAW_FILE_INTERNAL, addressee, true);
             addressInformation.Fill(employee);
             // The fixed role names here and at "Partner" are what the excluded-relations setting
             // has to match to filter these people out.
@@ -358,7 +359,7 @@ public class TorderelAddressesReader
         if (employee != null)
         {
             var addressee = torderelConnector.GetAddresseeForNaturalPerson(employee.NaturalPersonId);
-            AddressInformation addressInformation = new(AddressScope.Sachbearbeiter, addressee, true);
+            AddressInformation addressInformation = new(AddressScope.LAW_FILE_INTERNAL, addressee, true);
             addressInformation.Fill(employee);
             addressInformation.AddResponsibilities(new List<string> { "Partner" });
             collectedAddresses.Add(addressInformation);
@@ -452,7 +453,7 @@ public class TorderelAddressesReader
                 .ToList();
 
         List<AddressInformation> directAddressesFromLawParties = GetAddressesFromLawParties(
-            directLawParties, AddressScope.Sekundaerbeteiligte);
+            directLawParties, AddressScope.LAW_FILE_PARTY);
 
         // The client addresses gathered here are only logged and are not added to the result.
         foreach (Party party in directLawParties)
@@ -491,6 +492,6 @@ public class TorderelAddressesReader
         // These parties get a combined scope, which places them after both single scopes when
         // sorted.
         return GetAddressesFromLawParties(indirectLawParties,
-            AddressScope.Sekundaerbeteiligte | AddressScope.Sachbearbeiter);
+            AddressScope.LAW_FILE_PARTY | AddressScope.LAW_FILE_INTERNAL);
     }
 }

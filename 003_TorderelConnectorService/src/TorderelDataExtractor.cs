@@ -195,7 +195,7 @@ namespace TorderelConnectorService
                 }
                 var employee = torderelConnector.GetEmployee(id);
                 var addressee = torderelConnector.GetAddresseeForNaturalPerson(employee.NaturalPersonId);
-                var ai = new AddressInformation(DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.Order, addressee, true) { EmployeeId = employee.Id };
+                var ai = new AddressInformation(DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.ORDER_MANAGEMENT, addressee, true) { EmployeeId = employee.Id };
                 if (!string.IsNullOrEmpty(employee.Email))
                 {
                     ai.MailAddresses.Insert(0, employee.Email);
@@ -278,7 +278,7 @@ namespace TorderelConnectorService
                         }
 
                         var e = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(employee, addressee,
-                            new List<string>(), DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.Institution, includePrivateEmail);
+                            new List<string>(), DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail);
                         // The role is the organisation name, the establishment short name, or both
                         // joined by " / ". For example, "Org" and "Main" give "Org / Main". If
                         // both are empty, the role is an empty string.
@@ -354,7 +354,7 @@ namespace TorderelConnectorService
 
                     var e = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(empl, naturalPerson,
                         r.AreaOfResponsibilityNames, 
-                        DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.Institution, includePrivateEmail) { EmployeeId = empl.Id };
+                        DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail) { EmployeeId = empl.Id };
                     // The employee's own email is put at position 0 so that it comes before any
                     // address taken from the natural person.
                     if (!string.IsNullOrEmpty(empl.Email))
@@ -397,7 +397,7 @@ namespace TorderelConnectorService
                 if (client.NaturalPersonId != null)
                 {
                     var naturalPerson = torderelConnector.GetAddresseeForNaturalPerson(client.NaturalPersonId);
-                    var addrInfo = new AddressInformation(AddressScope.Client, naturalPerson, true);
+                    var addrInfo = new AddressInformation(AddressScope.CLIENT, naturalPerson, true);
                     addrInfo.Roles.Add("Mandant");
                     addrInfo.Tag = client.NaturalPersonId;
                     result.Add(addrInfo);
@@ -407,11 +407,11 @@ namespace TorderelConnectorService
                 // Relationships are read even when NaturalPersonId is null. The legal-person
                 // relations follow the same pattern.
                 var relationships = torderelConnector.GetRelationsForNaturalPersonId(client.NaturalPersonId);
-                result.AddRange(ProcessClientRelationships(relationships, AddressScope.Client));
+                result.AddRange(ProcessClientRelationships(relationships, AddressScope.CLIENT));
 
 
                 var legalRelationships = torderelConnector.GetRelationsForLegalPersionId(client.LegalPersonId);
-                result.AddRange(ProcessClientRelationships(legalRelationships, AddressScope.Client));
+                result.AddRange(ProcessClientRelationships(legalRelationships, AddressScope.CLIENT));
 
                 // For each related legal person (addressee type _2), its own relationships are
                 // collected one level deep. They are tagged with that company's display name in
@@ -424,7 +424,7 @@ namespace TorderelConnectorService
                         {
                             log.Debug("Found legal-person " + rel.IsAddresseeId);
                             var subLegalRelationships = torderelConnector.GetRelationsForLegalPersionId(rel.IsAddresseeId);
-                            var addInfos = ProcessClientRelationships(subLegalRelationships, AddressScope.Client);
+                            var addInfos = ProcessClientRelationships(subLegalRelationships, AddressScope.CLIENT);
                             foreach (var ai in addInfos)
                             {
                                 ai.AdditionalCompanyInformation = rel.IsAddresseeDisplayName;

@@ -48,7 +48,7 @@ namespace PdfLib
         /// </summary>
         static PdfCoordinateDetector()
         {
-            var s = new System.IO.StreamReader(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("PdfLib.license.Aspose.PDF.NET.lic"));
+            var s = new System.IO.StreamReader(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("PdfLib.license.Aspose.PDF.NET.lic") ?? Stream.Null);
 
             var licStream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(s.ReadToEnd()));
             Aspose.Pdf.License l = new Aspose.Pdf.License();

@@ -20,6 +20,7 @@ using DE.Zalritec.Torderel.TelbeLia.Api_v20;
 using DE.Zalritec.Torderel.TelbeLia.Exceptions;
 using DE.Zalritec.Torderel.Storage.Dao;
 using DE.Zalritec.Torderel.Storage.Models;
+using DocumentState = DE.Zalritec.Torderel.Storage.Models.DocumentState;
 using TorderelAgentWorker.Support;
 using License;
 using DE.Zalritec.Torderel.Configuration.Models.Status;
@@ -130,7 +131,7 @@ namespace TorderelAgentWorker
                 }
             }
 
-            if(agentWorkerModeProvider.AgentWorkerMode == AgentWorkerMode.STANDARD)
+            if(agentWorkerModeProvider.AgentWorkerMode == AgentWorkerMode.DESKTOP_AGENT)
             {
                 // In standard mode the document store is bound to the logged-in FP Sign user.
                 _documentDao.LorreTixAccount = this.loginService.Username;
@@ -140,7 +141,7 @@ namespace TorderelAgentWorker
             // report failure. This includes the case where no callback is set.
             if (!this.loginService.IsLoginSuccesful && ! authFailed)
             {
-                throw new LorreTixLoginException(LoginError.AUTHENTICATION_FAILED);
+                throw new LorreTixLoginException(LoginError.UnknownAccount);
             }
                     
             if(agentWorkerModeProvider.AgentWorkerMode == AgentWorkerMode.AGENT_SERVICE)
@@ -299,7 +300,7 @@ namespace TorderelAgentWorker
 
                     // The group is only marked expired if at least one document is still waiting
                     // for its workflow id.
-                    if (!docs.Where(doc => doc.State == DocumentState.WAIT_FOR_WORKFLOW).Any())
+                    if (!docs.Where(doc => doc.State == DocumentState.Sending).Any())
                     {
                         continue;
                     }
@@ -336,7 +337,7 @@ namespace TorderelAgentWorker
                     {
                         doc.Failed = DateTime.Now;
                         doc.StatusLastError = "Token expired";
-                        doc.State = DocumentState.DOC_ERROR_SIGNATURE;
+                        doc.State = DocumentState.Expired;
                         _documentDao.SaveOrUpdate(doc);
 
                         // usually follow-ups are processed subsequently, thus this state information might become obsolete soon again - avoid fluctuation in state updating
@@ -395,7 +396,7 @@ namespace TorderelAgentWorker
                             Log.Info($"{logPrefix}Found workflow for token {dg.LorreTixToken}: " +
                                     workflowInformations.Workflows[0].WorkflowId);
                             docs[0].LorreTixWorkflowId = workflowInformations.Workflows[0].WorkflowId;
-                            docs[0].State = DocumentState.WAIT_FOR_DOCUMENT_SIGNED;
+                            docs[0].State = DocumentState.WaitOnCompletion;
 
                             _documentDao.SaveOrUpdate(docs[0]);
                         }
@@ -429,7 +430,7 @@ namespace TorderelAgentWorker
 
                                 // setting the workflowId
                                 doc.LorreTixWorkflowId = matchingWorkFlow.WorkflowId;
-                                doc.State = DocumentState.WAIT_FOR_DOCUMENT_SIGNED;
+                                doc.State = DocumentState.WaitOnCompletion;
 
                                 _documentDao.SaveOrUpdate(doc);
                             }
@@ -543,7 +544,7 @@ namespace TorderelAgentWorker
                         if (wfStatus == null)
                         {
                             Log.Warn($"{logPrefix}Could not determine state");
-                            doc.State = DocumentState.DOC_ERROR;
+                            doc.State = DocumentState.Error;
                             doc.StatusLastError = "Could not determine state";
                             _documentDao.SaveOrUpdate(doc);
                         }
@@ -553,35 +554,36 @@ namespace TorderelAgentWorker
                             {
                                 // All of these states mean the workflow is still running, so the
                                 // error count is reset.
-                                case WorkflowState.WF_CREATED:
-                                case WorkflowState.WF_REQUIRES_COMMENT:
-                                case WorkflowState.WF_CURRENTLY_AVAILABLE:
-                                case WorkflowState.WF_IN_REVIEW:
-                                case WorkflowState.WF_READY_FOR_ARCHIVING:
-                                case WorkflowState.WF_USER_CREATED_NEW_WORKFLOW:
+                                case WorkflowState.Created:
+                                case WorkflowState.WaitingForInput:
+                                case WorkflowState.WaitingForExternalTan:
+                                case WorkflowState.WrongExternalTan:
+                                case WorkflowState.Suspended:
+                                case WorkflowState.Paused:
+                                case WorkflowState.Processing:
                                     Log.Info($"{logPrefix}Workflow-state is {wfStatus} nothing to do");
-                                    doc.State = DocumentState.WAIT_FOR_DOCUMENT_SIGNED;
+                                    doc.State = DocumentState.WaitOnCompletion;
                                     doc.ErrorCount = 0;
                                     break;
 
-                                case WorkflowState.WF_TERMINATED:
-                                case WorkflowState.WF_TIMEOUT_TERMINATED:
+                                case WorkflowState.Cancelled:
+                                case WorkflowState.Dismissed:
                                     Log.Warn($"{logPrefix}Workflow was cancelled");
                                     doc.ErrorCount = 0;
-                                    doc.State = DocumentState.DOC_ERROR;
+                                    doc.State = DocumentState.Error;
                                     doc.Failed = DateTime.Now;
                                     doc.StatusLastError = "Workflow wurde abgebrochen";
                                     break;
 
-                                case WorkflowState.WF_REJECTED:
+                                case WorkflowState.Rejected:
                                     Log.Warn($"{logPrefix}Workflow was rejected");
                                     doc.ErrorCount = 0;
-                                    doc.State = DocumentState.DOC_REJECTED;
+                                    doc.State = DocumentState.Rejected;
                                     doc.Failed = DateTime.Now;
                                     doc.StatusLastError = "Workflow wurde abgelehnt";
                                     break;
 
-                                case WorkflowState.WF_FAILED:
+                                case WorkflowState.Failed:
                                     Log.Warn($"{logPrefix}Workflow failed");
                                     doc.StatusLastError = "In FP Sign ist ein Fehler aufgetreten";
                                     doc.ErrorCount++;
@@ -591,23 +593,23 @@ namespace TorderelAgentWorker
                                     if (doc.ErrorCount >= maxAgentErrorCount)
                                     {
                                         Log.Warn($"Aborting document processing after {doc.ErrorCount} previous errors");
-                                        doc.State = DocumentState.DOC_ABORTED;
+                                        doc.State = DocumentState.ErrorAbort;
                                         doc.Failed = DateTime.Now;
                                     }
                                     break;
 
-                                case WorkflowState.WF_COMPLETED:
+                                case WorkflowState.Finished:
                                     Log.Info(doc.LogPrefix + "document is finished");
                                     // ErrorCount is reset only on the first move into WF_FINISHED.
                                     // If a later download or upload fails, the catch block
                                     // increments it while the state stays WF_FINISHED. That keeps
                                     // the count growing across passes until maxAgentErrorCount
                                     // aborts the document.
-                                    if (doc.State != DocumentState.WF_FINISHED)
+                                    if (doc.State != DocumentState.ReadyForDownload)
                                     {
                                         doc.ErrorCount = 0;
                                     }
-                                    doc.State = DocumentState.WF_FINISHED;
+                                    doc.State = DocumentState.ReadyForDownload;
                                     doc.Failed = null;
                                     doc.StatusLastError = ""; // reset last error information after successful completion
                                     break;
@@ -619,14 +621,14 @@ namespace TorderelAgentWorker
 
                         // Comments are copied on rejection too, so reviewers' reasons reach the
                         // DMS document.
-                        if (doc.State == DocumentState.DOC_REJECTED)
+                        if (doc.State == DocumentState.Rejected)
                         {
                             Log.Info($"{logPrefix}Handling rejection");
                             UpdateDocumentState(dg, doc, settings.DmsStatusSignatureError, settings.DmsStatusWorkflowRejected); 
                             DownloadAndUpdateCommentsForWorkflow(dg, doc);
                         }
                         
-                        if (doc.State == DocumentState.WF_FINISHED)
+                        if (doc.State == DocumentState.ReadyForDownload)
                         {
                             Log.Info($"{logPrefix}Downloading document from FP Sign");
 
@@ -652,7 +654,7 @@ namespace TorderelAgentWorker
                                     Log.Debug(e1);
                                     // This is rethrown as DOCUMENT_UPLOAD_NOT_FOUND so the catch
                                     // below sets DOC_NOT_IN_DMS.
-                                    throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_UPLOAD_NOT_FOUND, ErrorContext.TORDEREL_DMS_NO_DATA);
+                                    throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.NO_DATA, ErrorContext.TORDEREL_DMS_NO_DATA);
                                 }
                                 catch (DocumentNotFoundException e2)
                                 {
@@ -674,7 +676,7 @@ namespace TorderelAgentWorker
                                     }
                                     else
                                     {
-                                        throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_UPLOAD_NOT_FOUND, ErrorContext.TORDEREL_DMS_NO_DATA);
+                                        throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.NO_DATA, ErrorContext.TORDEREL_DMS_NO_DATA);
                                     }
                                 }
                                 
@@ -747,7 +749,7 @@ namespace TorderelAgentWorker
                             {
                                 Log.Info($"{logPrefix}TORDEREL upload successful - Document processing finished");
                                 doc.StatusLastError = "";
-                                doc.State = DocumentState.DOC_PROCESSED;
+                                doc.State = DocumentState.Complete;
 
                                 _documentDao.SaveOrUpdate(doc);
                             }
@@ -755,7 +757,7 @@ namespace TorderelAgentWorker
                             {
                                 Log.Info($"{logPrefix}TORDEREL upload failed");
                                 doc.StatusLastError = "Upload in TORDEREL DMS fehlgeschlagen";
-                                doc.State = DocumentState.DOC_ERROR;
+                                doc.State = DocumentState.Error;
 
                                 _documentDao.SaveOrUpdate(doc);
                                 UpdateDocumentState(dg, doc, settings.DmsStatusSignatureError, settings.DmsStatusWorkflowError); 
@@ -780,7 +782,7 @@ namespace TorderelAgentWorker
                         }
                         
                         // Auswertung value Ergebnis
-                        if (doc.State == DocumentState.DOC_ERROR)
+                        if (doc.State == DocumentState.Error)
                         {
                             Log.Info("Marking document as failed");
                             UpdateDocumentState(dg, doc, settings.DmsStatusSignatureError, settings.DmsStatusWorkflowError); 
@@ -798,49 +800,49 @@ namespace TorderelAgentWorker
                             // not listed becomes DOC_FAILED.
                             if (e is TorderelDocumentException ddoce)
                             {
-                                if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_LOCKED)
+                                if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.CHECKED_OUT)
                                 {
-                                    doc.State = DocumentState.DOC_TORDEREL_LOCKED;
+                                    doc.State = DocumentState.CheckedOut;
                                 }
-                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_INSUFFICIENT_PERMISSIONS)
+                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.READONLY)
                                 {
-                                    doc.State = DocumentState.DOC_NO_PERMISSION;
+                                    doc.State = DocumentState.ReadOnly;
                                 }
                                 else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.PDF_NOT_ACCESSIBLE)
                                 {
-                                    doc.State = DocumentState.DOC_BAD_PDF;
+                                    doc.State = DocumentState.ChangedInDms;
                                     ContextHelper.PopulateCurrentContext(e);
                                 }
                                 else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_TOO_BIG)
                                 {
-                                    doc.State = DocumentState.DOC_BAD_PDF;
+                                    doc.State = DocumentState.ChangedInDms;
                                     ContextHelper.PopulateCurrentContext(e);
                                 }
-                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_UPLOAD_NOT_FOUND)
+                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.NO_DATA)
                                 {
-                                    doc.State = DocumentState.DOC_NOT_IN_DMS;
+                                    doc.State = DocumentState.DeletedInDms;
                                     ContextHelper.PopulateCurrentContext(e);
                                 }
                                 else
                                 {
-                                    doc.State = DocumentState.DOC_FAILED;
+                                    doc.State = DocumentState.Aborted;
                                     ContextHelper.PopulateCurrentContext(e);
                                 }
                             }
-                            else if (doc.State == DocumentState.WF_FINISHED)
+                            else if (doc.State == DocumentState.ReadyForDownload)
                             {
                                 doc.ErrorCount++;
                                 Log.Warn($"Document download failed {doc.ErrorCount} times");
                                 if (doc.ErrorCount >= maxAgentErrorCount)
                                 {
                                     Log.Warn($"Aborting document processing after {doc.ErrorCount} previous errors");
-                                    doc.State = DocumentState.DOC_ABORTED;
+                                    doc.State = DocumentState.ErrorAbort;
                                     doc.Failed = DateTime.Now;
                                 }
                             }
                             else
                             {
-                                doc.State = DocumentState.DOC_FAILED;
+                                doc.State = DocumentState.Aborted;
                             }
                             
                             _documentDao.SaveOrUpdate(doc);
@@ -859,7 +861,7 @@ namespace TorderelAgentWorker
         {
             // Comments are copied only for workflow jobs, and only when the feature is licensed
             // and enabled.
-            if (dg.JobType != JobType.WORKFLOW)
+            if (dg.JobType != JobType.Workflow)
             {
                 Log.Debug("Skipping comment download for non-workflow document");
                 return;
@@ -923,11 +925,11 @@ namespace TorderelAgentWorker
         {
             switch (dg.JobType)
             {
-                case JobType.SIGNATURE:
+                case JobType.Signature:
                     TryUpdateDocumentStateInDms(doc, signatureState);
                     break;
 
-                case JobType.WORKFLOW:
+                case JobType.Workflow:
                     TryUpdateDocumentStateInDms(doc, workflowState);
                     break;
             }
@@ -950,7 +952,7 @@ namespace TorderelAgentWorker
             // Signature jobs are always deleted in FP Sign. Workflow jobs are deleted only if
             // LorreTixDeleteAfterWorkflow is set. A failed deletion is logged and leaves
             // DeletedInLorreTix unset.
-            bool deleteDocRequired= dg.JobType == JobType.SIGNATURE || settings.LorreTixDeleteAfterWorkflow.Value;
+            bool deleteDocRequired= dg.JobType == JobType.Signature || settings.LorreTixDeleteAfterWorkflow.Value;
             Log.Debug($"{logPrefix}deletionRequired: {deleteDocRequired}");
             if (deleteDocRequired)
             {
@@ -1058,7 +1060,7 @@ namespace TorderelAgentWorker
             // clean up open workflows
             for (var i = openGroups.Count -1; i >=0; i--)
             {
-                if (openGroups[i].JobType != JobType.WORKFLOW)
+                if (openGroups[i].JobType != JobType.Workflow)
                 {
                     Log.Debug($"DocumentGroup {openGroups[i].Id} is not a workflow - skipping");
                     continue;
@@ -1100,7 +1102,7 @@ namespace TorderelAgentWorker
                     document.Failed = DateTime.Now;
                     document.DeletedInLorreTix = true;
                     document.StatusLastError = $"Abgebrochen nach {settings.RemindCount} Erinnerungen";
-                    document.State = DocumentState.DOC_CANCELLED;
+                    document.State = DocumentState.CancelledAfterRemind;
                     _documentDao.SaveOrUpdate(document);
 
                     UpdateDocumentState(group, document, settings.DmsStatusWorkflowRejected, settings.DmsStatusWorkflowAborted); 
@@ -1122,7 +1124,7 @@ namespace TorderelAgentWorker
                     var state = GetWorkflowInformation(document.LorreTixWorkflowId);
                     // Only workflows currently available are reminded. A null state throws here
                     // and the catch skips the group.
-                    if(state.Value != WorkflowState.WF_CURRENTLY_AVAILABLE)
+                    if(state.Value != WorkflowState.WaitingForInput)
                     {
                         Log.Info($"State of Workflow {document.LorreTixWorkflowId}: {state.Value} - not supported for remind action");
                         continue;

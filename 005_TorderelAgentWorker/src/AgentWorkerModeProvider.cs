@@ -5,6 +5,10 @@ namespace TorderelAgentWorker;
 /// </summary>
 public class AgentWorkerModeProvider
 {
+    public AgentWorkerModeProvider() : this(AgentWorkerMode.DESKTOP_AGENT)
+    {
+    }
+
     public AgentWorkerModeProvider(AgentWorkerMode agentWorkerMode)
     {
         AgentWorkerMode = agentWorkerMode;

@@ -82,14 +82,14 @@ public static class DocumentUtil
 
         // Completed and Declined only win when every document shares that state; a mix of the two
         // falls through to Error.
-        if (states.Count == 1 && states[0] == DocumentState.Completed)
+        if (states.Count == 1 && states[0] == DocumentState.Complete)
         {
-            return DocumentState.Completed;
+            return DocumentState.Complete;
         }
 
-        if (states.Count == 1 && states[0] == DocumentState.Declined)
+        if (states.Count == 1 && states[0] == DocumentState.Rejected)
         {
-            return DocumentState.Declined;
+            return DocumentState.Rejected;
         }
 
         // An empty list also ends here and yields Error; the joined text starts with a leading

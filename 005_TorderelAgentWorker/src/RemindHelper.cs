@@ -97,7 +97,7 @@ public class RemindHelper
 
     private bool IsRemindSupported(DocumentGroup dg)
     {
-        return dg.JobType == JobType.SIGNING;
+        return dg.JobType == JobType.Workflow;
     }
 
     private bool IsRemindRequired(DocumentGroup dg, List<Document> docs, DateTime calculationTime)

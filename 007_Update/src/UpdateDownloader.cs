@@ -98,7 +98,7 @@ namespace Update
 
                 if (response.ResponseStatus != ResponseStatus.Completed)
                 {
-                    log.Warn($"Request to {_url} failed: {response.ErrorMessage}", response.ErrorException);
+                    log.Warn($"Request to {_urlSignature} failed: {response.ErrorMessage}", response.ErrorException);
                     throw new UpdateDownloadException("Update list signature download failed: " + response.ErrorMessage);
                 }
 
@@ -107,7 +107,7 @@ namespace Update
 
                 if (!response.IsSuccessful)
                 {
-                    log.Warn($"Request to {_url} failed: {response.StatusCode}");
+                    log.Warn($"Request to {_urlSignature} failed: {response.StatusCode}");
                     if (response.Content != null)
                     {
                         log.Warn(response.Content);

@@ -15,10 +15,11 @@ namespace Update
         private readonly IUpdateConnectionFactory _connectionFactory;
         private readonly string _channel;
         private readonly bool _validateSignatures;
+        private readonly string _updateUrl;
         private readonly System.Version _currentVersion = new System.Version();
 
         public UpdateInformationProvider(IUpdateConnectionFactory connectionFactory, string currentVersion,
-            string channel, bool validateSignatures)
+            string channel, bool validateSignatures, string updateUrl)
         {
             _connectionFactory = connectionFactory;
             // Throws for a version string that is null or not dotted numeric, so a bad current
@@ -26,6 +27,7 @@ namespace Update
             _currentVersion = new System.Version(currentVersion);
             _channel = channel;
             _validateSignatures = validateSignatures;
+            _updateUrl = updateUrl;
         }
 
         public string Channel => _channel;
@@ -38,8 +40,8 @@ namespace Update
         {
             log.Info("Downloading update information");
             var downloader =
-                new UpdateDownloader("https://update.example/product-updates.json",
-                    "https://update.example/product-updates.json.sig", _connectionFactory);
+                new UpdateDownloader(_updateUrl,
+                    _updateUrl + ".sig", _connectionFactory);
             log.Debug("Downloading data");
             var data = downloader.DownloadUpdateInformation(clientIdentifier);
 

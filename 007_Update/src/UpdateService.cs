@@ -35,14 +35,14 @@ namespace Update
         /// </summary>
         public Func<string> ClientIdentifier { get; set; } = () => "";
 
-        public UpdateService(IUpdateConnectionFactory connectionFactory, DE.Zalritec.Torderel.Configuration.SettingsModel settings) : this(connectionFactory, DE.Zalritec.Torderel.CommonLib.Settings.Constants.ApplicationVersion, settings.UpdateChannel, true, settings.UpdateActive.Value)
+        public UpdateService(IUpdateConnectionFactory connectionFactory, DE.Zalritec.Torderel.Configuration.SettingsModel settings) : this(connectionFactory, DE.Zalritec.Torderel.CommonLib.Settings.Constants.ApplicationVersion, settings.UpdateChannel, true, settings.UpdateActive.Value, settings.UpdateUrl)
         {
         }
 
         public UpdateService(IUpdateConnectionFactory connectionFactory, string currentVersion, string channel, bool validateSignatures,
-            bool automaticUpdatesEnabled)
+            bool automaticUpdatesEnabled, string updateUrl)
         {
-            provider = new UpdateInformationProvider(connectionFactory, currentVersion, channel, validateSignatures);
+            provider = new UpdateInformationProvider(connectionFactory, currentVersion, channel, validateSignatures, updateUrl);
             Enabled = automaticUpdatesEnabled;
         }
 

@@ -47,6 +47,12 @@ namespace DE.Zalritec.Torderel.Configuration {
         public string UpdateChannel { get; set; }
 
         [JsonIgnore]
+        [Registry("UpdateUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
+        [DefaultValue("https://update.example/product-updates.json")]
+        [Documentation(description: "Die Adresse der Update-Liste; die Signatur wird unter dieser Adresse mit der Endung .sig abgerufen")]
+        public string UpdateUrl { get; set; }
+
+        [JsonIgnore]
         [Registry("LocalWordConversionEnabled", WriteToRegistry = false)]
         [DefaultValue(true)]
         [Documentation(hideComments: false)]
@@ -414,6 +420,36 @@ namespace DE.Zalritec.Torderel.Configuration {
         [DefaultValue(120)]
         [Documentation(description: "Der Timeout in Sekunden für Verbindungen mit FP Sign")]
         public int? TimeoutLorreTix { get; set; }
+
+        [JsonIgnore]
+        [Registry("LorreTixWorkflowUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
+        [DefaultValue("https://workflow.fp-sign.com/api/v2")]
+        [Documentation(description: "Die Adresse der FP Sign Workflow-API")]
+        public string LorreTixWorkflowUrl { get; set; }
+
+        [JsonIgnore]
+        [Registry("LorreTixAuthUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
+        [DefaultValue("https://auth.fp-sign.com/api/v2")]
+        [Documentation(description: "Die Adresse der FP Sign Anmelde-API")]
+        public string LorreTixAuthUrl { get; set; }
+
+        [JsonIgnore]
+        [Registry("LorreTixUserUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
+        [DefaultValue("https://user.fp-sign.com/api/v2")]
+        [Documentation(description: "Die Adresse der FP Sign Benutzer-API")]
+        public string LorreTixUserUrl { get; set; }
+
+        [JsonIgnore]
+        [Registry("LorreTixAppUrl", WriteToRegistry = false)]
+        [DefaultValue("https://app.fp-sign.com")]
+        [Documentation(description: "Die Adresse der FP Sign Web-Anwendung, die im Browser geöffnet wird")]
+        public string LorreTixAppUrl { get; set; }
+
+        [JsonIgnore]
+        [Registry("LicenseUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
+        [DefaultValue("https://license.fp-dbs.net/fp-sign")]
+        [Documentation(description: "Die Adresse des Lizenzservers")]
+        public string LicenseUrl { get; set; }
 
         [JsonProperty("DefaultLorreTixSignatureLevel")]
         [Registry("LorreTixDefaultSignature", SectionPropertyName = nameof(Sections.LorreTixSettings))]

@@ -197,7 +197,7 @@ namespace DE.Zalritec.Torderel.CommonLib
             return systemOut;
         }
 
-        public static string GetDescription(object source)
+        public static string GetDescription(this object source)
         {
             // Looks up the field named by ToString(). This only works for enum values that are a
             // single defined member: a combined flag value or an undefined number yields no field
@@ -401,7 +401,7 @@ namespace DE.Zalritec.Torderel.CommonLib
             return false;
         }
 
-        public static string SanitizeFilename(string filename)
+        public static string SanitizeFilename(this string filename)
         {
             // Characters invalid in Windows file names are mapped; angle brackets become
             // parentheses so the text stays readable.

@@ -97,11 +97,11 @@ namespace PrivoLia
                 IEnumerable<Event> events = torderelAgentClient.GetEvents(loginService.Username);
                 foreach (Event evt in events)
                 {
-                    // Only DocumentProcessed and Error events are forwarded; other event types are
+                    // Only ProcessingFinished and Warning events are forwarded; other event types are
                     // dropped without notice.
-                    if (evt.EventType == EventType.DocumentProcessed && ProcessingFinished != null)
+                    if (evt.EventType == EventType.ProcessingFinished && ProcessingFinished != null)
                         ProcessingFinished(evt);
-                    else if (evt.EventType == EventType.Error && WorkError != null)
+                    else if (evt.EventType == EventType.Warning && WorkError != null)
                         WorkError(evt.Message);
                 }
             }

@@ -153,7 +153,7 @@ namespace PrivoLia
                 {
                     foreach (var d in dg.Documents)
                     {
-                        // A state of -10 also counts as deleted. When JobType is None, the row
+                        // A state of -10 also counts as deleted. When JobType is Signature, the row
                         // shows "Signatur" and leaves the workflow column empty.
                         var       sm  = new DocumentStatusViewModel
                         {
@@ -168,8 +168,8 @@ namespace PrivoLia
                             DeletedInLorreTix     = d.DeletedInLorreTix || (int)d.State == -10,
                             ClientName          = dg.ClientName,
                             RemindCount         = dg.RemindCount ?? 0,
-                            LorreTixWorkflowIdent = dg.JobType == JobType.None ? "" : d.LorreTixWorkflowId,
-                            JobType             = dg.JobType == JobType.None ? "Signatur" : dg.JobType.ToString()  ,
+                            LorreTixWorkflowIdent = dg.JobType == JobType.Signature ? "" : d.LorreTixWorkflowId,
+                            JobType             = dg.JobType == JobType.Signature ? "Signatur" : dg.JobType.ToString()  ,
                             State               = d.State,
                             StatusLastError     = d.StatusLastError,
                             DocumentName        = d.DocumentName,

@@ -32,7 +32,9 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 log.Debug("Unwrapping HttpRequestException " + exception.Message, exception);
                 exception = httpRequestException.InnerException ?? exception;
             }
-            if (response.ResponseStatus != ResponseStatus.Completed)
+            // RestSharp also reports error statuses (and their unreadable bodies) as not completed:
+            // only a missing or successful answer counts as a communication failure here.
+            if (response.ResponseStatus != ResponseStatus.Completed && (response.StatusCode == 0 || response.IsSuccessStatusCode))
             {
                 var responseBody = response?.Content;
                 if (responseBody != null)

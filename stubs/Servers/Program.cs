@@ -39,6 +39,9 @@ namespace Servers
         {
             var apis = new List<StubApi>();
             // Each API registers itself here as it is added (see the API classes).
+            if (options.TryGetValue("dms", out var dmsPort)) apis.Add(new DmsApi(int.Parse(dmsPort), options.TryGetValue("dms-seed", out var dmsSeed) ? dmsSeed : null).Start());
+            if (options.TryGetValue("agent", out var agentPort)) apis.Add(new AgentServiceApi(int.Parse(agentPort)).Start());
+            if (options.TryGetValue("lorretix", out var lorreTixPort)) apis.Add(new LorreTixApi(int.Parse(lorreTixPort), options.TryGetValue("update-feed", out var updateFeed) ? updateFeed : null).Start());
             return apis;
         }
     }

@@ -77,7 +77,8 @@ namespace Servers
             }
             catch (Exception ex)
             {
-                call.Error(500, ex.Message);
+                // the listener may have answered and closed the response already (e.g. 411 for a POST without length)
+                try { call.Error(500, ex.Message); } catch (Exception) { }
             }
             finally
             {

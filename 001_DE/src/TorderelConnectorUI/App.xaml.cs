@@ -3,10 +3,6 @@ using TorderelAgent.Remote.Client;
 using TorderelConnectorService;
 using TorderelConnectorService.Extensions;
 using TorderelConnectorService.Model;
-using TorderelConnectorUI.Model;
-using TorderelConnectorUI.ViewModel;
-using TorderelConnectorUI.Windows;
-using DE.Zalritec.Torderel.Backup.Logic;
 using DE.Zalritec.Torderel.CommonLib;
 using DE.Zalritec.Torderel.CommonLib.Models;
 using DE.Zalritec.Torderel.CommonLib.Models.License;
@@ -14,12 +10,12 @@ using DE.Zalritec.Torderel.CommonLib.Settings;
 using DE.Zalritec.Torderel.CommonUI;
 using DE.Zalritec.Torderel.Configuration;
 using DE.Zalritec.Torderel.Configuration.Models;
+using DE.Zalritec.Torderel.ConnectorUI;
 using DE.Zalritec.Torderel.ConnectorUI.Model;
 using DE.Zalritec.Torderel.ConnectorUI.Windows;
 using DE.Zalritec.Torderel.TorderelConnectorService;
 using DE.Zalritec.Torderel.TorderelLib.Models;
 using DE.Zalritec.Torderel.TelbeLia.Signature;
-using DE.Zalritec.Torderel.Logic;
 using DE.Zalritec.Torderel.Storage.Dao;
 using DE.Zalritec.Torderel.Storage.Models;
 using log4net;
@@ -204,10 +200,10 @@ namespace TorderelConnectorUI
                 var cts = new CancellationTokenSource();
                 viewWindow.Closing += (_, __) => { cts.Cancel(); };
 
-                // Loading runs without being awaited, so the dialog opens at once. Closing the
-                // window cancels the token and stops loading that is still in progress. Exceptions
-                // from the task are not seen by the catch below.
-                _ = viewModel.InitAndLoadDocumentsAsync(cts.Token);
+                // Loading runs on a worker without being awaited, so the dialog opens at once.
+                // Closing the window cancels the token and stops loading that is still in progress.
+                // Exceptions from the task are not seen by the catch below.
+                _ = Task.Run(() => viewModel.InitAndLoadDocumentsAsync(cts.Token));
 
                 _ = viewWindow.ShowDialog();
             }
@@ -333,10 +329,12 @@ namespace TorderelConnectorUI
                         HandleValidationResult(workflowData, validationResult);
                     }
                     state.Message = "Mandanteninformationen werden aus TORDEREL abgerufen";
-                    message = "Beim Abruf der Mandanteninformationen aus DATEVconnect ist ein Fehler aufgetreten";
+                    message = "Beim Abruf der Mandanteninformationen aus TORDEREL ist ein Fehler aufgetreten";
                     context = ErrorContext.TORDEREL_CONNECT_NO_DATA;
                     log.Debug(logPrefix + "Getting client information");
-                    torderelConnector.GetClientForUserId(selectedDocument.Value.Value.ClientId);
+                    var client = torderelConnector.GetClientForUserId(selectedDocument.Value.Value.ClientId);
+                    // Stored as the group's client name, in the wizard's "name (number)" form.
+                    docVm.ClientDescription = client == null ? "" : client.Name + " (" + client.Number + ")";
                     log.Debug("Loading finished");
 
                     // prepare document for upload
@@ -443,7 +441,7 @@ namespace TorderelConnectorUI
                     var groupWithDocuments = ToGroupWithDocuments(workflowData, ServiceData.LoginService, post.Token, post.TokenExpirationDate);
                     // ToGroupWithDocuments sets JobType.Workflow, so the value is overwritten here
                     // for this path.
-                    groupWithDocuments.DocumentGroup.JobType = JobType.DocumentSigning;
+                    groupWithDocuments.DocumentGroup.JobType = JobType.Signature;
 
                     // The job goes to the central server only when the agent service is both
                     // enabled and licensed. In every other case it is stored in the local
@@ -476,7 +474,7 @@ namespace TorderelConnectorUI
 
                     _ = torderelConnector.TryAddDispatcherInformation(document.Id, "Signatur mit FP Sign");
 
-                    state.SetStatus(strongRawTorderelDataFinished: false, closeDialog: true);
+                    state.SetStatus(loading: false, processingFinished: true);
 
                     processWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(processWindow.Close));
                 }
@@ -659,15 +657,15 @@ namespace TorderelConnectorUI
                         ConvertToPdfA = ServiceData.Settings.ConvertToPdfA.Value
                     };
 
-                    // KEEP_FIELDS leaves form fields as they are. ATTACHMENTS passes null and
-                    // leaves the choice to the converter. Any other value flattens the forms.
+                    // DONT_CREATE flattens the form fields. ASK_USER passes null and leaves the
+                    // choice to the user's query. Any other value keeps the fields.
                     switch (ServiceData.Settings.ConvertFormFields.Value)
                     {
-                        case PdfFormConversionBehaviour.KEEP_FIELDS:
+                        case PdfFormConversionBehaviour.DONT_CREATE:
                             parameters.ConvertForms = false;
                             break;
 
-                        case PdfFormConversionBehaviour.ATTACHMENTS:
+                        case PdfFormConversionBehaviour.ASK_USER:
                             parameters.ConvertForms = null;
                             break;
 
@@ -693,29 +691,29 @@ namespace TorderelConnectorUI
 
         /// <summary>
         /// validationResult is a flags value, and the checks are ordered by priority, so only the
-        /// first matching flag picks the message. For example, InternalError together with
-        /// ContainsSignedFields reports the internal error. Any other flag that is set falls
+        /// first matching flag picks the message. For example, VALIDATION_ERROR together with
+        /// PDF_IS_LOCKED_BY_SIGNATURE reports the internal error. Any other flag that is set falls
         /// through to the final branch. Zero means the PDF is valid.
         /// </summary>
         private void HandleValidationResult(WorkflowData workflowData, ValidationFailureReason validationResult)
         {
-            if (validationResult.HasFlag(ValidationFailureReason.InternalError))
+            if (validationResult.HasFlag(ValidationFailureReason.VALIDATION_ERROR))
             {
                 throw new System.Exception("Fehler bei der Dokumentenvalidierung");
             }
-            else if (validationResult.HasFlag(ValidationFailureReason.NotEnoughData))
+            else if (validationResult.HasFlag(ValidationFailureReason.INVALID_PDF))
             {
                 throw new System.Exception("Ungültiges PDF Dokument");
             }
-            else if (validationResult.HasFlag(ValidationFailureReason.ContainsEncryptedData))
+            else if (validationResult.HasFlag(ValidationFailureReason.PDF_IS_ENCRYPTED))
             {
                 throw new System.Exception("Das PDF Dokument ist verschlüsselt und kann nicht signiert werden.");
             }
-            else if (validationResult.HasFlag(ValidationFailureReason.ContainsPasswordProtection))
+            else if (validationResult.HasFlag(ValidationFailureReason.PDF_IS_WRITE_PROTECTED))
             {
                 throw new System.Exception("Das PDF Dokument ist schreibgeschützt und kann nicht signiert werden.");
             }
-            else if (validationResult.HasFlag(ValidationFailureReason.ContainsSignedFields))
+            else if (validationResult.HasFlag(ValidationFailureReason.PDF_IS_LOCKED_BY_SIGNATURE))
             {
                 throw new System.Exception("Das PDF Dokument ist durch eine Signatur gesperrt und kann nicht signiert werden.");
             }

@@ -4,20 +4,15 @@ using License;
 using Update;
 using Converter;
 using TorderelAgent.Remote.Client;
-using TorderelAgent.Remote.Responses;
 using TorderelConnectorService;
-using TorderelConnectorService.Context;
 using TorderelConnectorService.Torderel;
 using TorderelConnectorService.Extensions;
 using TorderelConnectorService.Login;
 using TorderelConnectorService.Model;
 using TorderelConnectorService.Update;
-using TorderelConnectorUI.AppServices;
 using DE.Zalritec.Torderel.CommonLib;
-using DE.Zalritec.Torderel.CommonLib.Exceptions;
 using DE.Zalritec.Torderel.CommonLib.Models.Status;
 using DE.Zalritec.Torderel.CommonLib.Settings;
-using DE.Zalritec.Torderel.CommonLib.Tools;
 using DE.Zalritec.Torderel.CommonUI.Properties;
 using DE.Zalritec.Torderel.CommonUI.Windows;
 using DE.Zalritec.Torderel.Configuration;
@@ -167,7 +162,12 @@ namespace TorderelConnectorUI
 
         internal static ServiceData InitCommandLineParser(this ServiceData srvData)
         {
+#if DEBUG
+            // A debug build started without arguments lets the developer pick the mode and file.
+            srvData.CommandlineParser = System.Environment.GetCommandLineArgs().Length < 2 ? new CommandlineParser(AppDebug.Environment()) : new CommandlineParser();
+#else
             srvData.CommandlineParser = new CommandlineParser();
+#endif
             // An invalid call is shown to the user and then thrown, which aborts the rest of the
             // startup chain.
             if (!srvData.CommandlineParser.IsValid)

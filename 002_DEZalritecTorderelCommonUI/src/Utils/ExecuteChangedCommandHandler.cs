@@ -13,4 +13,15 @@ namespace DE.Zalritec.Torderel.CommonUI.Utils
         {
         }
     }
+
+    /// <summary>
+    /// Command whose owner calls RaiseCanExecuteChanged when the state CanExecute reads changes.
+    /// </summary>
+    public class ExecuteChangedCommandHandler<T> : CommandHandler<T>
+    {
+        public ExecuteChangedCommandHandler(Action<T> execute, Func<T, bool> canExecute = null)
+            : base(execute, canExecute)
+        {
+        }
+    }
 }

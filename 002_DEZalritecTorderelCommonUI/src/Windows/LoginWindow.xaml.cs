@@ -40,10 +40,17 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
             // over the default.
             LoginModel.Username = loginService.Username ?? loginService.SavedUsername ?? loginService.DefaultUsername;
             LoginModel.Password = loginService.SavedPassword;
+            // PasswordBox cannot be bound, so the password is copied in here and back on change.
+            txtPassword.Password = LoginModel.Password ?? "";
             // The checkbox starts ticked only when credentials are already stored, so a later
             // successful login overwrites them.
             LoginModel.RememberLogin = loginService.HasSavedCredentials;
             LoginModel.ErrorMessage = errorMessage;
+        }
+
+        private void TxtPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            LoginModel.Password = txtPassword.Password;
         }
 
         private bool ValidateFields()
@@ -71,7 +78,7 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
 
             LoginCommand = new ExecuteChangedCommandHandler<LoginWindow>(DoLogin, CanLogin);
             CancelCommand = new CommandHandler<LoginWindow>(DoCancel, (w) => true);
-            SettingsCommand = new CommandHandler(DoSettings, null);
+            SettingsCommand = new ExecuteChangedCommandHandler(DoSettings, null);
 
             // Every property change on the model, including IsBusy and ErrorMessage, re-evaluates
             // whether Login can run.

@@ -19,7 +19,7 @@ public static class ConverterExtension
             LastUpdate = DateTime.Now,
             TorderelDocumentId = docInfo.Id,
             TorderelStructureItemId = docInfo.StructureItemId,
-            State = DocumentState.Active,
+            State = DE.Zalritec.Torderel.Storage.Models.DocumentState.Sending,
             LorreTixTag = docInfo.LorreTixCustomerIdentifier
         };
     }

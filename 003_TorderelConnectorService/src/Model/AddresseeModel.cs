@@ -26,7 +26,7 @@ namespace TorderelConnectorService.Model
         private string _selectedPhoneNumber = "";
         private List<string> _relations = new List<string>();
         private string selectedPlaceholder = "";
-        private SignatureOption _selectedSignatureOption = SignatureOption.DocumentSignatureWithEmail;
+        private SignatureOption _selectedSignatureOption = SignatureOption.AdvancedSignature;
         /// <summary>
         /// Until a mail address is selected, every SignatureOption value is offered.
         /// </summary>

@@ -5,15 +5,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using DE.Zalritec.Torderel.TorderelLib.Api;
-using DE.Zalritec.Torderel.TorderelLib.Api.Signature.SignerApi;
 using DE.Zalritec.Torderel.TorderelLib.Model;
-using DE.Zalritec.Torderel.TorderelLib.Model.Signature;
 using DE.Zalritec.Torderel.TorderelLib.Models;
-using DE.Zalritec.Torderel.TelbeLia.Helper;
 using PdfLib.data;
-using Constants = DE.Zalritec.Torderel.TorderelLib.Constants;
-using TorderelConnectorService.Meta.Api.Model;
-using DE.Zalritec.Torderel.TorderelLib.Helper;
 using com.lorretix.apiv2.Models.DocumentFolder;
 using UiBase;
 

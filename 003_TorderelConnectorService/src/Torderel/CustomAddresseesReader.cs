@@ -43,7 +43,7 @@ namespace TorderelConnectorService.Torderel
                     // Plain comma split with no quoting, so a value containing a comma shifts
                     // later columns.
                     tokens = lines[i].Split(',');
-                    var customAddressee = new AddressInformation(AddressScope.CustomAddress)
+                    var customAddressee = new AddressInformation(AddressScope.PREDEFINED)
                     {
                         FirstName = GetValue(tokens, indexFirstname),
                         Surname = GetValue(tokens, indexSurname)

@@ -43,11 +43,16 @@ namespace TorderelConnectorService.Torderel
             new() {Name = "Wirtschaftsprüfung", DomainName = "Mandanten"}
         }.AsReadOnly();
 
+        /// <summary>
+        /// The background fetch; lookups wait for it, so they never read the list before it is set.
+        /// </summary>
+        private readonly Task initTask;
+
         public DomainsService(TorderelConnectionFactory connectionFactory)
         {
             // The cache fills in the background, so the constructor returns before domains are
             // known.
-            Task.Run(() => InitCache(connectionFactory));
+            initTask = Task.Run(() => InitCache(connectionFactory));
         }
 
         /// <summary>
@@ -112,10 +117,8 @@ namespace TorderelConnectorService.Torderel
                 return false;
             }
 
-            // The empty lock only waits for a running fetch to finish before the list is read.
-            lock (lockHelper)
-            {
-            }
+            // Waits for the fetch to finish before the list is read.
+            initTask.Wait();
 
             // Matching on the area name is exact and case-sensitive.
             var matchingDomain = domains.Where(d => d.Name == domainName).FirstOrDefault();
@@ -136,10 +139,8 @@ namespace TorderelConnectorService.Torderel
                 return false;
             }
 
-            // Waits for a running fetch to finish before the list is read.
-            lock (lockHelper)
-            {
-            }
+            // Waits for the fetch to finish before the list is read.
+            initTask.Wait();
 
             var matchingDomain = domains.Where(d => d.Name == domainName).FirstOrDefault();
             // An area counts as supported only when it maps to the client domain; unknown names

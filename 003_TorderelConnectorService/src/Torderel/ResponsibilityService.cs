@@ -1,7 +1,5 @@
 using DE.Zalritec.Torderel.TorderelLib.Api;
-using DE.Zalritec.Torderel.TorderelLib.Api.Signature.SignerApi;
 using DE.Zalritec.Torderel.TorderelLib.Exceptions;
-using DE.Zalritec.Torderel.TorderelLib.Models.Signature;
 using log4net;
 using System;
 using System.Collections.Concurrent;

@@ -24,22 +24,22 @@ namespace PdfLib.data
 
 			switch (signaturePosition)
 			{
-				case SignaturePosition.LeftTop:
-				case SignaturePosition.LeftMiddle:
-				case SignaturePosition.LeftBottom:
+				case SignaturePosition.TOP_LEFT:
+				case SignaturePosition.MIDDLE_LEFT:
+				case SignaturePosition.BOTTOM_LEFT:
 					// A left placement starts MARGIN left of the original box. A right placement
 					// ends MARGIN right of it. Example: original X=100, W=200 and target W=250
 					// give a right-placed X of 100+200+7-250=57.
 					target.X = original.X - MARGIN;
 					break;
-				case SignaturePosition.Top:
-				case SignaturePosition.Middle:
-				case SignaturePosition.Bottom:
+				case SignaturePosition.TOP_CENTER:
+				case SignaturePosition.MIDDLE_CENTER:
+				case SignaturePosition.BOTTOM_CENTER:
 					target.X = MajorDiagonal.X - (target.Width / 2);
 					break;
-				case SignaturePosition.RightTop:
-				case SignaturePosition.RightMiddle:
-				case SignaturePosition.BottomRight:
+				case SignaturePosition.TOP_RIGHT:
+				case SignaturePosition.MIDDLE_RIGHT:
+				case SignaturePosition.BOTTOM_RIGHT:
 					target.X = original.X + original.Width + MARGIN - target.Width;
 					break;
 			}
@@ -47,19 +47,19 @@ namespace PdfLib.data
 
 			switch (signaturePosition)
 			{
-				case SignaturePosition.LeftTop:
-				case SignaturePosition.Top:
-				case SignaturePosition.RightTop:
+				case SignaturePosition.TOP_LEFT:
+				case SignaturePosition.TOP_CENTER:
+				case SignaturePosition.TOP_RIGHT:
 					target.Y = original.Y + original.Height + MARGIN - target.Height;
 					break;
-				case SignaturePosition.LeftMiddle:
-				case SignaturePosition.Middle:
-				case SignaturePosition.RightMiddle:
+				case SignaturePosition.MIDDLE_LEFT:
+				case SignaturePosition.MIDDLE_CENTER:
+				case SignaturePosition.MIDDLE_RIGHT:
 					target.Y = MajorDiagonal.Y - (target.Height / 2);
 					break;
-				case SignaturePosition.LeftBottom:
-				case SignaturePosition.Bottom:
-				case SignaturePosition.BottomRight:
+				case SignaturePosition.BOTTOM_LEFT:
+				case SignaturePosition.BOTTOM_CENTER:
+				case SignaturePosition.BOTTOM_RIGHT:
 					target.Y = original.Y - MARGIN;
 					break;
 			}

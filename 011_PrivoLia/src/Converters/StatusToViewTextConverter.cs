@@ -12,21 +12,21 @@ namespace PrivoLia.Converters
         /// </summary>
         private readonly Dictionary<DocumentState, string> _statusDict = new Dictionary<DocumentState, string>
         {
-            { DocumentState.DOC_UNKNOWN, "Unbekanntes Dokument" },
-            { DocumentState.SENT, "Gesendet" },
-            { DocumentState.WAITING, "Wartet auf Abschluss" },
-            { DocumentState.FINISHED_DOWNLOAD_ERROR, "Nachbearbeitung" },
-            { DocumentState.FINISHED, "Abgeschlossen" },
-            { DocumentState.ERROR, "Fehler" },
-            { DocumentState.CANCELED, "Abgebrochen" },
-            { DocumentState.INITIAL, "Nicht gestartet" },
-            { DocumentState.FILE_MODIFIED_IN_DMS, "Das Dokument wurde im DMS geändert" },
-            { DocumentState.FILE_LOCKED, "Das Dokument ist ausgecheckt" },
-            { DocumentState.FILE_NOT_FOUND, "Das Dokument wurde im DMS nicht gefunden" },
-            { DocumentState.FILE_READ_ONLY, "Das Dokument ist schreibgeschützt" },
-            { DocumentState.ABORTED_AFTER_ERROR, "Abbruch nach Fehler" },
-            { DocumentState.DECLINED, "Abgelehnt" },
-            { DocumentState.CANCELED_AFTER_REMIND, "Abgebrochen nach Erinnerung" },
+            { DocumentState.UnknownDocument, "Unbekanntes Dokument" },
+            { DocumentState.Sending, "Gesendet" },
+            { DocumentState.WaitOnCompletion, "Wartet auf Abschluss" },
+            { DocumentState.ReadyForDownload, "Nachbearbeitung" },
+            { DocumentState.Complete, "Abgeschlossen" },
+            { DocumentState.Error, "Fehler" },
+            { DocumentState.Aborted, "Abgebrochen" },
+            { DocumentState.Expired, "Nicht gestartet" },
+            { DocumentState.ChangedInDms, "Das Dokument wurde im DMS geändert" },
+            { DocumentState.CheckedOut, "Das Dokument ist ausgecheckt" },
+            { DocumentState.DeletedInDms, "Das Dokument wurde im DMS nicht gefunden" },
+            { DocumentState.ReadOnly, "Das Dokument ist schreibgeschützt" },
+            { DocumentState.ErrorAbort, "Abbruch nach Fehler" },
+            { DocumentState.Rejected, "Abgelehnt" },
+            { DocumentState.CancelledAfterRemind, "Abgebrochen nach Erinnerung" },
         };
 
         /// <summary>

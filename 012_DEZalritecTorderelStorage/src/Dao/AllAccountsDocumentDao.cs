@@ -60,7 +60,7 @@ namespace DE.Zalritec.Torderel.Storage.Dao
                     INNER JOIN document doc
 	                    ON dg.id = doc.GroupId
                     WHERE doc.LorreTixWorkflowId IS NOT NULL
-	                    AND dg.State NOT IN (" + DocumentStateHelper.FinishedStatesIntValuesJoined + @")
+	                    AND doc.State NOT IN (" + DocumentStateHelper.FinishedStatesIntValuesJoined + @")
 	                    AND dg.Hidden IS false
                         ";
                 query += ";";

@@ -191,7 +191,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
 
                         -- temporary entry for the foreign key
                         INSERT INTO document_group (Id, LorreTixToken, LorreTixTokenExpiry, ""State"", Created, LastUpdate, Hidden, JobType)
-                                      VALUES (-1, """", """", -1, """", """", 1, -1);
+                                      VALUES (-1, '', '', -1, '', '', 1, -1);
                         ALTER TABLE document_tmp ADD COLUMN ""GroupId"" INTEGER;
                         UPDATE document_tmp SET GroupId = -1;
 

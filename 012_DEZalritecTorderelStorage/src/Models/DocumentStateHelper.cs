@@ -26,7 +26,7 @@ namespace DE.Zalritec.Torderel.Storage.Models
 			}
 		}
 
-		public static bool IsFinished(DocumentState state)
+		public static bool IsFinished(this DocumentState state)
 		{
 			return FinishedStates.Contains(state);
 		}

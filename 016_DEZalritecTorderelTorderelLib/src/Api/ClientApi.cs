@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using CommonLib = DE.Zalritec.Torderel.CommonLib;
 using log4net;
+using RestSharp;
 using DE.Zalritec.Torderel.TorderelLib.Model;
 // ReSharper disable UnusedMember.Global
 // ReSharper disable UnusedParameter.Global

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DE.Zalritec.Torderel.TorderelLib.Model;
+using RestSharp;
 
 namespace DE.Zalritec.Torderel.TorderelLib.Api
 {

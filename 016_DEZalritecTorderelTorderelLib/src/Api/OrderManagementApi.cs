@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using log4net;
 using DE.Zalritec.Torderel.CommonLib;
-using DE.Zalritec.Torderel.TorderelLib.Authentication;
 using DE.Zalritec.Torderel.TorderelLib.Model.OrderManagement;
 using Newtonsoft.Json;
 using RestSharp;

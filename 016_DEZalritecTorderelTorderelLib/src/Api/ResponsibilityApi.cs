@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using DE.Zalritec.Torderel.TorderelLib.Model;
 using log4net;
 using Newtonsoft.Json;
+using RestSharp;
 
 #endregion
 

@@ -1,5 +1,6 @@
 using DE.Zalritec.Torderel.TorderelLib.Model;
 using DE.Zalritec.Torderel.TorderelLib.Model.Custom;
+using RestSharp;
 
 
 namespace DE.Zalritec.Torderel.TorderelLib.Api

@@ -40,7 +40,17 @@ namespace DE.Zalritec.Torderel.TorderelLib.Exceptions
             /// <summary>
             /// Das Dokument ist für alle DMS User schreibgeschützt, kann aber trotzdem ausgecheckt sein
             /// </summary>
-            [Description("Das Dokument ist schreibgeschützt")] READONLY
+            [Description("Das Dokument ist schreibgeschützt")] READONLY,
+
+            /// <summary>
+            /// Das PDF-Dokument kann nicht gelesen werden
+            /// </summary>
+            [Description("Das PDF-Dokument kann nicht gelesen werden")] PDF_NOT_ACCESSIBLE,
+
+            /// <summary>
+            /// Das Dokument überschreitet die zulässige Größe
+            /// </summary>
+            [Description("Das Dokument ist zu groß")] DOCUMENT_TOO_BIG
         }
 
         /// <summary>

@@ -73,12 +73,12 @@ namespace DE.Zalritec.Torderel.TorderelLib.Models
                     {
                         if (communication.IsMainCommunication.Value)
                         {
-                            // A main address is placed first and then also appended, so it appears
-                            // twice; e.g. main "a" after "b" gives [a, b, a].
+                            // A main address is placed first, the others keep their order; e.g.
+                            // main "a" after "b" gives [a, b].
                             MailAddresses.Insert(0, communication.DataContent);
                         }
                     }
-                    MailAddresses.Add(communication.DataContent);
+                    if (communication.IsMainCommunication != true) MailAddresses.Add(communication.DataContent);
 
                     // Kommentar zur Mailadresse merken
                     if (!string.IsNullOrEmpty(communication.Note)) {
@@ -96,7 +96,7 @@ namespace DE.Zalritec.Torderel.TorderelLib.Models
                             PhoneNumbers.Insert(0, communication.DataContent);
                         }
                     }
-                    PhoneNumbers.Add(communication.DataContent);
+                    if (communication.IsMainCommunication != true) PhoneNumbers.Add(communication.DataContent);
 
                     // Kommentar zur Telefonnummer merken
                     if (!string.IsNullOrEmpty(communication.Note))

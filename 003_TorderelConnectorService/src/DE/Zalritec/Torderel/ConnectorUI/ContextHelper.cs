@@ -1,8 +1,6 @@
 using DE.Zalritec.Torderel.ConnectorUI;
 using DE.Zalritec.Torderel.TelbeLia.Exceptions;
 using System;
-using DE.Zalritec.Torderel.StorageService;
-using DE.Zalritec.Torderel.TorderelConnectorService.Model;
 using TorderelConnectorService.Login;
 using TorderelConnectorService;
 using DE.Zalritec.Torderel.Configuration;

@@ -79,7 +79,7 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
         [Obsolete("unused")]
         public string SavedPassword
         {
-            get { try { return credentialProvider.GetCredentials()?.UserName; } catch (Exception e) { log.Warn("Error loading saved credentials: " + e.Message, e); return null; }
+            get { try { return credentialProvider.GetCredentials()?.Password; } catch (Exception e) { log.Warn("Error loading saved credentials: " + e.Message, e); return null; }
                 
             }
         }
@@ -209,9 +209,9 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
                 // Single throws if the chosen tenant is missing or listed twice; the catch below
                 // turns that into a failed login.
                 var account = token.Tenants.Where(t => t.Id == tenantId).Single();
-                var hasWorkflowCreatorRight = account.Rights.Contains(((com.lorretix.apiv2.Auth.Models.Right.WorkflowCreator)).GetDescription());
+                var hasWorkflowCreatorRight = account.Rights.Contains(((com.lorretix.apiv2.Auth.Models.Right.CreateScenario)).GetDescription());
                 log.Debug("isWorkflowCreator: " + hasWorkflowCreatorRight);
-                bool isTechnicalUser = account.Rights.Contains(((com.lorretix.apiv2.Auth.Models.Right.TechnicalUser)).GetDescription());
+                bool isTechnicalUser = account.Rights.Contains(((com.lorretix.apiv2.Auth.Models.Right.TorderelConnector)).GetDescription());
                 log.Debug("isTechnicalUser: " + isTechnicalUser);
 
                 // Any scope other than WorkflowCreator requires the TechnicalUser right instead.
@@ -244,8 +244,12 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
                 // Clears any token set earlier in this attempt, so a role or terms failure leaves
                 // no usable session.
                 ConnectionFactoryV2.ResetAuthData();
+                tenantId = userId = null;
                     
-                return new LoginResult { LoginSuccess = false, Message= e?.Message ?? "Fehler bei der Anmeldung", Exception = e };
+                // Only a refused sign-in (401) means the credentials themselves are wrong; the
+                // callers then delete the saved ones.
+                var invalidCredentials = (e as LorreTixApiv2ErrorModelException)?.StatusCode == HttpStatusCode.Unauthorized;
+                return new LoginResult { LoginSuccess = false, InvalidCredentials = invalidCredentials, Message= e?.Message ?? "Fehler bei der Anmeldung", Exception = e };
             }
             finally
             {
@@ -312,12 +316,12 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
             if (!profile.HasAgreedTos)
             {
                 log.Warn("Login failed: TOS agreement missing");
-                return LoginError.UnsignedAgbs;
+                return LoginError.AgreeTosRequired;
             }
             if (!profile.HasAgreedPrivacy)
             {
                 log.Warn("Login failed: privacy agreement missing");
-                return LoginError.UnsignedPrivacy;
+                return LoginError.AgreePrivacyRequired;
             }
 
             return null;

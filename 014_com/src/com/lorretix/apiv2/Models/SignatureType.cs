@@ -22,6 +22,12 @@ namespace com.lorretix.apiv2.Models
         [EnumMember(Value = "QualifiedESeal")]
         QualifiedESeal = 5,
         [EnumMember(Value = "Information")]
-        Information = 6
+        Information = 6,
+        /// <summary>Simple electronic signature; same wire name as DocumentFolder.SignatureType.Simple.</summary>
+        [EnumMember(Value = "Simple")]
+        Simple = 7,
+        /// <summary>Simple electronic signature released with an access code.</summary>
+        [EnumMember(Value = "EesAccessCode")]
+        EesAccessCode = 8
     }
 }

@@ -6,6 +6,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using ESealVisualSignature = com.lorretix.apiv2.Models.DocumentFolder.ESealAfterFinishVisualSignature;
 
 namespace com.lorretix.apiv2.Models
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
+using OnCreatedSettings = com.lorretix.apiv2.Models.DocumentFolder.OnCreatedSettings;
 
 namespace com.lorretix.apiv2.Models
 {

@@ -28,19 +28,19 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Converters
         {
             switch (scope)
             {
-                case AddressScope.MANDANT:
+                case AddressScope.CLIENT:
                     return "Mandant";
-                case AddressScope.CHECKLIST_CONTACT:
+                case AddressScope.INSTITUTION:
                     return "Kanzlei - Zuständigkeit";
-                case AddressScope.CHECKLIST_BRANCH:
+                case AddressScope.ORGANIZATION:
                     return "Kanzlei - Niederlassung";
-                case AddressScope.ORDER_CONTACT:
+                case AddressScope.ORDER_MANAGEMENT:
                     return "Auftrag - Zuständigkeit (EO comfort)";
                 case AddressScope.PREDEFINED:
                     return "Vordefiniert";
-                case AddressScope.CHECKLIST_ACCOUNT:
+                case AddressScope.LAW_FILE_INTERNAL:
                     return "Kanzlei - Akte";
-                case AddressScope.PARTIES:
+                case AddressScope.LAW_FILE_PARTY:
                     return "Parteien";
                 // Any scope not listed, including values added to the enum later, is shown as
                 // "Unbekannt".

@@ -7,6 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
+using DE.Zalritec.Torderel.CommonUI.Utils;
 
 namespace DE.Zalritec.Torderel.ConnectorUI.PdfJoin
 
@@ -35,7 +36,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.PdfJoin
 
         public PdfJoinViewModel()
         {
-            ItemDroppedCommand = new RelayCommand<ItemDroppedEventArgs>(OnItemDropped);
+            ItemDroppedCommand = new CommandHandler<ItemDroppedEventArgs>(OnItemDropped, null);
         }
 
         // This will be called when an item is dropped

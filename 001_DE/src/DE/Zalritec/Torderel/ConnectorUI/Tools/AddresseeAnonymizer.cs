@@ -1,5 +1,5 @@
 using TorderelConnectorService.Model;
-using DE.Zalritec.Torderel.TelbeLia;
+using Signature = DE.Zalritec.Torderel.TelbeLia.Signature;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -98,7 +98,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Tools
         /// </summary>
         public JsonDocumentRequest ParseCommandlineRequest()
         {
-            log.Info("Loading " + JsonFile.FullName);
+            log.Info("Loading " + JsonFile?.FullName);
             if (JsonFile == null)
             {
                 log.Warn("No file provided");

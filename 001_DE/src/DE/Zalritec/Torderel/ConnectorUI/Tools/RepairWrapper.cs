@@ -29,7 +29,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Tools
 
         public void RepairIfNecessary(DocumentInfo documentInfo)
         {
-            if (fixBehaviour == PdfFixBehaviour.DISABLED)
+            if (fixBehaviour == PdfFixBehaviour.DONT_FIX)
             {
                 return;
             }
@@ -41,7 +41,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Tools
                 if (pdfRepair.CanRepair())
                 {
                     log.Info("Fixes available for document");
-                    if (fixBehaviour == PdfFixBehaviour.QUERY)
+                    if (fixBehaviour == PdfFixBehaviour.ASK_USER)
                     {
                         log.Info("Querying user if repair should be tried");
                         bool confirmation =
@@ -49,12 +49,12 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Tools
                         if (confirmation)
                         {
                             log.Info("Repair confirmed by user");
-                            fixBehaviour = PdfFixBehaviour.FIX;
+                            fixBehaviour = PdfFixBehaviour.FIX_SILENTLY;
                         }
                         else
                         {
                             log.Info("Repair not confirmed by user");
-                            fixBehaviour = PdfFixBehaviour.DISABLED;
+                            fixBehaviour = PdfFixBehaviour.DONT_FIX;
                             return;
                         }
                     }

@@ -1,4 +1,7 @@
 using DE.Zalritec.Torderel.CommonUI.Utils;
+using DE.Zalritec.Torderel.ConnectorUI.ViewModel;
+using TorderelConnectorService.Model;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -23,14 +26,28 @@ namespace DE.Zalritec.Torderel.ConnectorUI.View
             // its surroundings.
             ScrollViewerHelper.HandlePreviewMouseWheel(sender, e);  
         }
+        private void LorreTixFolderListView_MouseMove(object sender, MouseEventArgs e)
+        {
+            (DataContext as WorkflowWizardViewModel)?.LorreTixFolderListView_MouseMove((FrameworkElement)sender, e);
+        }
+
+        /// <summary>
+        /// The view model's drag carries the row's document; dropping it on another row moves it
+        /// to that row's place in the folder order.
+        /// </summary>
         private void ListView_Drop(object sender, DragEventArgs e)
         {
+            var docs = ((ListView)sender).ItemsSource as ObservableCollection<DocumentInfoViewModel>;
+            if (docs != null && e.Data.GetData(DataFormats.Serializable) is DocumentInfoViewModel dropped
+                && (e.OriginalSource as FrameworkElement)?.DataContext is DocumentInfoViewModel target)
+            {
+                docs.Move(docs.IndexOf(dropped), docs.IndexOf(target));
+            }
             // Makes WPF query command CanExecute again, so buttons that depend on the dropped
             // items update.
             CommandManager.InvalidateRequerySuggested();
-            // Refreshes the default view of the string "SelectedDocuments" itself, not of a bound
-            // collection.
-            System.Windows.Data.CollectionViewSource.GetDefaultView("SelectedDocuments").Refresh();
+            // Refreshes the default view of the list's collection.
+            System.Windows.Data.CollectionViewSource.GetDefaultView(((ListView)sender).ItemsSource).Refresh();
         }
     }
 }

@@ -222,17 +222,17 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 ConvertToPdfA = settings.ConvertToPdfA.Value,
                 ConvertFormQuery = UserDialogHelper.ConvertFormQuery
             };
-            // Any value other than Never or UserDecision means the forms are converted. Null tells
-            // the converter to ask the user through ConvertFormQuery.
+            // Any value other than DONT_CREATE or ASK_USER keeps the form fields. Null tells the
+            // converter to ask the user through ConvertFormQuery.
             switch (settings.ConvertFormFields.Value)
             {
                 default:
                     convertParameters.ConvertForms = true;
                     break;
-                case PdfFormConversionBehaviour.Never:
+                case PdfFormConversionBehaviour.DONT_CREATE:
                     convertParameters.ConvertForms = false;
                     break;
-                case PdfFormConversionBehaviour.UserDecision:
+                case PdfFormConversionBehaviour.ASK_USER:
                     convertParameters.ConvertForms = null;
                     break;
             }
@@ -615,7 +615,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                         }
                     }
 
-                    state.SetStatus(isProcessing: false, updateStatusContinuously: true);
+                    state.SetStatus(loading: false, processingFinished: true);
                     // Exit happens only on success. On failure the wizard stays open with the
                     // error shown.
                     ExitApplication();
@@ -711,7 +711,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                         torderelConnector.TryAddDispatcherInformation(docInfoView.DocumentInfo.Id, string.Format("Workflow gestartet ({0})", groupWithDocuments.DocumentGroup.Id));
                     }
 
-                    state.SetStatus(isProcessing: false, updateStatusContinuously: true);
+                    state.SetStatus(loading: false, processingFinished: true);
                     ExitApplication();
                 }
                 catch (Exception ex3)
@@ -745,7 +745,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 LastUpdate = DateTime.Now,
                 LorreTixToken = token,
                 LorreTixTokenExpiry = expiry,
-                JobType = DE.Zalritec.Torderel.Storage.Models.JobType.WORKFLOW,
+                JobType = DE.Zalritec.Torderel.Storage.Models.JobType.Workflow,
                 LorreTixAccount = loginService.Username,
             };
 
@@ -847,7 +847,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
 
                     var tmp = new List<TorderelDocumentInfo>();
 
-                    var parallelOptions = new ParallelOptions() { MaxDegreeOfParallelism = settings.TorderelDmsMaxParallelDownloads.Value };
+                    var parallelOptions = new ParallelOptions() { MaxDegreeOfParallelism = settings.TorderelDmsMaxParallelDownloads.Value, CancellationToken = ct };
                     // The loop keeps going after an error so that all downloads finish. Only the
                     // first collected exception is reported afterwards.
                     Parallel.ForEach(cmdParams.selection, parallelOptions, (item) =>
@@ -1509,7 +1509,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         private static void ValidatePdf(byte[] pdf)
         {
             ValidationFailureReason validationFailureReason = PdfValidator.Validate(pdf, "");
-            if (validationFailureReason != ValidationFailureReason.Valid)
+            if (validationFailureReason != ValidationFailureReason.NONE)
             {
                 throw new PdfValidator.PdfValidationException(validationFailureReason);
             }
@@ -1731,14 +1731,14 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
 
                 newRcpts = Sort(newRcpts);
 
-                // Addressees is bound to the UI, so it is replaced on the dispatcher. The call
-                // blocks while holding the semaphore; a call from the UI thread while a worker
-                // holds it could deadlock.
-                Application.Current.Dispatcher.Invoke(() =>
+                // Addressees is bound to the UI, so it is replaced on the dispatcher. The update is
+                // queued, not waited for, so a worker holding the semaphore never waits for a UI
+                // thread that is itself waiting for the semaphore; the queue keeps the order.
+                Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
                     WorkflowData.Addressees.Clear();
                     WorkflowData.Addressees.AddRange(newRcpts);
-                });
+                }));
             }
             finally
             {
@@ -1773,7 +1773,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             }
             else
             {
-                addr.SelectedSignatureOption = SignatureOption.ADVANCED;
+                addr.SelectedSignatureOption = SignatureOption.AdvancedSignature;
             }
             addr.Selected = false;
         }

@@ -29,10 +29,10 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Windows
             set => SetValue(SelectedItemProperty, value);
         }
 
-        public DocumentSelectDialog(Dictionary<string, List<DocumentInfo>> documentData)
+        public DocumentSelectDialog(IDictionary<string, List<DocumentInfo>> documentData)
         {
             InitializeComponent();
-            DocumentData = documentData;
+            DocumentData = new Dictionary<string, List<DocumentInfo>>(documentData);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -57,7 +57,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Windows
 
         public List<string> Placeholders
         {
-            private get => placeholders;
+            get => placeholders;
             set
             {
                 placeholders = value;

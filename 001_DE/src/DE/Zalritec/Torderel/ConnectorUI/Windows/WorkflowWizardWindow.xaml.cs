@@ -8,7 +8,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Windows
     public partial class WorkflowWizardWindow : Window
     {
         /// <summary>
-        /// Shows only an empty grid.
+        /// The two wizard pages (documents, recipients), switched by the view model's WizardPageIndex.
         /// </summary>
         public WorkflowWizardWindow()
         {

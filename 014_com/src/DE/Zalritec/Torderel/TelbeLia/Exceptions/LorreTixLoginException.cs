@@ -45,7 +45,7 @@ namespace DE.Zalritec.Torderel.TelbeLia.Exceptions
                 case LoginError.AgreeTosRequired:
                     return "Den AGB wurde nicht zugestimmt";
                 case LoginError.AgreePrivacyRequired:
-                    return "Den AGB wurde nicht zugestimmt";
+                    return "Der Datenschutzerklärung wurde nicht zugestimmt";
                 default:
                     return "Unbekannter Fehler";
             }

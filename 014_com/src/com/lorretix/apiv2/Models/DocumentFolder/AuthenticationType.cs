@@ -27,6 +27,11 @@ namespace com.lorretix.apiv2.Models.DocumentFolder
         /// Password is 3 by position, and BankID must stay before it to keep that value. Both
         /// converters write the member name.
         /// </summary>
-        Password
+        Password,
+
+        /// <summary>
+        /// Authentication via a PIN sent by e-mail
+        /// </summary>
+        EmailPin
     }
 }

@@ -22,6 +22,16 @@ namespace com.lorretix.apiv2.Models.DocumentFolder
 		///     <see cref="MetadataSignatureRuleSettingsTransferObject"/> metadata configuration.
 		/// </summary>
 		[EnumMember(Value = "Visible")]
-		Visible
+		Visible,
+		/// <summary>
+		///     Only the document id is embedded as metadata.
+		/// </summary>
+		[EnumMember(Value = "MetadataSignatureRuleOnlyDocumentId")]
+		MetadataSignatureRuleOnlyDocumentId,
+		/// <summary>
+		///     The document id and the tenant's own metadata are embedded.
+		/// </summary>
+		[EnumMember(Value = "MetadataSignatureRuleEmbedTorderelAndCustomMetadata")]
+		MetadataSignatureRuleEmbedTorderelAndCustomMetadata
 	}
 }

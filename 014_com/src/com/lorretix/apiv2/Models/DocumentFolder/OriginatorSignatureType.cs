@@ -18,6 +18,10 @@ namespace com.lorretix.apiv2.Models.DocumentFolder
         Advanced,
         Qualified,
         AdvancedESeal,
-        QualifiedESeal
+        QualifiedESeal,
+        /// <summary>
+        /// Simple electronic signature; same wire name as SignatureType.Simple.
+        /// </summary>
+        Simple
     }
 }

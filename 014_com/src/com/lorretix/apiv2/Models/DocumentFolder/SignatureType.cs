@@ -26,6 +26,8 @@ namespace com.lorretix.apiv2.Models.DocumentFolder
 		
 		ZertesAdvanced,
 		
-		ZertesQualified
+		ZertesQualified,
+
+		ElectronicParaphSignature
     }
 }
