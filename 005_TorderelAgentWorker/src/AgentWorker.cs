@@ -600,9 +600,9 @@ namespace TorderelAgentWorker
 
                                 case WorkflowState.Finished:
                                     Log.Info(doc.LogPrefix + "document is finished");
-                                    // ErrorCount is reset only on the first move into WF_FINISHED.
+                                    // ErrorCount is reset only on the first move into ReadyForDownload.
                                     // If a later download or upload fails, the catch block
-                                    // increments it while the state stays WF_FINISHED. That keeps
+                                    // increments it while the state stays ReadyForDownload. That keeps
                                     // the count growing across passes until maxAgentErrorCount
                                     // aborts the document.
                                     if (doc.State != DocumentState.ReadyForDownload)
@@ -652,8 +652,8 @@ namespace TorderelAgentWorker
                                 catch (NotFoundByTorderelException e1)
                                 {
                                     Log.Debug(e1);
-                                    // This is rethrown as DOCUMENT_UPLOAD_NOT_FOUND so the catch
-                                    // below sets DOC_NOT_IN_DMS.
+                                    // This is rethrown as NO_DATA so the catch
+                                    // below sets DeletedInDms.
                                     throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.NO_DATA, ErrorContext.TORDEREL_DMS_NO_DATA);
                                 }
                                 catch (DocumentNotFoundException e2)
@@ -797,7 +797,7 @@ namespace TorderelAgentWorker
                             doc.StatusLastError = e.Message;
 
                             // Each TORDEREL failure reason maps to its own document state. Any reason
-                            // not listed becomes DOC_FAILED.
+                            // not listed becomes Aborted.
                             if (e is TorderelDocumentException ddoce)
                             {
                                 if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.CHECKED_OUT)
@@ -853,6 +853,8 @@ namespace TorderelAgentWorker
                         }
                     }
                 }
+
+                _documentDao.SaveOrUpdate(dg);
             }
         }
 
@@ -1089,7 +1091,7 @@ namespace TorderelAgentWorker
             {
                 Log.Info($"Cancelling {groupsToCancel.Count} workflows after reaching max remind count");
             }
-            // Cancelled groups are marked as deleted in FP Sign and DOC_CANCELLED even when
+            // Cancelled groups are marked as deleted in FP Sign and CancelledAfterRemind even when
             // TryCancelWorkflows returns false.
             foreach (var groupToCancel in groupsToCancel)
             {

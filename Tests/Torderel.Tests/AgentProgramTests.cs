@@ -65,16 +65,18 @@ namespace Torderel.Tests
             settings.AgentServicePort = service.Port.ToString();
         }
 
+        // Modes by name: xunit cannot read PrivoLia's WPF assembly attributes under Mono, so its
+        // enum would drop the data rows at discovery.
         [Theory]
-        [InlineData("/config", Mode.CONFIGURATION)]
-        [InlineData("fp-sign-agent:start", Mode.STARTUP)]
-        [InlineData("fp-sign-agent:update-list", Mode.SHOW_UPDATE_DIALOG)]
-        [InlineData("/shutdown", Mode.SHUTDOWN)]
-        [InlineData("/unknown", Mode.UNKNOWN)]
-        public void SecondInstanceCommandLineIsParsed(string argument, Mode mode)
+        [InlineData("/config", "CONFIGURATION")]
+        [InlineData("fp-sign-agent:start", "STARTUP")]
+        [InlineData("fp-sign-agent:update-list", "SHOW_UPDATE_DIALOG")]
+        [InlineData("/shutdown", "SHUTDOWN")]
+        [InlineData("/unknown", "UNKNOWN")]
+        public void SecondInstanceCommandLineIsParsed(string argument, string mode)
         {
             var parser = new AgentCommandlineParser(new[] { @"C:\Programme\PrivoLia.exe", argument });
-            Assert.Equal((mode, mode != Mode.UNKNOWN), (parser.Mode, parser.IsValid));
+            Assert.Equal((mode, mode != "UNKNOWN"), (parser.Mode.ToString(), parser.IsValid));
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace Torderel.Tests
 
             Assert.Equal("1.2", request.meta_data.version);
             var item = Assert.Single(request.selection);
-            Assert.Equal("6cbd3464-4f5d-4e2f-b843-47c8dd9f358e", item.document_id);
+            Assert.Equal("d-1", item.document_id);
             Assert.Null(item.structure_id);
         }
 

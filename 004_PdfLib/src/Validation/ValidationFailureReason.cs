@@ -18,13 +18,5 @@ namespace PdfLib.Validation
         NO_SIGNATURE_ALLOWED = 1 << 5,  // not in use
 
         PASSWORD_PROTECTED = 1 << 6,
-
-        // The same flags under the names the connector (001) reads them by.
-        Valid = NONE,
-        InternalError = VALIDATION_ERROR,
-        NotEnoughData = INVALID_PDF,
-        ContainsEncryptedData = PDF_IS_ENCRYPTED,
-        ContainsPasswordProtection = PDF_IS_WRITE_PROTECTED,
-        ContainsSignedFields = PDF_IS_LOCKED_BY_SIGNATURE,
 	}
 }
