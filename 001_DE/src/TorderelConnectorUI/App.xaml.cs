@@ -329,7 +329,7 @@ namespace TorderelConnectorUI
                         HandleValidationResult(workflowData, validationResult);
                     }
                     state.Message = "Mandanteninformationen werden aus TORDEREL abgerufen";
-                    message = "Beim Abruf der Mandanteninformationen aus TORDEREL ist ein Fehler aufgetreten";
+                    message = "Beim Abruf der Mandanteninformationen aus DATEVconnect ist ein Fehler aufgetreten";
                     context = ErrorContext.TORDEREL_CONNECT_NO_DATA;
                     log.Debug(logPrefix + "Getting client information");
                     var client = torderelConnector.GetClientForUserId(selectedDocument.Value.Value.ClientId);
