@@ -1,24 +1,28 @@
 namespace DE.Zalritec.Torderel.TorderelLib.Models
 {
+    /// <summary>
+    /// Flag values, so a combined scope sorts after each of its parts.
+    /// </summary>
+    [System.Flags]
     public enum AddressScope
     {
         /// <summary>
         /// First member, so it is the default value of an unset field.
         /// </summary>
-        UNKNOWN,
+        UNKNOWN = 0,
 
-        INSTITUTION,
+        INSTITUTION = 1,
 
-        ORDER_MANAGEMENT,
+        ORDER_MANAGEMENT = 2,
 
-        CLIENT,
+        CLIENT = 4,
 
-        ORGANIZATION,
+        ORGANIZATION = 8,
 
-        PREDEFINED,
+        PREDEFINED = 16,
 
-        LAW_FILE_INTERNAL,
+        LAW_FILE_INTERNAL = 32,
 
-        LAW_FILE_PARTY,
+        LAW_FILE_PARTY = 64,
     }
 }

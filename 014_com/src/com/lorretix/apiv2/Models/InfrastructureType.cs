@@ -19,9 +19,5 @@ namespace com.lorretix.apiv2.Models
         SignMe = 3,
         [EnumMember(Value = "Swisscom")]
         Swisscom = 4,
-        [EnumMember(Value = "CtSign")]
-        CtSign = 5,
-        [EnumMember(Value = "Signotec")]
-        Signotec = 6,
     }
 }

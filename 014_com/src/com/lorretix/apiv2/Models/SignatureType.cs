@@ -25,9 +25,6 @@ namespace com.lorretix.apiv2.Models
         Information = 6,
         /// <summary>Simple electronic signature; same wire name as DocumentFolder.SignatureType.Simple.</summary>
         [EnumMember(Value = "Simple")]
-        Simple = 7,
-        /// <summary>Simple electronic signature released with an access code.</summary>
-        [EnumMember(Value = "EesAccessCode")]
-        EesAccessCode = 8
+        Simple = 7
     }
 }
