@@ -16,7 +16,7 @@ namespace Torderel.Tests
     {
         private const string Account = "user@example.org";
         private readonly TestProfile profile = new TestProfile();
-        private readonly StubApi service = new AgentServiceApi(FreePort()).Start();
+        private readonly StubApi service = new AgentServiceApi(TestProfile.FreePort()).Start();
         private readonly SettingsModel settings;
         private readonly TorderelAgentClient client;
 
@@ -31,15 +31,6 @@ namespace Torderel.Tests
         {
             service.Dispose();
             profile.Dispose();
-        }
-
-        internal static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static void Point(SettingsModel settings, int port)
@@ -94,7 +85,7 @@ namespace Torderel.Tests
             Assert.True(answering.ConnectionAvailable);
             Assert.Null(answering.LastError);
 
-            Point(settings, FreePort());
+            Point(settings, TestProfile.FreePort());
             var silent = checker.GetAgentServiceInformation(settings);
             Assert.False(silent.ConnectionAvailable);
             Assert.Equal("Connection is inavailable", silent.LastError.Message);
@@ -108,7 +99,7 @@ namespace Torderel.Tests
             Assert.False(unconfigured.ConnectionAvailable);
             Assert.IsType<NotSupportedException>(unconfigured.LastError);
 
-            using (var other = new OtherVersionService(FreePort()))
+            using (var other = new OtherVersionService(TestProfile.FreePort()))
             {
                 other.Start();
                 Point(settings, other.Port);
@@ -125,7 +116,7 @@ namespace Torderel.Tests
             unnamed.DocumentGroup.LorreTixAccount = null;
             Assert.Throws<TorderelAgentApiException>(() => client.SaveRemote(unnamed));
 
-            Point(settings, FreePort());
+            Point(settings, TestProfile.FreePort());
             Assert.Throws<TorderelAgentApiException>(() => client.GetCurrentDataVersion());
             Assert.Equal(new DocumentGroupWithDocuments[] { null }, client.ReadRemoteDocuments(Account));
             Assert.Empty(client.GetEvents(Account));

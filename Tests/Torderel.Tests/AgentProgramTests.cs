@@ -45,7 +45,7 @@ namespace Torderel.Tests
         public void Dispose()
         {
             servers.ForEach(s => s.Dispose());
-            typeof(LorreTixConnectionFactoryV2).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TestProfile.ResetLorreTixConnectionFactory();
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             profile.Dispose();
         }
@@ -59,7 +59,7 @@ namespace Torderel.Tests
 
         private void UseAgentService()
         {
-            var service = Serve(new AgentServiceApi(AgentClientTests.FreePort()));
+            var service = Serve(new AgentServiceApi(TestProfile.FreePort()));
             settings.AgentServiceProtocol = "http://";
             settings.AgentServiceHost = "127.0.0.1";
             settings.AgentServicePort = service.Port.ToString();
@@ -145,8 +145,8 @@ namespace Torderel.Tests
         [Fact]
         public void ConfiguredAgentServiceWithoutLicenceLeavesTheWorkToTheLocalWorker()
         {
-            var lorreTix = Serve(new LorreTixApi(AgentClientTests.FreePort()));
-            var dms = Serve(new DmsApi(AgentClientTests.FreePort()));
+            var lorreTix = Serve(new LorreTixApi(TestProfile.FreePort()));
+            var dms = Serve(new DmsApi(TestProfile.FreePort()));
             UseAgentService();
             settings.LorreTixWorkflowUrl = settings.LorreTixAuthUrl = settings.LorreTixUserUrl = lorreTix.BaseUrl + "api/v2";
             settings.LicenseUrl = lorreTix.BaseUrl + "license";

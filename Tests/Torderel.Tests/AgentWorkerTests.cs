@@ -35,8 +35,8 @@ namespace Torderel.Tests
         private static readonly byte[] Pdf = Encoding.ASCII.GetBytes("%PDF-1.4\n%signed\n%%EOF\n");
 
         private readonly TestProfile profile = new TestProfile();
-        private readonly LorreTixApi lorreTix = new LorreTixApi(AgentClientTests.FreePort());
-        private readonly StubApi dms = new DmsApi(AgentClientTests.FreePort()).Start();
+        private readonly LorreTixApi lorreTix = new LorreTixApi(TestProfile.FreePort());
+        private readonly StubApi dms = new DmsApi(TestProfile.FreePort()).Start();
         private readonly SettingsModel settings;
         private readonly WindowsStoreCredentialProvider credentials = new WindowsStoreCredentialProvider();
         private readonly DocumentDao dao;
@@ -70,7 +70,7 @@ namespace Torderel.Tests
         }
 
         private static void ResetFactory() =>
-            typeof(LorreTixConnectionFactoryV2).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TestProfile.ResetLorreTixConnectionFactory();
 
         // As AgentMainWindow builds it.
         private AgentWorker Worker()

@@ -49,7 +49,7 @@ namespace Torderel.Tests
 
         public ConnectorServiceTests()
         {
-            api = new LorreTixApi(AgentClientTests.FreePort(), Path.Combine(profile.Root, "updates.json"));
+            api = new LorreTixApi(TestProfile.FreePort(), Path.Combine(profile.Root, "updates.json"));
             api.Start();
             settings = SettingsService.GetInstance().Settings;
             settings.LorreTixWorkflowUrl = settings.LorreTixAuthUrl = settings.LorreTixUserUrl = api.BaseUrl + "api/v2";
@@ -75,7 +75,7 @@ namespace Torderel.Tests
 
         // The connection factory is a process-wide singleton; each test points a new one at its stand-in.
         private static void ResetFactory() =>
-            typeof(LorreTixConnectionFactoryV2).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TestProfile.ResetLorreTixConnectionFactory();
 
         private LorreTixService SignedIn(string user = Creator, string password = "Creator!1")
         {

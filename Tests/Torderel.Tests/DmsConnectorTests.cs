@@ -29,7 +29,7 @@ namespace Torderel.Tests
         private static readonly byte[] Signed = Encoding.ASCII.GetBytes("%PDF-1.4 signed\n%%EOF\n");
 
         private readonly TestProfile profile = new TestProfile();
-        private readonly DmsApi dms = new DmsApi(AgentClientTests.FreePort());
+        private readonly DmsApi dms = new DmsApi(TestProfile.FreePort());
         private readonly SettingsModel settings;
         private readonly TorderelConnectionFactory factory;
         private readonly DomainsService domains;
@@ -228,7 +228,7 @@ namespace Torderel.Tests
         [Fact]
         public void ConnectionCheckOfUnreachableDms()
         {
-            settings.TorderelConnectPort = AgentClientTests.FreePort().ToString();
+            settings.TorderelConnectPort = TestProfile.FreePort().ToString();
 
             var info = TorderelConnectionChecker.GetDmsInformation(settings);
 

@@ -14,7 +14,7 @@ namespace Torderel.Tests
 {
     public class LorreTixApiv2Tests : IDisposable
     {
-        private readonly StubApi service = new LorreTixApi(AgentClientTests.FreePort()).Start();
+        private readonly StubApi service = new LorreTixApi(TestProfile.FreePort()).Start();
         private readonly RestClient client;
 
         public LorreTixApiv2Tests()
@@ -52,7 +52,7 @@ namespace Torderel.Tests
         [Fact]
         public void Validate_WithoutErrorModel_ThrowsApiv2Exception()
         {
-            var unreachable = new RestClient("http://127.0.0.1:" + AgentClientTests.FreePort() + "/api/v2");
+            var unreachable = new RestClient("http://127.0.0.1:" + TestProfile.FreePort() + "/api/v2");
             var response = unreachable.Execute(new RestRequest("workflows/1/status"));
 
             Assert.Null(LorreTixApiv2ErrorHelper.TryParse(response));

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using DE.Zalritec.Torderel.Configuration;
 using Microsoft.Win32;
@@ -39,6 +41,20 @@ namespace Torderel.Tests
                 section.SetValue(null, true);
             }
         }
+
+        /// <summary>A free 127.0.0.1 port for a stand-in server.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The LorreTix connection factory is one per process; a test starts with none.</summary>
+        public static void ResetLorreTixConnectionFactory() =>
+            typeof(TorderelConnectorService.LorreTixConnectionFactoryV2).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
         public void Dispose()
         {

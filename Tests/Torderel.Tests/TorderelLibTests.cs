@@ -20,7 +20,7 @@ namespace Torderel.Tests
     /// </summary>
     public class TorderelLibTests : IDisposable
     {
-        private readonly StubApi dms = new DmsApi(FreePort()).Start();
+        private readonly StubApi dms = new DmsApi(TestProfile.FreePort()).Start();
         private readonly SettingsModel settings;
         private readonly TorderelConnectionFactory factory;
 
@@ -37,15 +37,6 @@ namespace Torderel.Tests
         }
 
         public void Dispose() => dms.Dispose();
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private class Credentials : ITorderelCredentialProvider
         {
@@ -172,7 +163,7 @@ namespace Torderel.Tests
             var forbidden = new RestResponse(new RestRequest()) { StatusCode = HttpStatusCode.Forbidden, ResponseStatus = ResponseStatus.Error };
             Assert.Equal(ErrorContext.TORDEREL_ACCESS_DENIED, Assert.Throws<TorderelApiException>(() => TorderelResponseValidator.Validate(forbidden)).ErrorContext);
 
-            settings.TorderelConnectPort = FreePort().ToString();
+            settings.TorderelConnectPort = TestProfile.FreePort().ToString();
             var unreachable = Assert.Throws<TorderelApiException>(() => new VersionApi(factory).VersionGet());
             Assert.Equal(ErrorContext.TORDEREL_COMMUNICATION_ERROR, unreachable.ErrorContext);
 

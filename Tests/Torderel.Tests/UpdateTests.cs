@@ -29,7 +29,7 @@ namespace Torderel.Tests
         public UpdateTests()
         {
             File.WriteAllBytes(feedFile, Feed);
-            server = new LorreTixApi(AgentClientTests.FreePort(), feedFile).Start();
+            server = new LorreTixApi(TestProfile.FreePort(), feedFile).Start();
         }
 
         public void Dispose()
