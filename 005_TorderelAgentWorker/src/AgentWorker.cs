@@ -1091,7 +1091,7 @@ namespace TorderelAgentWorker
             {
                 Log.Info($"Cancelling {groupsToCancel.Count} workflows after reaching max remind count");
             }
-            // Cancelled groups are marked as deleted in FP Sign and CancelledAfterRemind even when
+            // Cancelled groups are marked as deleted in LorreTix and CancelledAfterRemind even when
             // TryCancelWorkflows returns false.
             foreach (var groupToCancel in groupsToCancel)
             {

@@ -424,25 +424,25 @@ namespace DE.Zalritec.Torderel.Configuration {
         [JsonIgnore]
         [Registry("LorreTixWorkflowUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
         [DefaultValue("https://workflow.fp-sign.com/api/v2")]
-        [Documentation(description: "Die Adresse der FP Sign Workflow-API")]
+        [Documentation(description: "Die Adresse der Workflow-API des Signaturdienstes")]
         public string LorreTixWorkflowUrl { get; set; }
 
         [JsonIgnore]
         [Registry("LorreTixAuthUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
         [DefaultValue("https://auth.fp-sign.com/api/v2")]
-        [Documentation(description: "Die Adresse der FP Sign Anmelde-API")]
+        [Documentation(description: "Die Adresse der Anmelde-API des Signaturdienstes")]
         public string LorreTixAuthUrl { get; set; }
 
         [JsonIgnore]
         [Registry("LorreTixUserUrl", WriteToRegistry = false, AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
         [DefaultValue("https://user.fp-sign.com/api/v2")]
-        [Documentation(description: "Die Adresse der FP Sign Benutzer-API")]
+        [Documentation(description: "Die Adresse der Benutzer-API des Signaturdienstes")]
         public string LorreTixUserUrl { get; set; }
 
         [JsonIgnore]
         [Registry("LorreTixAppUrl", WriteToRegistry = false)]
         [DefaultValue("https://app.fp-sign.com")]
-        [Documentation(description: "Die Adresse der FP Sign Web-Anwendung, die im Browser geöffnet wird")]
+        [Documentation(description: "Die Adresse der Web-Anwendung des Signaturdienstes, die im Browser geöffnet wird")]
         public string LorreTixAppUrl { get; set; }
 
         [JsonIgnore]

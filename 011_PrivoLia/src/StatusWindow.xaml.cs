@@ -173,7 +173,7 @@ namespace PrivoLia
                             State               = d.State,
                             StatusLastError     = d.StatusLastError,
                             DocumentName        = d.DocumentName,
-                            HistoryLink         = $"https://app.signing-portal.example/request/history/{d.LorreTixWorkflowId}"
+                            HistoryLink         = $"{settings.LorreTixAppUrl}/request/history/{d.LorreTixWorkflowId}"
                         };
 
                         StatusModel.DocumentData.Add(sm);

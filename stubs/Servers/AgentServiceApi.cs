@@ -1,6 +1,6 @@
 // Stand-in for the agent service (the central REST service that TorderelAgent.Remote.Client (013)
 // talks to under /api), answering only the endpoints the client calls. It holds the document
-// groups it is sent in memory, per FP Sign account, and gives them ids as a store would. Bodies
+// groups it is sent in memory, per LorreTix account, and gives them ids as a store would. Bodies
 // arrive camelCase (the client's request serializer) and are answered with PascalCase names (the
 // client's response deserializer). It does no processing of its own: "fetch" counts as a pass
 // over nothing and raises the data version; events come only from the stand-in-only
