@@ -148,8 +148,7 @@ namespace Torderel.Tests
             var lorreTix = Serve(new LorreTixApi(TestProfile.FreePort()));
             var dms = Serve(new DmsApi(TestProfile.FreePort()));
             UseAgentService();
-            settings.LorreTixWorkflowUrl = settings.LorreTixAuthUrl = settings.LorreTixUserUrl = lorreTix.BaseUrl + "api/v2";
-            settings.LicenseUrl = lorreTix.BaseUrl + "license";
+            TestProfile.UseLorreTix(settings, lorreTix);
             settings.TorderelConnectProtocol = "http://";
             settings.TorderelConnectHost = "127.0.0.1";
             settings.TorderelConnectPort = dms.Port.ToString();

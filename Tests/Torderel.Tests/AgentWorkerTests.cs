@@ -45,8 +45,7 @@ namespace Torderel.Tests
         {
             lorreTix.Start();
             settings = SettingsService.GetInstance().Settings;
-            settings.LorreTixWorkflowUrl = settings.LorreTixAuthUrl = settings.LorreTixUserUrl = lorreTix.BaseUrl + "api/v2";
-            settings.LicenseUrl = lorreTix.BaseUrl + "license";
+            TestProfile.UseLorreTix(settings, lorreTix);
             settings.TorderelConnectProtocol = "http://";
             settings.TorderelConnectHost = "127.0.0.1";
             settings.TorderelConnectPort = dms.Port.ToString();
@@ -55,7 +54,7 @@ namespace Torderel.Tests
             settings.DmsStatusWorkflowError = "Entwurf";
             settings.DownloadWorkflowReport = true;
             settings.DBPath = Path.Combine(profile.Root, "agent.db");
-            ResetFactory();
+            TestProfile.ResetLorreTixConnectionFactory();
             credentials.SaveCredentials(new NetworkCredential(Creator, "Creator!1"));
             dao = new DocumentDao(new DBConnector(settings.DBPath));
         }
@@ -64,13 +63,10 @@ namespace Torderel.Tests
         {
             lorreTix.Dispose();
             dms.Dispose();
-            ResetFactory();
+            TestProfile.ResetLorreTixConnectionFactory();
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             profile.Dispose();
         }
-
-        private static void ResetFactory() =>
-            TestProfile.ResetLorreTixConnectionFactory();
 
         // As AgentMainWindow builds it.
         private AgentWorker Worker()

@@ -52,11 +52,10 @@ namespace Torderel.Tests
             api = new LorreTixApi(TestProfile.FreePort(), Path.Combine(profile.Root, "updates.json"));
             api.Start();
             settings = SettingsService.GetInstance().Settings;
-            settings.LorreTixWorkflowUrl = settings.LorreTixAuthUrl = settings.LorreTixUserUrl = api.BaseUrl + "api/v2";
+            TestProfile.UseLorreTix(settings, api);
             settings.LorreTixAppUrl = api.BaseUrl.TrimEnd('/');
-            settings.LicenseUrl = api.BaseUrl + "license";
             settings.UpdateUrl = api.BaseUrl + "updates.json";
-            ResetFactory();
+            TestProfile.ResetLorreTixConnectionFactory();
             login = new LoginService(settings, credentials);
             // The browser address carries the token; the services log it before opening it.
             var logger = (Logger)((Hierarchy)LogManager.GetRepository(typeof(LorreTixService).Assembly)).GetLogger(typeof(LorreTixService).FullName);
@@ -69,13 +68,9 @@ namespace Torderel.Tests
         {
             ((Logger)((Hierarchy)LogManager.GetRepository(typeof(LorreTixService).Assembly)).GetLogger(typeof(LorreTixService).FullName)).RemoveAppender(logged);
             api.Dispose();
-            ResetFactory();
+            TestProfile.ResetLorreTixConnectionFactory();
             profile.Dispose();
         }
-
-        // The connection factory is a process-wide singleton; each test points a new one at its stand-in.
-        private static void ResetFactory() =>
-            TestProfile.ResetLorreTixConnectionFactory();
 
         private LorreTixService SignedIn(string user = Creator, string password = "Creator!1")
         {

@@ -56,6 +56,13 @@ namespace Torderel.Tests
         public static void ResetLorreTixConnectionFactory() =>
             typeof(TorderelConnectorService.LorreTixConnectionFactoryV2).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
+        /// <summary>Points the LorreTix workflow, sign-in, user and licence addresses at a LorreTix stand-in.</summary>
+        public static void UseLorreTix(SettingsModel settings, Servers.StubApi lorreTix)
+        {
+            settings.LorreTixWorkflowUrl = settings.LorreTixAuthUrl = settings.LorreTixUserUrl = lorreTix.BaseUrl + "api/v2";
+            settings.LicenseUrl = lorreTix.BaseUrl + "license";
+        }
+
         public void Dispose()
         {
             Registry.LocalMachine.DeleteSubKeyTree(PresetKey, false);
