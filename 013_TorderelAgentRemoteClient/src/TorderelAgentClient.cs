@@ -91,7 +91,7 @@ namespace TorderelAgent.Remote.Client
             catch (Exception exc)
             {
                 log.Warn(exc);
-                return new List<DocumentGroupWithDocuments> { null };
+                return new List<DocumentGroupWithDocuments>();
             }
         }
 
@@ -247,7 +247,7 @@ namespace TorderelAgent.Remote.Client
             try
             {
                 log.Debug($"DeleteByGroupId({groupId})");
-                var client = connectionFactory.GetAgentApiClient();
+                using var client = connectionFactory.GetAgentApiClient();
                 var request = new RestRequest("document-group/{id}", Method.Delete)
                     .AddUrlSegment("id", groupId);
                 AddDefaultParameters(request);
@@ -265,7 +265,7 @@ namespace TorderelAgent.Remote.Client
             try
             {
                 log.Debug($"DeleteByDocumentId({documentId})");
-                var client = connectionFactory.GetAgentApiClient();
+                using var client = connectionFactory.GetAgentApiClient();
                 var request = new RestRequest("document/{id}", Method.Delete)
                     .AddUrlSegment("id", documentId);
                 AddDefaultParameters(request);

@@ -118,7 +118,7 @@ namespace Torderel.Tests
 
             Point(settings, TestProfile.FreePort());
             Assert.Throws<TorderelAgentApiException>(() => client.GetCurrentDataVersion());
-            Assert.Equal(new DocumentGroupWithDocuments[] { null }, client.ReadRemoteDocuments(Account));
+            Assert.Empty(client.ReadRemoteDocuments(Account));
             Assert.Empty(client.GetEvents(Account));
             Assert.Null(client.GetVersion());
             client.DeleteByGroupId(1);
