@@ -134,6 +134,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 options.UseDefaultCredentials = false;
                 options.Authenticator = new HttpBasicAuthenticator(credentials.UserName, credentials.Password);
 
+                client.Dispose();
                 client = new RestClient(options);
             }
 

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using DE.Zalritec.Torderel.CommonLib;
 using DE.Zalritec.Torderel.Configuration;
 using DE.Zalritec.Torderel.TorderelLib;
@@ -196,6 +199,26 @@ namespace Torderel.Tests
 
             var withPrivate = new AddressInformation(employee, person, new string[0], AddressScope.INSTITUTION, true);
             Assert.Equal(new[] { "hans@muster.example", "hans.muster@kanzlei.example" }, withPrivate.MailAddresses);
+        }
+
+        [Fact]
+        public void DetailsWithTheSameListItemsAreOneKey()
+        {
+            var item = new Consideration();
+            var details = new HashSet<Detail> { new Detail(considerations: new List<Consideration> { item }) };
+            Assert.Contains(new Detail(considerations: new List<Consideration> { item }), details);
+        }
+
+        [Fact]
+        public void DocumentInfoWithLinkedDocumentIsSerializable()
+        {
+            var info = new DocumentInfo { Id = "d-1", IsAttachment = true, LinkedDocumentInfo = new LinkedDocumentInfo { Id = "d-2", FileExtension = "pdf" } };
+            using (var stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, info);
+                stream.Position = 0;
+                Assert.Equal("d-2", ((DocumentInfo)new BinaryFormatter().Deserialize(stream)).LinkedDocumentInfo.Id);
+            }
         }
     }
 }

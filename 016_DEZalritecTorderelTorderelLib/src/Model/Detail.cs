@@ -1242,10 +1242,10 @@ namespace DE.Zalritec.Torderel.TorderelLib.Model
                     hashCode = hashCode * 59 + this.AllFirstNames.GetHashCode();
                 if (this.BirthName != null)
                     hashCode = hashCode * 59 + this.BirthName.GetHashCode();
-                // For list members this adds the hash of the List instance itself, not of its
-                // items.
+                // For list members this adds a hash of their items in order, as Equals compares
+                // them.
                 if (this.Considerations != null)
-                    hashCode = hashCode * 59 + this.Considerations.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.Considerations);
                 if (this.CurrentConsideration != null)
                     hashCode = hashCode * 59 + this.CurrentConsideration.GetHashCode();
                 if (this.CountryOfBirth != null)
@@ -1259,11 +1259,11 @@ namespace DE.Zalritec.Torderel.TorderelLib.Model
                 if (this.Degree != null)
                     hashCode = hashCode * 59 + this.Degree.GetHashCode();
                 if (this.Denominations != null)
-                    hashCode = hashCode * 59 + this.Denominations.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.Denominations);
                 if (this.CurrentDenomination != null)
                     hashCode = hashCode * 59 + this.CurrentDenomination.GetHashCode();
                 if (this.FederalStatesOfNaturalPerson != null)
-                    hashCode = hashCode * 59 + this.FederalStatesOfNaturalPerson.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.FederalStatesOfNaturalPerson);
                 if (this.CurrentFederalStateOfNaturalPerson != null)
                     hashCode = hashCode * 59 + this.CurrentFederalStateOfNaturalPerson.GetHashCode();
                 if (this.IdentificationNumber != null)
@@ -1271,11 +1271,11 @@ namespace DE.Zalritec.Torderel.TorderelLib.Model
                 if (this.IssuingAuthority != null)
                     hashCode = hashCode * 59 + this.IssuingAuthority.GetHashCode();
                 if (this.JobTitles != null)
-                    hashCode = hashCode * 59 + this.JobTitles.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.JobTitles);
                 if (this.CurrentJobTitle != null)
                     hashCode = hashCode * 59 + this.CurrentJobTitle.GetHashCode();
                 if (this.MaritalStatuses != null)
-                    hashCode = hashCode * 59 + this.MaritalStatuses.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.MaritalStatuses);
                 if (this.CurrentMaritalStatus != null)
                     hashCode = hashCode * 59 + this.CurrentMaritalStatus.GetHashCode();
                 if (this.NamePrefix != null)
@@ -1297,101 +1297,112 @@ namespace DE.Zalritec.Torderel.TorderelLib.Model
                 if (this.TitleOfNobility != null)
                     hashCode = hashCode * 59 + this.TitleOfNobility.GetHashCode();
                 if (this.CodesOfClassificationOfEconomicActivities2008 != null)
-                    hashCode = hashCode * 59 + this.CodesOfClassificationOfEconomicActivities2008.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.CodesOfClassificationOfEconomicActivities2008);
                 if (this.CurrentCodeOfClassificationOfEconomicActivities2008 != null)
                     hashCode = hashCode * 59 + this.CurrentCodeOfClassificationOfEconomicActivities2008.GetHashCode();
                 if (this.DescriptionsOfClassificationOfEconomicActivities2008 != null)
-                    hashCode = hashCode * 59 + this.DescriptionsOfClassificationOfEconomicActivities2008.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.DescriptionsOfClassificationOfEconomicActivities2008);
                 if (this.CurrentDescriptionOfClassificationOfEconomicActivities2008 != null)
                     hashCode = hashCode * 59 + this.CurrentDescriptionOfClassificationOfEconomicActivities2008.GetHashCode();
                 if (this.MadCodesOfClassificationOfEconomicActivities2008 != null)
-                    hashCode = hashCode * 59 + this.MadCodesOfClassificationOfEconomicActivities2008.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.MadCodesOfClassificationOfEconomicActivities2008);
                 if (this.CurrentMadCodeOfClassificationOfEconomicActivities2008 != null)
                     hashCode = hashCode * 59 + this.CurrentMadCodeOfClassificationOfEconomicActivities2008.GetHashCode();
                 if (this.CodesOfClassificationOfEconomicActivities2003 != null)
-                    hashCode = hashCode * 59 + this.CodesOfClassificationOfEconomicActivities2003.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.CodesOfClassificationOfEconomicActivities2003);
                 if (this.CurrentCodeOfClassificationOfEconomicActivities2003 != null)
                     hashCode = hashCode * 59 + this.CurrentCodeOfClassificationOfEconomicActivities2003.GetHashCode();
                 if (this.DescriptionsOfClassificationOfEconomicActivities2003 != null)
-                    hashCode = hashCode * 59 + this.DescriptionsOfClassificationOfEconomicActivities2003.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.DescriptionsOfClassificationOfEconomicActivities2003);
                 if (this.CurrentDescriptionOfClassificationOfEconomicActivities2003 != null)
                     hashCode = hashCode * 59 + this.CurrentDescriptionOfClassificationOfEconomicActivities2003.GetHashCode();
                 if (this.MadCodesOfClassificationOfEconomicActivities2003 != null)
-                    hashCode = hashCode * 59 + this.MadCodesOfClassificationOfEconomicActivities2003.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.MadCodesOfClassificationOfEconomicActivities2003);
                 if (this.CurrentMadCodeOfClassificationOfEconomicActivities2003 != null)
                     hashCode = hashCode * 59 + this.CurrentMadCodeOfClassificationOfEconomicActivities2003.GetHashCode();
                 if (this.CountriesOfHeadOffice != null)
-                    hashCode = hashCode * 59 + this.CountriesOfHeadOffice.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.CountriesOfHeadOffice);
                 if (this.CurrentCountryOfHeadOffice != null)
                     hashCode = hashCode * 59 + this.CurrentCountryOfHeadOffice.GetHashCode();
                 if (this.DateOfMemorandumOfAssociation != null)
                     hashCode = hashCode * 59 + this.DateOfMemorandumOfAssociation.GetHashCode();
                 if (this.DistributionsOfProfit != null)
-                    hashCode = hashCode * 59 + this.DistributionsOfProfit.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.DistributionsOfProfit);
                 if (this.CurrentDistributionOfProfit != null)
                     hashCode = hashCode * 59 + this.CurrentDistributionOfProfit.GetHashCode();
                 if (this.EnterprisePurposes != null)
-                    hashCode = hashCode * 59 + this.EnterprisePurposes.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.EnterprisePurposes);
                 if (this.CurrentEnterprisePurpose != null)
                     hashCode = hashCode * 59 + this.CurrentEnterprisePurpose.GetHashCode();
                 if (this.FederalStatesMadOfLegalPerson != null)
-                    hashCode = hashCode * 59 + this.FederalStatesMadOfLegalPerson.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.FederalStatesMadOfLegalPerson);
                 if (this.CurrentFederalStateMadOfLegalPerson != null)
                     hashCode = hashCode * 59 + this.CurrentFederalStateMadOfLegalPerson.GetHashCode();
                 if (this.FederalStatesOfLegalPerson != null)
-                    hashCode = hashCode * 59 + this.FederalStatesOfLegalPerson.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.FederalStatesOfLegalPerson);
                 if (this.CurrentFederalStateOfLegalPerson != null)
                     hashCode = hashCode * 59 + this.CurrentFederalStateOfLegalPerson.GetHashCode();
                 if (this.FiscalYears != null)
-                    hashCode = hashCode * 59 + this.FiscalYears.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.FiscalYears);
                 if (this.CurrentFiscalYear != null)
                     hashCode = hashCode * 59 + this.CurrentFiscalYear.GetHashCode();
                 if (this.KindOfRegisterCourts != null)
-                    hashCode = hashCode * 59 + this.KindOfRegisterCourts.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.KindOfRegisterCourts);
                 if (this.CurrentKindOfRegisterCourt != null)
                     hashCode = hashCode * 59 + this.CurrentKindOfRegisterCourt.GetHashCode();
                 if (this.LocationsOfHeadOffice != null)
-                    hashCode = hashCode * 59 + this.LocationsOfHeadOffice.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.LocationsOfHeadOffice);
                 if (this.CurrentLocationOfHeadOffice != null)
                     hashCode = hashCode * 59 + this.CurrentLocationOfHeadOffice.GetHashCode();
                 if (this.NamesOfRegisterCourt != null)
-                    hashCode = hashCode * 59 + this.NamesOfRegisterCourt.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.NamesOfRegisterCourt);
                 if (this.CurrentNameOfRegisterCourt != null)
                     hashCode = hashCode * 59 + this.CurrentNameOfRegisterCourt.GetHashCode();
                 if (this.RegisteredCompanyNames != null)
-                    hashCode = hashCode * 59 + this.RegisteredCompanyNames.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.RegisteredCompanyNames);
                 if (this.CurrentRegisteredCompanyName != null)
                     hashCode = hashCode * 59 + this.CurrentRegisteredCompanyName.GetHashCode();
                 if (this.RegistrationDate != null)
                     hashCode = hashCode * 59 + this.RegistrationDate.GetHashCode();
                 if (this.RegistrationNumbers != null)
-                    hashCode = hashCode * 59 + this.RegistrationNumbers.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.RegistrationNumbers);
                 if (this.CurrentRegistrationNumber != null)
                     hashCode = hashCode * 59 + this.CurrentRegistrationNumber.GetHashCode();
                 if (this.ThreeLinedCompanyNamesFirstLine != null)
-                    hashCode = hashCode * 59 + this.ThreeLinedCompanyNamesFirstLine.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.ThreeLinedCompanyNamesFirstLine);
                 if (this.CurrentThreeLinedCompanyNameFirstLine != null)
                     hashCode = hashCode * 59 + this.CurrentThreeLinedCompanyNameFirstLine.GetHashCode();
                 if (this.ThreeLinedCompanyNamesSecondLine != null)
-                    hashCode = hashCode * 59 + this.ThreeLinedCompanyNamesSecondLine.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.ThreeLinedCompanyNamesSecondLine);
                 if (this.CurrentThreeLinedCompanyNameSecondLine != null)
                     hashCode = hashCode * 59 + this.CurrentThreeLinedCompanyNameSecondLine.GetHashCode();
                 if (this.ThreeLinedCompanyNamesThirdLine != null)
-                    hashCode = hashCode * 59 + this.ThreeLinedCompanyNamesThirdLine.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.ThreeLinedCompanyNamesThirdLine);
                 if (this.CurrentThreeLinedCompanyNameThirdLine != null)
                     hashCode = hashCode * 59 + this.CurrentThreeLinedCompanyNameThirdLine.GetHashCode();
                 if (this.TwoLinedCompanyNamesFirstLine != null)
-                    hashCode = hashCode * 59 + this.TwoLinedCompanyNamesFirstLine.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.TwoLinedCompanyNamesFirstLine);
                 if (this.CurrentTwoLinedCompanyNameFirstLine != null)
                     hashCode = hashCode * 59 + this.CurrentTwoLinedCompanyNameFirstLine.GetHashCode();
                 if (this.TwoLinedCompanyNamesSecondLine != null)
-                    hashCode = hashCode * 59 + this.TwoLinedCompanyNamesSecondLine.GetHashCode();
+                    hashCode = hashCode * 59 + GetItemsHashCode(this.TwoLinedCompanyNamesSecondLine);
                 if (this.CurrentTwoLinedCompanyNameSecondLine != null)
                     hashCode = hashCode * 59 + this.CurrentTwoLinedCompanyNameSecondLine.GetHashCode();
                 if (this.WindingUpDate != null)
                     hashCode = hashCode * 59 + this.WindingUpDate.GetHashCode();
                 if (this.WindingUpProceedings != null)
                     hashCode = hashCode * 59 + this.WindingUpProceedings.GetHashCode();
+                return hashCode;
+            }
+        }
+
+        private static int GetItemsHashCode<T>(List<T> items)
+        {
+            unchecked
+            {
+                int hashCode = 41;
+                foreach (var item in items)
+                    hashCode = hashCode * 59 + (item?.GetHashCode() ?? 0);
                 return hashCode;
             }
         }

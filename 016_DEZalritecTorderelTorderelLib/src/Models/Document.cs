@@ -11,6 +11,7 @@ namespace DE.Zalritec.Torderel.TorderelLib.Models
     /// <summary>
     /// Reference data for a document this one links to, used with IsAttachment.
     /// </summary>
+    [Serializable]
     public class LinkedDocumentInfo
     {
         public string Id { get; set; }
