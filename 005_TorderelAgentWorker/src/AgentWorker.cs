@@ -166,10 +166,13 @@ namespace TorderelAgentWorker
         {
             // The ids themselves are not used by the pass. A non-empty list only ends the pause in
             // StartWork early.
-            _tokenIdsForUpdate.Add(tokenId);
-            if (workflowId != null)
+            lock (_tokenIdsForUpdate)
             {
-                _workflowIdsForUpdate.Add(workflowId);
+                _tokenIdsForUpdate.Add(tokenId);
+                if (workflowId != null)
+                {
+                    _workflowIdsForUpdate.Add(workflowId);
+                }
             }
         }
 
@@ -213,8 +216,11 @@ namespace TorderelAgentWorker
                 {
                     // The queues are cleared at the start of a pass. Ids added during the pass
                     // therefore end the following pause at once.
-                    _tokenIdsForUpdate.Clear();
-                    _workflowIdsForUpdate.Clear();
+                    lock (_tokenIdsForUpdate)
+                    {
+                        _tokenIdsForUpdate.Clear();
+                        _workflowIdsForUpdate.Clear();
+                    }
 
                     CurrentContext.ClearErrors();
                     var authResult = loginService.ReAuthenticate();
@@ -331,9 +337,10 @@ namespace TorderelAgentWorker
                         Log.Info("State not updated as follow-up documents were found");
                     }
                     
-                    // Documents are marked as failed locally in every case. Only the DMS state
+                    // Documents still waiting for their workflow id are marked as failed locally in
+                    // every case; those with a workflow keep being followed. Only the DMS state
                     // update is held back when follow-ups exist.
-                    foreach (var doc in docs)
+                    foreach (var doc in docs.Where(doc => doc.State == DocumentState.Sending))
                     {
                         doc.Failed = DateTime.Now;
                         doc.StatusLastError = "Token expired";
@@ -644,7 +651,7 @@ namespace TorderelAgentWorker
                                 {
                                     string currentFile = GetDmsFilename(doc);
 
-                                    if (keepSourceFilename)
+                                    if (keepSourceFilename && currentFile != null)
                                     {
                                         docName = currentFile;
                                     }
@@ -1006,7 +1013,7 @@ namespace TorderelAgentWorker
                 foreach(var dg in docGroups)
                 {
                     var diff = dg.LastUpdate ;
-                    var nday = DateTime.UtcNow.AddDays(-days);
+                    var nday = DateTime.Now.AddDays(-days);
 
                     // Groups whose LastUpdate is older than CleanupAfterDays are removed.
                     bool delete = diff < nday;
@@ -1220,13 +1227,15 @@ namespace TorderelAgentWorker
                     return false;
                 }
 
-                var document = dg.Documents[0];
                 // The guard above keeps Aggregate from running on an empty list, where it would
                 // throw.
                 var wfs = dg.Documents.Select(dc => dc.LorreTixWorkflowId).Aggregate((a,b) => a+", "+b);
 
                 Log.Info("Canceling workflows "+wfs);
-                service.CancelWorkflow(document.LorreTixWorkflowId);
+                foreach (var document in dg.Documents.Where(dc => !string.IsNullOrEmpty(dc.LorreTixWorkflowId)))
+                {
+                    service.CancelWorkflow(document.LorreTixWorkflowId);
+                }
                 
                 return true;
             }

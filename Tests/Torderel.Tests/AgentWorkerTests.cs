@@ -191,6 +191,24 @@ namespace Torderel.Tests
             Assert.NotEmpty(stored.StatusLastError);
         }
 
+        [Fact]
+        public void SignedDocumentWhoseDmsItemHasNoNameKeepsItsOwnName()
+        {
+            settings.DownloadWorkflowReport = false;
+            string nameless;
+            using (var http = new RestClient(dms.BaseUrl))
+            {
+                nameless = (string)JObject.Parse(http.Execute(new RestRequest("torderel/api/dms/v2/documents/d-1/structure-items", Method.Post).AddJsonBody(new { fileId = "f-1" })).Content)["id"];
+            }
+            var (workflow, doc) = Started(structureItem: nameless);
+            Settle(workflow, "complete");
+
+            Assert.Empty(Pass(Worker()));
+
+            Assert.Equal((DocumentState.Complete, ""), (Stored(doc).State, Stored(doc).StatusLastError));
+            Assert.Contains("Vertrag.pdf", DmsDocument("d-1")["structure_items"].Select(i => (string)i["name"]));
+        }
+
         [Theory]
         [InlineData(false, "Entwurf")]
         [InlineData(true, null)]
@@ -204,6 +222,19 @@ namespace Torderel.Tests
             var stored = Stored(doc);
             Assert.Equal((DocumentState.Expired, "Token expired"), (stored.State, stored.StatusLastError));
             Assert.Equal(dmsState, (string)DmsDocument("d-1")["document_state"]?["name"]);
+        }
+
+        [Fact]
+        public void ExpiredTokenLeavesDocumentsWithARunningWorkflowFollowed()
+        {
+            var (workflow, waiting) = Started(token: "expired-token");
+            var running = new Document { DocumentName = "Anlage.pdf", TorderelDocumentId = "d-2", TorderelStructureItemId = "s-2", LorreTixWorkflowId = workflow, State = DocumentState.WaitOnCompletion, LastUpdate = DateTime.Now, GroupId = waiting.GroupId };
+            Assert.True(dao.SaveOrUpdate(running));
+
+            Assert.Empty(Pass(Worker()));
+
+            var docs = dao.GetDocumentGroupForDocumentId(running.Id.Value).Documents;
+            Assert.Equal((DocumentState.Expired, DocumentState.WaitOnCompletion), (docs.Single(d => d.Id == waiting.Id).State, docs.Single(d => d.Id == running.Id).State));
         }
 
         [Theory]
