@@ -117,12 +117,11 @@ namespace PrivoLia
                     AuthenticationProvider = loginService
                 };
 
-                // A failed connection throws a plain Exception that none of the catch blocks below
-                // handle, so it leaves the constructor.
+                // A failed connection is a startup failure: it is shown and the agent shuts down.
                 if (!conn.TryConnect())
                 {
                     log.Warn("Connection to TORDEREL Connect failed");
-                    throw new Exception("Connection to TORDEREL Connect failed");
+                    throw new AgentStartupException("Connection to TORDEREL Connect failed");
                 }
 
                 var worker = new AgentWorker(settings, licenseService, conn, documentDao, loginService,

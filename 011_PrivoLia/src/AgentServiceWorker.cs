@@ -145,7 +145,7 @@ namespace PrivoLia
                                 System.Threading.Thread.Sleep(dataVersionUpdateInterval);
                             } while (version == remoteHashCode && loopIteration < dataVersionMaxUpdateCount);
                             
-                            if (loopIteration >= dataVersionMaxUpdateCount)
+                            if (version == remoteHashCode)
                             {
                                 log.Warn("no server-side version increment detected");
                             }

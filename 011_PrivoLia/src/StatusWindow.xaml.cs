@@ -88,10 +88,12 @@ namespace PrivoLia
             this.agentWorkerWrapper = agentWorkerWrapper;
             this.settings           = settings;
             this.agentWorkerWrapper.WorkFinished += AgentWorkerWrapper_WorkFinished;
+            Closed += (sender, e) => this.agentWorkerWrapper.WorkFinished -= AgentWorkerWrapper_WorkFinished;
             this.documentDao        = documentDao;
             this.lorreTixAccount      = lorreTixAccount;
             this.torderelAgentClient = torderelAgentClient;
             this.licenseService = licenseService;
+            StatusModel = new StatusModel();
             InitializeComponent();
             UpdateDocuments();
             // Created after UpdateDocuments, so the command gets the same StatusModel instance
@@ -128,8 +130,8 @@ namespace PrivoLia
         }
 
         /// <summary>
-        /// Rebuilds the grid from scratch from the remote service or the local database. Any filter
-        /// already applied is not reapplied to the new rows.
+        /// Rebuilds the grid from scratch from the remote service or the local database and applies
+        /// the current filter to the new rows.
         /// </summary>
         private void UpdateDocuments()
         {
@@ -187,6 +189,7 @@ namespace PrivoLia
             StatusModel.HasMultipleCreators = distinctDocumentCreatorCount > 1;
             var distinctDocumentLorreTixAccountCount = StatusModel.DocumentData.Select(doc => doc.LorreTixAccount).Distinct().Count();
             StatusModel.HasMultipleLorreTixAccounts = distinctDocumentLorreTixAccountCount > 1;
+            Filter = filter;
         }
 
         private static List<DocumentGroupWithDocuments> ReadLocalDocuments(DocumentDao documentDao)
