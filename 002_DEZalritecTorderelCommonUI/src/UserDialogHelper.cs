@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Windows;
 using MessageBox = System.Windows.MessageBox;
 
@@ -14,43 +13,46 @@ namespace DE.Zalritec.Torderel.CommonUI
         private static bool? repairChoice;
 
         /// <summary>
-        /// Synchronized locks on the type, so concurrent callers wait for the first answer instead
-        /// of each opening their own box.
+        /// The cached answer is checked and the box shown on the UI thread, so callers queued
+        /// behind the first get its answer instead of each opening their own box, and no lock is
+        /// held while a worker waits for the UI thread (which may itself be asking).
         /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public static bool ConvertFormQuery()
         {
-            if (!choice.HasValue)
+            // The box is shown through the application dispatcher so callers on worker threads
+            // still get a UI-thread dialog; any answer other than Yes counts as No.
+            return Application.Current.Dispatcher.Invoke(() =>
             {
-                // The box is shown through the application dispatcher so callers on worker threads
-                // still get a UI-thread dialog; any answer other than Yes counts as No.
-                MessageBoxResult result = Application.Current.Dispatcher.Invoke(() =>
-                    MessageBox.Show("Sollen bei der Konvertierung PDF-Formulare erstellt werden?\r\n\r\nDie Einstellungen zu dieser Funktion können im Konfigurationsdialog vorgenommen werden.",
+                if (!choice.HasValue)
+                {
+                    MessageBoxResult result = MessageBox.Show("Sollen bei der Konvertierung PDF-Formulare erstellt werden?\r\n\r\nDie Einstellungen zu dieser Funktion können im Konfigurationsdialog vorgenommen werden.",
                         "Konvertierung von Dokumenten mit Formularen",
                         MessageBoxButton.YesNo,
-                        MessageBoxImage.Question));
+                        MessageBoxImage.Question);
 
-                choice = result == MessageBoxResult.Yes;
-            }
+                    choice = result == MessageBoxResult.Yes;
+                }
 
-            return choice.Value;
+                return choice.Value;
+            });
         }
 
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public static bool RepairDocumentQuery()
         {
-            if (!repairChoice.HasValue)
+            return Application.Current.Dispatcher.Invoke(() =>
             {
-                MessageBoxResult result = Application.Current.Dispatcher.Invoke(() =>
-                    MessageBox.Show("Es wurde mindestens ein Dokument mit einer bekannten Inkompatibilität erkannt. Soll versucht werden, diese zu beheben?",
+                if (!repairChoice.HasValue)
+                {
+                    MessageBoxResult result = MessageBox.Show("Es wurde mindestens ein Dokument mit einer bekannten Inkompatibilität erkannt. Soll versucht werden, diese zu beheben?",
                         "Inkompatibles Dokument",
                         MessageBoxButton.YesNo,
-                        MessageBoxImage.Question));
+                        MessageBoxImage.Question);
 
-                repairChoice = result == MessageBoxResult.Yes;
-            }
+                    repairChoice = result == MessageBoxResult.Yes;
+                }
 
-            return repairChoice.Value;
+                return repairChoice.Value;
+            });
         }
     }
 }
