@@ -51,8 +51,8 @@ namespace DE.Zalritec.Torderel.CommonUI
 
                 try
                 {
-                    // The balloon gets an empty string instead of null for the text.
-                    var msg = content ?? "";
+                    // The balloon rejects an empty text, so a missing content becomes one space.
+                    var msg = string.IsNullOrEmpty(content) ? " " : content;
                     notifyIcon.ShowBalloonTip(2500, title, msg, ToolTipIcon.Info);
                 }
                 catch (Exception e2)
@@ -89,7 +89,7 @@ namespace DE.Zalritec.Torderel.CommonUI
 
                 try
                 {
-                    var msg = content ?? "";
+                    var msg = string.IsNullOrEmpty(content) ? " " : content;
                     notifyIcon.ShowBalloonTip(2500, title, msg, ToolTipIcon.Warning);
                 }
                 catch (Exception e2)

@@ -91,6 +91,7 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
 
         public Func<SettingsModel, DmsInformation> DmsInformationCallback;
         public Func<SettingsModel, AgentServiceInformation> AgentServiceInformationCallback;
+        private int validationErrorCount;
 
 
         public ResponsibilityService ResponsibilityService { get; set; }
@@ -110,14 +111,15 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
             log.Info("Init " + GetType().Name);
             InitializeComponent();
 
-            // The flag follows only the most recent error event, so it becomes false as soon as
-            // any single error is removed, even while other fields still have errors.
+            // The flag counts the errors of all fields, so it becomes false only once the last
+            // remaining error is removed.
             Validation.AddErrorHandler(this, (s, args) =>
             {
                 if (args.Action == ValidationErrorEventAction.Added)
-                    HasValidationErrors = true;
+                    validationErrorCount++;
                 else
-                    HasValidationErrors = false;
+                    validationErrorCount--;
+                HasValidationErrors = validationErrorCount > 0;
             });
 
             
@@ -311,9 +313,8 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
             }
             else
             {
-                // The proxy password is trimmed before saving, so leading or trailing spaces never
-                // reach the settings.
-                Settings.ProxyPassword = txtProxyPassword.Password.Trim();
+                // The proxy password is saved as typed; leading or trailing spaces are part of it.
+                Settings.ProxyPassword = txtProxyPassword.Password;
                 SettingsService.SaveSettings();
                 DialogResult = true;
                 Close();
@@ -357,8 +358,8 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
         private void BtnShowLatestLog_Click(object sender, RoutedEventArgs e)
         {
             // Passing a file path to explorer.exe opens the latest log file with its associated
-            // program.
-            Process.Start("explorer.exe", LogHelper.GetLoggerFile());
+            // program; it is quoted so paths containing spaces reach explorer as one argument.
+            Process.Start("explorer.exe", "\"" + LogHelper.GetLoggerFile() + "\"");
         }
 
         private void BtnShowLogDir_Click(object sender, RoutedEventArgs e)
