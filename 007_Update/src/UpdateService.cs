@@ -74,8 +74,9 @@ namespace Update
 
         /// <summary>
         /// Runs on a thread-pool thread, so property change events and the update events fire off
-        /// the UI thread.
+        /// the UI thread. A run started while another is still going waits for it to finish.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DoUpdate(Object state)
         {
             log.Info($"Checking for updates on channel {provider.Channel}");
