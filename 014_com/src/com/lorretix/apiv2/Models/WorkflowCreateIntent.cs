@@ -244,6 +244,15 @@ namespace com.lorretix.apiv2.Models
                     this.ESealAfterFinishVisualSignature == input.ESealAfterFinishVisualSignature ||
                     (this.ESealAfterFinishVisualSignature != null &&
                     this.ESealAfterFinishVisualSignature.Equals(input.ESealAfterFinishVisualSignature))
+                ) &&
+                (
+                    this.MetadataSignatureRule == input.MetadataSignatureRule
+                ) &&
+                (
+                    this.tags == input.tags ||
+                    (this.tags != null &&
+                    input.tags != null &&
+                    this.tags.SequenceEqual(input.tags))
                 );
         }
 
@@ -280,6 +289,10 @@ namespace com.lorretix.apiv2.Models
                     hashCode = hashCode * 59 + this.ESealAfterFinishSetting.GetHashCode();
                 if (this.ESealAfterFinishVisualSignature != null)
                     hashCode = hashCode * 59 + this.ESealAfterFinishVisualSignature.GetHashCode();
+                if (this.MetadataSignatureRule != null)
+                    hashCode = hashCode * 59 + this.MetadataSignatureRule.GetHashCode();
+                if (this.tags != null)
+                    hashCode = hashCode * 59 + this.tags.GetHashCode();
                 return hashCode;
             }
         }
