@@ -37,7 +37,7 @@ namespace Torderel.Tests
             }
         }
 
-        /// <summary>The converter sets the thread culture to de-DE for good; the test puts it back.</summary>
+        /// <summary>The converter works under de-DE; the test puts the thread culture back whatever it leaves.</summary>
         private static byte[] Convert(byte[] document, ConvertParameters parameters)
         {
             CultureInfo culture = CultureInfo.CurrentCulture;

@@ -53,8 +53,8 @@ public class TiffToPdfConverter : BaseConverter
         {
             log.Info("Converting tiff to PDF");
             using (var tiffStream = new MemoryStream(tiff))
+            using (var pdf = new Aspose.Pdf.Document())
             {
-                var pdf = new Aspose.Pdf.Document();
                 // This empty document is converted to the target format before any page is added,
                 // so the format is fixed first.
                 pdf.IsXrefGapsAllowed = false;
@@ -122,7 +122,6 @@ public class TiffToPdfConverter : BaseConverter
                     log.Debug("Writing pdf");
                     pdf.Save(stream);
                     var convertedPDF = stream.ToArray();
-                    pdf.Dispose();
                     return convertedPDF;
                 }
             }

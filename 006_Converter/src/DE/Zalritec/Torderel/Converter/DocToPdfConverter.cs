@@ -70,10 +70,12 @@ public class DocToPdfConverter : BaseConverter
 
     public override byte[] Convert(byte[] wordDocument, ConvertParameters parameters)
     {
+        var callerCulture = Thread.CurrentThread.CurrentCulture;
+        FileInfo tempPath = null;
         try
         {
             log.Info("Converting to PDF");
-            var tempPath = GetTempFilePathWithExtension(".doc");
+            tempPath = GetTempFilePathWithExtension(".doc");
             log.Info("Writing temp file to " + tempPath.FullName);
             File.WriteAllBytes(tempPath.FullName, wordDocument);
 
@@ -113,8 +115,7 @@ public class DocToPdfConverter : BaseConverter
             // the culture set on the thread below.
             doc.FieldOptions.FieldUpdateCultureSource = FieldUpdateCultureSource.CurrentThread;
 
-            // This changes the culture of the calling thread and leaves it changed after the
-            // method returns.
+            // This changes the culture of the calling thread until the method returns.
             Thread.CurrentThread.CurrentCulture = cultureInfo;
             doc.WarningCallback = new FontMissingWarningCallback();
 
@@ -151,9 +152,6 @@ public class DocToPdfConverter : BaseConverter
             var result = new MemoryStream();
             log.Debug("doc Save" + result);
             doc.Save(result, pdfSaveOptions);
-            // The temp file is deleted only on success; on any exception it stays in the temp
-            // folder.
-            File.Delete(tempPath.FullName);
             return result.ToArray();
         }
         catch (IncorrectPasswordException e)
@@ -165,6 +163,13 @@ public class DocToPdfConverter : BaseConverter
         {
             log.Error(e.Message, e);
             return null;
+        }
+        finally
+        {
+            // The temp file holds the user's document, so it is deleted on success and failure
+            // alike; the caller's culture is set back.
+            if (tempPath != null) File.Delete(tempPath.FullName);
+            Thread.CurrentThread.CurrentCulture = callerCulture;
         }
     }
 
