@@ -40,9 +40,8 @@ namespace PdfLib
             PdfPageDimensionCollector dimensions;
             Document doc;
             using (MemoryStream ms = new MemoryStream(src))
+            using (Document pdfDoc = new Document(ms))
             {
-                Document pdfDoc = new Document(ms);
-
                 // The detector mutates pdfDoc when RemoveText is set, so the document is saved
                 // afterwards to keep the edited text in the output file.
                 dictionary = detector.Detect(pdfDoc, 250, 80, signaturePosition,
@@ -86,6 +85,7 @@ namespace PdfLib
 
             // write to file
             doc.Save(filename);
+            doc.Dispose();
         }
 
         private static readonly Random r = new Random();

@@ -75,11 +75,14 @@ namespace PdfLib
                 ));
             }
 
-            Document pdfDocument = new Document(pdfDocumentName);
-            Dictionary<string, List<TextPosition>> fields = Detect(pdfDocument, desiredWidth, desiredHeight, signaturePosition, placeholders);
-            if (this.RemoveText)
+            Dictionary<string, List<TextPosition>> fields;
+            using (Document pdfDocument = new Document(pdfDocumentName))
             {
-                pdfDocument.Save(pdfDocumentName);
+                fields = Detect(pdfDocument, desiredWidth, desiredHeight, signaturePosition, placeholders);
+                if (this.RemoveText)
+                {
+                    pdfDocument.Save(pdfDocumentName);
+                }
             }
 
             if (fields == null || fields.Count == 0)

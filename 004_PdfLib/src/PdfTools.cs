@@ -19,11 +19,21 @@ namespace PdfLib
             log.Debug("ConvertToNormalForms(byte[] src)");
             // The temp file belongs to the caller, who must delete it.
             FileInfo fi = new FileInfo(Path.GetTempFileName());
-            using (MemoryStream ms = new MemoryStream(src))
-            using (Document pdfDoc = new Document(ms))
+            try
             {
-                pdfDoc.Form.Type = FormType.Standard;
-                pdfDoc.Save(fi.FullName);
+                using (MemoryStream ms = new MemoryStream(src))
+                using (Document pdfDoc = new Document(ms))
+                {
+                    pdfDoc.Form.Type = FormType.Standard;
+                    pdfDoc.Save(fi.FullName);
+                }
+            }
+            catch
+            {
+                // The caller never gets the temp file when loading or conversion fails, so it is
+                // deleted here.
+                fi.Delete();
+                throw;
             }
 
             return fi;
@@ -35,52 +45,62 @@ namespace PdfLib
             FileInfo fi = new FileInfo(Path.GetTempFileName());
             File.WriteAllBytes(fi.FullName, src);
 
-            using (Document pdfDoc = new Document(fi.FullName))
-            using (MemoryStream newMem = new MemoryStream())
+            try
             {
-                // Validation output goes to the console only; the result does not affect the
-                // conversion.
-                pdfDoc.Validate(newMem, pdfDoc.PdfFormat);
-                Console.WriteLine(Encoding.Default.GetString(newMem.ToArray()));
-                pdfDoc.Repair();
-
-                // All signatures are removed first, and then every annotation on every page is
-                // deleted, so widgets, links and comments are lost too.
-                PdfFileSignature signature = new PdfFileSignature(pdfDoc);
-                foreach (var signatureName in signature.GetSignNames(true))
+                using (Document pdfDoc = new Document(fi.FullName))
+                using (MemoryStream newMem = new MemoryStream())
                 {
-                    signature.RemoveSignature(signatureName);
-                }
+                    // Validation output goes to the console only; the result does not affect the
+                    // conversion.
+                    pdfDoc.Validate(newMem, pdfDoc.PdfFormat);
+                    Console.WriteLine(Encoding.Default.GetString(newMem.ToArray()));
+                    pdfDoc.Repair();
 
-                foreach (var page in pdfDoc.Pages)
-                {
-                    page.Annotations.Delete();
-                }
-
-                OptimizationOptions opt = new OptimizationOptions();
-                opt.AllowReusePageContent = true;
-                // Duplicate streams are left unlinked while unused objects and streams are still
-                // dropped.
-                opt.LinkDuplcateStreams = false;
-                opt.RemoveUnusedObjects = true;
-                opt.RemoveUnusedStreams = true;
-                pdfDoc.OptimizeResources(opt);
-
-                using (MemoryStream ms = new MemoryStream())
-                {
-                    PdfFormatConversionOptions conversionOptions = new Aspose.Pdf.PdfFormatConversionOptions(pdfDoc.PdfFormat)
+                    // All signatures are removed first, and then every annotation on every page is
+                    // deleted, so widgets, links and comments are lost too.
+                    PdfFileSignature signature = new PdfFileSignature(pdfDoc);
+                    foreach (var signatureName in signature.GetSignNames(true))
                     {
-                        LogFileName = null,
-                        LogStream = ms,
-                        OptimizeFileSize = true
-                    };
+                        signature.RemoveSignature(signatureName);
+                    }
 
-                    // The conversion targets the document's current format; its boolean result is
-                    // ignored here, unlike in Concatenate.
-                    pdfDoc.Convert(conversionOptions);
-                    pdfDoc.Form.Type = FormType.Standard;
-                    pdfDoc.Save(fi.FullName);
+                    foreach (var page in pdfDoc.Pages)
+                    {
+                        page.Annotations.Delete();
+                    }
+
+                    OptimizationOptions opt = new OptimizationOptions();
+                    opt.AllowReusePageContent = true;
+                    // Duplicate streams are left unlinked while unused objects and streams are still
+                    // dropped.
+                    opt.LinkDuplcateStreams = false;
+                    opt.RemoveUnusedObjects = true;
+                    opt.RemoveUnusedStreams = true;
+                    pdfDoc.OptimizeResources(opt);
+
+                    using (MemoryStream ms = new MemoryStream())
+                    {
+                        PdfFormatConversionOptions conversionOptions = new Aspose.Pdf.PdfFormatConversionOptions(pdfDoc.PdfFormat)
+                        {
+                            LogFileName = null,
+                            LogStream = ms,
+                            OptimizeFileSize = true
+                        };
+
+                        // The conversion targets the document's current format; its boolean result is
+                        // ignored here, unlike in Concatenate.
+                        pdfDoc.Convert(conversionOptions);
+                        pdfDoc.Form.Type = FormType.Standard;
+                        pdfDoc.Save(fi.FullName);
+                    }
                 }
+            }
+            catch
+            {
+                // The caller never gets the temp file when loading or conversion fails, so it is
+                // deleted here.
+                fi.Delete();
+                throw;
             }
 
             return fi;
