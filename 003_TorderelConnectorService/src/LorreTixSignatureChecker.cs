@@ -18,8 +18,7 @@ public class LorreTixSignatureChecker
     private static readonly SignatureOption[] whitelistedOptions =
     {
         SignatureOption.Confirmation,
-        SignatureOption.AdvancedSignature,
-        SignatureOption.AdvancedSignatureMobileTan
+        SignatureOption.AdvancedSignature
     };
 
     public LorreTixSignatureChecker(LorreTixService svc)

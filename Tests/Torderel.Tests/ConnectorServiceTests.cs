@@ -305,10 +305,19 @@ namespace Torderel.Tests
             Assert.False(checker.IsSignatureLevelAllowed("extern@example.org", true, SignatureOption.AdvancedSignatureMobileTanNoAuth));
             Assert.True(checker.IsSignatureLevelAllowed("signer@steuer.example", true, SignatureOption.AdvancedSignatureMobileTanNoAuth));
             // Whitelisted levels are allowed without asking.
-            Assert.True(checker.IsSignatureLevelAllowed("extern@example.org", false, SignatureOption.AdvancedSignatureMobileTan));
+            Assert.True(checker.IsSignatureLevelAllowed("extern@example.org", false, SignatureOption.AdvancedSignature));
 
             api.Dispose();
             Assert.True(checker.IsSignatureLevelAllowed("EXTERN@example.org", false, SignatureOption.QualifiedSignatureSignMe));
+        }
+
+        [Fact]
+        public void MobileTanLevelIsCheckedLikeTheOneWithoutLogin()
+        {
+            var checker = new LorreTixSignatureChecker(SignedIn());
+
+            Assert.False(checker.IsSignatureLevelAllowed("extern@example.org", false, SignatureOption.AdvancedSignatureMobileTan));
+            Assert.True(checker.IsSignatureLevelAllowed("signer@steuer.example", true, SignatureOption.AdvancedSignatureMobileTan));
         }
 
         [Fact]
