@@ -44,8 +44,8 @@ namespace TorderelConnectorService
         {
             var clientOptions = new RestClientOptions();
             if (null != baseUrl) { clientOptions.BaseUrl = baseUrl; }
-            // The timeout setting is in seconds and must have a value, or .Value throws.
-            clientOptions.Timeout = TimeSpan.FromSeconds(settings.TimeoutLorreTix.Value);
+            // Without a configured timeout the RestSharp default applies; the setting is in seconds.
+            if (settings.TimeoutLorreTix != null) { clientOptions.Timeout = TimeSpan.FromSeconds(settings.TimeoutLorreTix.Value); }
             ConnectionFactoryTools.AddProxy(clientOptions, settings);
             var client = new RestClient(clientOptions);
             // Default headers are added after the client is built because they are set on the

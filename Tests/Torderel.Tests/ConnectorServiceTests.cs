@@ -321,6 +321,15 @@ namespace Torderel.Tests
         }
 
         [Fact]
+        public void SignsInWithoutConfiguredTimeout()
+        {
+            settings.TimeoutLorreTix = null;
+
+            Assert.True(login.TryLogin(Creator, "Creator!1").LoginSuccess);
+            Assert.NotEmpty(new LorreTixService(login).GetAvailableSignatureOptionIds("extern@example.org", false));
+        }
+
+        [Fact]
         public void OtherTenantOffersFewerLevels()
         {
             var checker = new LorreTixSignatureChecker(SignedIn("signer@steuer.example", "Signer!1"));

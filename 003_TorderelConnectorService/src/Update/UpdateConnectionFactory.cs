@@ -23,11 +23,10 @@ namespace TorderelConnectorService.Update
 
         public RestClient GetRestClient()
         {
-            // Settings must be loaded before the first client is built, because
-            // TimeoutLorreTix.Value is read here and a null setting throws.
+            // Without a configured timeout the RestSharp default applies; the setting is in seconds.
             var client = new RestClientOptions()
             {
-                Timeout = TimeSpan.FromSeconds(settings.TimeoutLorreTix.Value)
+                Timeout = settings.TimeoutLorreTix is int timeout ? TimeSpan.FromSeconds(timeout) : null
             };
 
             // The proxy goes onto the options before the client exists, since the client takes its
