@@ -194,6 +194,13 @@ namespace TorderelConnectorService
                     return;
                 }
                 var employee = torderelConnector.GetEmployee(id);
+                // An id that points to an unknown employee is logged and skipped, as for the
+                // institution's responsibilities.
+                if (employee == null)
+                {
+                    log.Warn($"no employee for {id}");
+                    return;
+                }
                 var addressee = torderelConnector.GetAddresseeForNaturalPerson(employee.NaturalPersonId);
                 var ai = new AddressInformation(DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.ORDER_MANAGEMENT, addressee, true) { EmployeeId = employee.Id };
                 if (!string.IsNullOrEmpty(employee.Email))

@@ -162,6 +162,23 @@ namespace Torderel.Tests
         }
 
         [Fact]
+        public void OrderRoleOfUnknownEmployeeIsSkipped()
+        {
+            var seed = JObject.Parse(File.ReadAllText(DmsApi.DefaultSeed));
+            seed["orders"][0]["order_partner_id"] = "e-9";
+            File.WriteAllText(Path.Combine(profile.Root, "dms-seed.json"), seed.ToString());
+            using (var other = new DmsApi(TestProfile.FreePort(), Path.Combine(profile.Root, "dms-seed.json")))
+            {
+                other.Start();
+                settings.TorderelConnectPort = other.Port.ToString();
+                var reader = new TorderelAddressesReader(connector, new TorderelDataExtractor(connector, settings), domains, settings);
+
+                Assert.Equal(new[] { "Hans Muster|ORDER_MANAGEMENT|Auftragsverantwortlicher 1,Mandatsverantwortung|hans.muster@kanzlei.example,hans@muster.example" },
+                    Names(reader.GetAddressesForOrder(connector.GetDocumentInfo("d-1", "s-1", true).Single())));
+            }
+        }
+
+        [Fact]
         public void ExcludedRelationsAreDroppedWithAddressesLeftWithoutRole()
         {
             settings.ExcludedTorderelRelations = new List<string> { "lohn", "Geschäftsführer" };
