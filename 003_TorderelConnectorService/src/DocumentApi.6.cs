@@ -122,8 +122,8 @@ namespace TorderelConnectorService
                     {
                         log.Warn(response.Content);
                     }
-                    // Null signals a failed read; UpdateComment then carries on with an empty
-                    // note.
+                    // Null signals a failed read; UpdateComment then stops without writing, so
+                    // the existing note is kept.
                     return null;
                 }
 
@@ -157,7 +157,7 @@ namespace TorderelConnectorService
                 // reuses it.
                 if (stateCache == null || (DateTime.Now - lastStateCheck).TotalMinutes > 5)
                 {
-                    var client = connectionFactory.GetDmsClient();
+                    using var client = connectionFactory.GetDmsClient();
                     var request = new RestRequest("documentstates", Method.Get);
                     var response = client.Execute<object>(request);
 
@@ -199,9 +199,9 @@ namespace TorderelConnectorService
             }
             using (var client = connectionFactory.GetDmsClient())
             {
-                // When the document cannot be read, a fresh note is used, and the existing note
-                // text is replaced rather than extended.
-                var noteInformation = GetNoteInformation(torderelDocumentId) ?? new NoteInformation();
+                // When the document cannot be read, nothing is written, as the existing note
+                // text would be replaced rather than extended.
+                var noteInformation = GetNoteInformation(torderelDocumentId) ?? throw new Exception($"Error fetching document information for {torderelDocumentId}");
                 // An existing popup flag is kept when the server has one; the caller's value is
                 // only used when none was returned.
                 noteInformation.IsPopup = noteInformation.IsPopup ?? showCommentOnDocumentOpening;
