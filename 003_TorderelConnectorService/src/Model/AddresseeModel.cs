@@ -299,9 +299,9 @@ namespace TorderelConnectorService.Model
             {
                 signatureOptionsByEmail = value;
                 OnPropertyChanged(nameof(SignatureOptionsByEmail));
-                // Changing the options map only raises a notification for SelectedMailAddress;
-                // AvailableSignatureOptions is recomputed only when the address setter runs again.
-                OnPropertyChanged(nameof(SelectedMailAddress));
+                // The address setter runs again, so AvailableSignatureOptions is recomputed from
+                // the new map for the current address.
+                SelectedMailAddress = SelectedMailAddress;
             }
         }
 
