@@ -57,12 +57,11 @@ namespace TorderelConnectorService.Model
             DocumentInfo = info;
             Placeholders = null;
 
-            // The timer starts in the constructor and keeps ticking for the whole life of the
-            // instance; ticks do nothing while IsInProcess is false.
+            // The timer runs only while IsInProcess is true, so an instance that is not
+            // processing is neither ticking nor held by the timer.
             statusTimer = new Timer(DOCUMENT_STATUS_UPDATE_INTERVAL);
             statusTimer.Elapsed += StatusTimer_Elapsed;
             statusTimer.AutoReset = true;
-            statusTimer.Start();
         }
 
         /// <summary>
@@ -76,21 +75,25 @@ namespace TorderelConnectorService.Model
                 return;
             }
 
-            // Finished statuses are removed before the index is advanced, so the modulo below
-            // always uses the current count.
-            ProcessingStatuses.RemoveAll(s => s.IsFinished);
-            if (ProcessingStatuses.Count == 0)
+            // The list is locked, as statuses are added from other threads during the tick.
+            lock (ProcessingStatuses)
             {
-                // An empty list clears the text instead of showing a stale status.
-                ProcessStatusText = "";
-                return;
-            }
+                // Finished statuses are removed before the index is advanced, so the modulo below
+                // always uses the current count.
+                ProcessingStatuses.RemoveAll(s => s.IsFinished);
+                if (ProcessingStatuses.Count == 0)
+                {
+                    // An empty list clears the text instead of showing a stale status.
+                    ProcessStatusText = "";
+                    return;
+                }
 
-            // The index wraps around the remaining statuses. For example, with 3 statuses and
-            // statusCount 2, the next index is (2+1)%3 = 0. After removals the index may jump, but
-            // it always stays in range.
-            statusCount = (statusCount + 1) % ProcessingStatuses.Count;
-            ProcessStatusText = ProcessingStatuses[statusCount].StatusText ?? "";
+                // The index wraps around the remaining statuses. For example, with 3 statuses and
+                // statusCount 2, the next index is (2+1)%3 = 0. After removals the index may jump,
+                // but it always stays in range.
+                statusCount = (statusCount + 1) % ProcessingStatuses.Count;
+                ProcessStatusText = ProcessingStatuses[statusCount].StatusText ?? "";
+            }
         }
 
         /// <summary>
@@ -107,7 +110,10 @@ namespace TorderelConnectorService.Model
             // The caller keeps this instance and calls SetFinished on it; the timer removes it on
             // its next tick.
             var processingStatus = new ProcessingStatus(statusText);
-            ProcessingStatuses.Add(processingStatus);
+            lock (ProcessingStatuses)
+            {
+                ProcessingStatuses.Add(processingStatus);
+            }
 
             return processingStatus;
         }
@@ -147,6 +153,7 @@ namespace TorderelConnectorService.Model
                 if (isInProcess != value)
                 {
                     isInProcess = value;
+                    statusTimer.Enabled = value;
                     OnPropertyChanged();
                 }
             }
