@@ -35,7 +35,7 @@ namespace TorderelConnectorService
             // ReplaceParameter overrides the library's default User-Agent instead of adding a
             // second one.
             client.DefaultParameters.ReplaceParameter(new HeaderParameter(KnownHeaders.UserAgent, Constants.USER_AGENT));
-            client.AddDefaultHeader("Accept-Language", "de_DE");
+            client.AddDefaultHeader("Accept-Language", "de-DE");
             client.AddDefaultHeader("Culture", "de-DE");
         }
     }

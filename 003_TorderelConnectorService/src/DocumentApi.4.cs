@@ -16,7 +16,7 @@ namespace TorderelConnectorService
     {
         public List<DocumentInfo> GetDocumentInfosWithoutFileContent(string torderelDocumentId)
         {
-            RestClient client = connectionFactory.GetDmsClient();
+            using RestClient client = connectionFactory.GetDmsClient();
             List<DocumentInfo> documentInfos = new List<DocumentInfo>();
             DocumentInfo baseDocumentInfo = GetBaseDocumentInfo(torderelDocumentId, client);
 

@@ -144,7 +144,7 @@ namespace TorderelConnectorService
                 // is also the workflow that received the SelectedAttachments list above.
                 workflows[0].Attachments.Add(new Attachment()
                 {
-                    FileName = attachment.DocumentInfo.SelectedFilename,
+                    FileName = attachment.DocumentInfo.SelectedFilename + '.' + attachment.DocumentInfo.FileExtension,
                     Content = attachment.DocumentInfo.FileContent
                 });
             }
@@ -193,9 +193,9 @@ namespace TorderelConnectorService
                     }
 
                     // FP-Sign allows only up to 190 characters
-                    if (strippedTag.Length >= 190)
+                    if (strippedTag.Length > 190)
                     {
-                        strippedTag = strippedTag.Substring(0, 189);
+                        strippedTag = strippedTag.Substring(0, 190);
                     }
 
                     wf.tags.Add(new WorkflowTag() { type = WorkflowTagType.Private, Name = strippedTag });

@@ -392,9 +392,9 @@ namespace TorderelConnectorService
                     }
 
                     // cut to max length of 190 chars
-                    if ( trimmedTag.Length >= 190 )
+                    if ( trimmedTag.Length > 190 )
                     {
-                        trimmedTag = trimmedTag.Substring ( 0, 189 );
+                        trimmedTag = trimmedTag.Substring ( 0, 190 );
                     }
 
                     wf.tags.Add ( new com.lorretix.apiv2.Models.DocumentFolder.WorkflowTag ()

@@ -46,13 +46,13 @@ namespace TorderelConnectorService.Torderel
                     Responsibilities.Clear();
                     Responsibilities.AddRange(responsibilities);
 
-                    // Handlers run before UpdateFinished is set, so they still see it as false.
-                    OnUpdatedFinished?.Invoke();
+                    // UpdateFinished is set before the handlers run, so they already see it as true.
                     UpdateFinished = true;
+                    OnUpdatedFinished?.Invoke();
                 }
                 catch (Exception ex)
                 {
-                    // On failure the previous list stays and UpdateFinished is not set.
+                    // When fetching fails the previous list stays and UpdateFinished is not set.
                     log.Warn(ex);
                 }
             });
