@@ -215,7 +215,7 @@ namespace DE.Zalritec.Torderel.Configuration {
 
         [Registry("TorderelConnectTrustAllSSLCerts", SectionPropertyName = nameof(Sections.TorderelConnect), AgentServiceUsage = RegistryAttribute.AgentServiceUsageDescription.USED_BY_BOTH)]
         [Documentation(description: "Falls aktiviert, wird eine Zertifikatsprüfung bei der SSL-Verbindung zum DATEVconnect NICHT durchgeführt")]
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         public bool? TorderelConnectTrustAllSSLCerts { get; set; }
 
         [JsonIgnore]
@@ -256,7 +256,7 @@ namespace DE.Zalritec.Torderel.Configuration {
         [Documentation(
             description:
             "Falls aktiviert, wird eine Zertifikatsprüfung bei der SSL-Verbindung zum Agent-Service NICHT durchgeführt")]
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         public bool? AgentServiceTrustAllSSLCerts { get; set; }
 
         [JsonIgnore]

@@ -78,6 +78,17 @@ namespace Torderel.Tests
             }
         }
 
+        [Theory]
+        [InlineData(nameof(SettingsModel.TorderelConnectTrustAllSSLCerts))]
+        [InlineData(nameof(SettingsModel.AgentServiceTrustAllSSLCerts))]
+        public void FreshSettingsKeepCertificateChecks(string property)
+        {
+            using (new TestProfile())
+            {
+                Assert.Equal(false, typeof(SettingsModel).GetProperty(property).GetValue(SettingsService.GetInstance().Settings));
+            }
+        }
+
         [Fact]
         public void PreloadSeedsFileOnlyWithHostPortAndProtocol()
         {
