@@ -107,9 +107,9 @@ namespace DE.Zalritec.Torderel.CommonLib
             }
             string systemOut = String.Empty;
 
-            // Emits one .reg import line, "key"="value". Neither key nor value is escaped, so
-            // quotes or backslashes inside them pass through as written.
-            systemOut += "\"" + key + "\"" + "=\"" + value + "\"" + "\r\n";
+            // Emits one .reg import line, "key"="value". Backslashes and quotes in the value are
+            // escaped as regedit expects; the key is written as it is.
+            systemOut += "\"" + key + "\"" + "=\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" + "\r\n";
             return systemOut;
         }
 
@@ -175,12 +175,10 @@ namespace DE.Zalritec.Torderel.CommonLib
             }
 
             // REG_MULTI_SZ as hex(7): each string becomes UTF-16LE bytes with comma-separated hex,
-            // and "00, 00" (one UTF-16 null) is placed between strings. For example, "A" gives
-            // 41,00.
+            // each string ends with "00,00" (one UTF-16 null) and the list with one more. For
+            // example, "A" gives 41,00,00,00,00,00.
             string[] valuesHex = values.Select(item => Encoding.Unicode.GetBytes(item)).Select(item => BitConverter.ToString(item)).Select(item => item.Replace("-", ",")).ToArray();
-            // Only separators are added here, with no terminating nulls after the last string or
-            // the list. The joined text also mixes "," with ", " spacing.
-            string value = string.Join(", 00, 00, ", valuesHex);
+            string value = string.Join(",00,00,", valuesHex) + ",00,00,00,00";
             value = "\"" + key + "\"" + "=" + "hex(7):" + value + "\r\n";
 
             return value;
@@ -301,15 +299,14 @@ namespace DE.Zalritec.Torderel.CommonLib
 
             if (!String.IsNullOrEmpty(subject))
             {
-                // UrlPathEncode escapes spaces as %20 rather than "+", which mail clients would
-                // otherwise show literally. It does not escape '&' or '?', so such characters in
-                // subject or body can break the query.
-                parts.Add("subject=" + System.Web.HttpUtility.UrlPathEncode(subject));
+                // EscapeDataString escapes spaces as %20 rather than "+", which mail clients would
+                // otherwise show literally, and also '&', '?' and '#', so they stay in the text.
+                parts.Add("subject=" + Uri.EscapeDataString(subject));
             }
 
             if (!String.IsNullOrEmpty(body))
             {
-                parts.Add("body=" + System.Web.HttpUtility.UrlPathEncode(body));
+                parts.Add("body=" + Uri.EscapeDataString(body));
             }
 
             // The first part is joined with '?' and each later part with '&'.

@@ -23,6 +23,12 @@ namespace Torderel.Tests
         }
 
         [Fact]
+        public void RegistryEntryEscapesBackslashes()
+        {
+            Assert.Equal("\"DBPath\"=\"C:\\\\Daten\\\\torderel.db\"\r\n", Tools.GetRegistryEntry("DBPath", @"C:\Daten\torderel.db"));
+        }
+
+        [Fact]
         public void IdentifierDependsOnUserAndTenant()
         {
             CurrentContext.UserIdInt = 7;
