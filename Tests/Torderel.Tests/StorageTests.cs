@@ -111,6 +111,15 @@ namespace Torderel.Tests
         }
 
         [Fact]
+        public void UpdateKeepsChangedTag()
+        {
+            var doc = Store("user@example.org", "d1").Documents[0];
+            doc.LorreTixTag = "changed";
+            Assert.True(dao.SaveOrUpdate(doc));
+            Assert.Equal("changed", dao.GetDocumentsForGroup(new DocumentGroup { Id = doc.GroupId }).Single().LorreTixTag);
+        }
+
+        [Fact]
         public void DeleteByDocumentIdRemovesWholeGroupAndRefusesUnknownIds()
         {
             var group = Store("user@example.org", "d1", "d2");

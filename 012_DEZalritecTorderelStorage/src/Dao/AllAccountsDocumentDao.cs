@@ -15,8 +15,8 @@ namespace DE.Zalritec.Torderel.Storage.Dao
 			using (var connection = dbConnector.Connect())
 			{
 				var cmd = connection.CreateCommand();
-				// The join yields one row per matching document, so a group with several such
-				// documents comes back more than once.
+				// The join yields one row per matching document; ToDocumentGroups keeps one row
+				// per group.
 				var query = @"
                     SELECT dg.* FROM document_group dg  
                     INNER JOIN document doc

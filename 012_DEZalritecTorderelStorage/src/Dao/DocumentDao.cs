@@ -27,7 +27,7 @@ public class DocumentDao
 
     private const string SQL_UPDATE_DOC = @"
             UPDATE document
-            SET DocumentName = @DocumentName, DocumentName = @DocumentName, LorreTixWorkflowId = @LorreTixWorkflowId, TorderelDocumentId = @TorderelDocumentId, TorderelStructureItemId = @TorderelStructureItemId, State = @State, StatusLastError = @StatusLastError, LastUpdate = @LastUpdate, GroupId = @GroupId, DeletedInLorreTix = @DeletedInLorreTix, ErrorCount = @ErrorCount, Failed = @Failed WHERE Id = @Id;";
+            SET DocumentName = @DocumentName, DocumentName = @DocumentName, LorreTixWorkflowId = @LorreTixWorkflowId, TorderelDocumentId = @TorderelDocumentId, TorderelStructureItemId = @TorderelStructureItemId, State = @State, StatusLastError = @StatusLastError, LastUpdate = @LastUpdate, GroupId = @GroupId, DeletedInLorreTix = @DeletedInLorreTix, ErrorCount = @ErrorCount, Failed = @Failed, LorreTixTag = @LorreTixTag WHERE Id = @Id;";
         
     private const string SQL_INSERT_DG =
         "INSERT INTO document_group " +

@@ -325,6 +325,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                     version++;
                 }
 
+                SchemaVersion = version;
                 Initialized = true;
             }
             finally
