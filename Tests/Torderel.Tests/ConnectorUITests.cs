@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using DE.Zalritec.Torderel.ConnectorUI.Model;
 using DE.Zalritec.Torderel.ConnectorUI.Tools;
+using DE.Zalritec.Torderel.ConnectorUI.ViewModel;
 using DE.Zalritec.Torderel.TorderelLib.Models;
 using Xunit;
 
@@ -69,6 +74,17 @@ namespace Torderel.Tests
             Assert.Null(linked.LinkedDocumentInfo);
             Assert.Equal("a", partial.Id);
             Assert.NotNull(partial.LinkedDocumentInfo);
+        }
+
+        // The wizard itself needs WPF; its merge step for one selection item runs without it.
+        [Fact]
+        public void SelectionItemWithoutDocumentsAddsNoGroup()
+        {
+            var wizard = FormatterServices.GetUninitializedObject(typeof(WorkflowWizardViewModel));
+            var groups = new List<TorderelDocumentInfo>();
+            typeof(WorkflowWizardViewModel).GetMethod("AddLoadedDocumentsToGroup", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(wizard, new object[] { "d-1", new List<DocumentInfo>(), groups });
+            Assert.Empty(groups);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// Read without a lock on the fast path in GetClientDisplayName; writes happen only inside
         /// the lock.
         /// </summary>
-        private readonly Dictionary<string, string> cacheClientDisplayName = new Dictionary<string, string>();
+        private readonly ConcurrentDictionary<string, string> cacheClientDisplayName = new ConcurrentDictionary<string, string>();
         private int wizardPageIndex;
         private String workflowStepHeader = "";
         private String workflowStepInformation = "";
@@ -951,13 +951,13 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// <summary>
         /// Merges the results of one selection item into the group with the same DocumentId,
         /// creating the group if needed. The description and client name are taken from the first
-        /// document, and only when the group is new.
+        /// document, and only when the group is new; an item without documents adds no group.
         /// </summary>
         private void AddLoadedDocumentsToGroup(string documentId, List<DocumentInfo> documentInfos, List<TorderelDocumentInfo> target)
         {
             TorderelDocumentInfo di = target.Where(dg => dg.DocumentId == documentId).FirstOrDefault();
             bool hasDi = false;
-            if (di == null)
+            if (di == null && documentInfos.Count > 0)
             {
                 hasDi = true;
                 di = new TorderelDocumentInfo()
@@ -979,7 +979,6 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
 
             if (hasDi)
             {
-                // Throws if the newly created group received no documents.
                 di.DocumentDescription = di.Documents[0].DocumentInfo.Description;
                 di.ClientDisplayName = GetClientDisplayName(di.Documents[0].DocumentInfo.ClientId);
             }
@@ -1168,8 +1167,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
 
         /// <summary>
         /// Double-checked cache. A client that is not found is cached as an empty name and never
-        /// looked up again. The lock-free read on a Dictionary can race with writes from other
-        /// threads.
+        /// looked up again. The lock-free read is safe because the cache is a ConcurrentDictionary.
         /// </summary>
         private string GetClientDisplayName(string clientId)
         {
@@ -1256,9 +1254,9 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     ConvertDocumentIfNeeded(selectedDocumentEntry);
                     ValidateDocument(selectedDocumentEntry);
                     DetectPlaceholders(selectedDocumentEntry);
-                    // Wait() wraps an addressee failure in an AggregateException, so the catch
-                    // below sees that wrapper and its context falls back to UNKNOWN.
-                    loadAddresseesTask.Wait();
+                    // GetResult() rethrows an addressee failure itself, not wrapped in an
+                    // AggregateException, so the catch below sees its message and context.
+                    loadAddresseesTask.GetAwaiter().GetResult();
 
                     selectedDocumentEntry.IsInProcess = false;
                 }
