@@ -357,30 +357,36 @@ namespace TorderelConnectorUI
                             context = ErrorContext.PDF_DETECTION_FAILED;
                             // The detector works on a file path, so the content goes to a temp
                             // file. When keywords are removed, the detector edits that file, and
-                            // its bytes are read back as the new content. An exception before
-                            // File.Delete leaves the temp file behind.
+                            // its bytes are read back as the new content. The temp file is
+                            // deleted also when detection throws.
                             var tempFilename = Path.GetTempFileName();
-                            File.WriteAllBytes(tempFilename, docVm.DocumentInfo.FileContent);
-
-                            var detector = new PdfCoordinateDetector
+                            try
                             {
-                                RemoveText = ServiceData.Settings.PlaceholderRemoveKeywordsFromPdf.Value,
-                                UseRegex = false,
-                                AdjustSizeToField = ServiceData.Settings.PlaceholderAdjustPosition.Value
-                            };
+                                File.WriteAllBytes(tempFilename, docVm.DocumentInfo.FileContent);
 
-                            docVm.Placeholders = detector.Detect(
-                                    tempFilename,
-                                    ServiceData.Settings.PlaceholderDesiredWidth.Value,
-                                    ServiceData.Settings.PlaceholderDesiredHeight.Value,
-                                    ServiceData.Settings.PlaceholderSignaturePosition.Value,
-                                    ServiceData.Settings.PlaceholderKeywords?.ToList());
+                                var detector = new PdfCoordinateDetector
+                                {
+                                    RemoveText = ServiceData.Settings.PlaceholderRemoveKeywordsFromPdf.Value,
+                                    UseRegex = false,
+                                    AdjustSizeToField = ServiceData.Settings.PlaceholderAdjustPosition.Value
+                                };
 
-                            if (ServiceData.Settings.PlaceholderRemoveKeywordsFromPdf.Value)
-                            {
-                                docVm.DocumentInfo.FileContent = File.ReadAllBytes(tempFilename);
+                                docVm.Placeholders = detector.Detect(
+                                        tempFilename,
+                                        ServiceData.Settings.PlaceholderDesiredWidth.Value,
+                                        ServiceData.Settings.PlaceholderDesiredHeight.Value,
+                                        ServiceData.Settings.PlaceholderSignaturePosition.Value,
+                                        ServiceData.Settings.PlaceholderKeywords?.ToList());
+
+                                if (ServiceData.Settings.PlaceholderRemoveKeywordsFromPdf.Value)
+                                {
+                                    docVm.DocumentInfo.FileContent = File.ReadAllBytes(tempFilename);
+                                }
                             }
-                            File.Delete(tempFilename);
+                            finally
+                            {
+                                File.Delete(tempFilename);
+                            }
                         }
 
                         if (docVm.Placeholders != null && docVm.Placeholders.Any())

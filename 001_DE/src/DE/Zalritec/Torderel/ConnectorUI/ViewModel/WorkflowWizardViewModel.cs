@@ -259,6 +259,8 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     foreach (DocumentInfoViewModel newItem in e.NewItems)
                     {
+                        // Clear gives no OldItems, so a handler left from before is removed first.
+                        newItem.PropertyChanged -= this.DocumentInfo_PropertyChanged;
                         newItem.PropertyChanged += this.DocumentInfo_PropertyChanged;
                     }
                 }
@@ -1421,30 +1423,34 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                         return;
                     }
 
-                    // An exception after this point skips the Delete below and leaves the temp
-                    // file behind.
+                    // The temp file is deleted also when detection throws.
                     var tempFile = Path.GetTempFileName();
-                    File.WriteAllBytes(tempFile, documentVM.DocumentInfo.FileContent);
-
-                    var pcd = new PdfCoordinateDetector
+                    try
                     {
-                        RemoveText = settings.PlaceholderRemoveKeywordsFromPdf.Value,
-                        UseRegex = false,
-                        AdjustSizeToField = settings.PlaceholderAdjustPosition.Value
-                    };
-                    documentVM.Placeholders = pcd.Detect(
-                        tempFile,
-                        settings.PlaceholderDesiredWidth.Value,
-                        settings.PlaceholderDesiredHeight.Value,
-                        settings.PlaceholderSignaturePosition.Value,
-                        settings.PlaceholderKeywords?.ToList());
+                        File.WriteAllBytes(tempFile, documentVM.DocumentInfo.FileContent);
 
-                    if (settings.PlaceholderRemoveKeywordsFromPdf.Value)
-                    {
-                        documentVM.DocumentInfo.FileContent = File.ReadAllBytes(tempFile);
+                        var pcd = new PdfCoordinateDetector
+                        {
+                            RemoveText = settings.PlaceholderRemoveKeywordsFromPdf.Value,
+                            UseRegex = false,
+                            AdjustSizeToField = settings.PlaceholderAdjustPosition.Value
+                        };
+                        documentVM.Placeholders = pcd.Detect(
+                            tempFile,
+                            settings.PlaceholderDesiredWidth.Value,
+                            settings.PlaceholderDesiredHeight.Value,
+                            settings.PlaceholderSignaturePosition.Value,
+                            settings.PlaceholderKeywords?.ToList());
+
+                        if (settings.PlaceholderRemoveKeywordsFromPdf.Value)
+                        {
+                            documentVM.DocumentInfo.FileContent = File.ReadAllBytes(tempFile);
+                        }
                     }
-
-                    File.Delete(tempFile);
+                    finally
+                    {
+                        File.Delete(tempFile);
+                    }
                     documentVM.IsPlaceholderDetected = true;
                 }
                 catch (Exception ex)
