@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 
-namespace UiBase {
+namespace UIBase {
 
     /// <summary>
     /// An ObservableCollection that takes many items at once and raises a single Reset for them,

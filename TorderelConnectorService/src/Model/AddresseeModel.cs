@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using UiBase.Validators;
+using UIBase.Validators;
 
 namespace TorderelConnectorService.Model
 {

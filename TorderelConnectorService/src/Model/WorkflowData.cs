@@ -9,7 +9,7 @@ using DE.Zalritec.Torderel.TorderelLib.Model;
 using DE.Zalritec.Torderel.TorderelLib.Models;
 using PdfLib.data;
 using com.lorretix.apiv2.Models.DocumentFolder;
-using UiBase;
+using UIBase;
 
 namespace TorderelConnectorService.Model;
 

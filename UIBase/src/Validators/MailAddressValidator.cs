@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Net.Mail;
 using System.Windows.Controls;
 
-namespace UiBase.Validators {
+namespace UIBase.Validators {
 
     public class MailAddressValidator : ValidationRule {
         private static readonly ILog log = LogManager.GetLogger(typeof(MailAddressValidator));

@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Windows.Controls;
 
-namespace UiBase.Validators {
+namespace UIBase.Validators {
     public class StringLengthValidator : ValidationRule {
 
         public bool AllowEmpty { get; set; }

@@ -1,4 +1,4 @@
-namespace UiBase.Validators {
+namespace UIBase.Validators {
 
     public class TcpPortValidator : NumberValidator {
 

@@ -2,7 +2,7 @@ using DE.Zalritec.Torderel.CommonLib;
 using System.Globalization;
 using System.Windows.Controls;
 
-namespace UiBase.Validators {
+namespace UIBase.Validators {
 
     public class WebUrlValidator : ValidationRule {
 
