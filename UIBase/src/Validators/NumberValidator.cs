@@ -25,13 +25,13 @@ namespace UIBase.Validators {
             }
             // TryParse allows a sign and surrounding spaces, so " -5" parses and then fails
             // against Min 0.
-            if (!long.TryParse(str, out long port))
+            if (!long.TryParse(str, out long number))
                 return new ValidationResult(false, "Keine Zahl");
 
             // Bounds are inclusive: with defaults 0 and 999999 passes, 1000000 fails.
-            if (port < Min)
+            if (number < Min)
                 return new ValidationResult(false, "Muss >= " + Min + " sein");
-            if (port > Max)
+            if (number > Max)
                 return new ValidationResult(false, "Muss <= " + Max + " sein");
             return new ValidationResult(true, "");
         }
