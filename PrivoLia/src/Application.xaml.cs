@@ -19,7 +19,7 @@ namespace PrivoLia
         /// Created with initial ownership requested; when the name already exists ownership is not
         /// granted, which is why OnStartup tries WaitOne as well.
         /// </summary>
-        private static readonly Mutex mutex = new Mutex(true, "{3db42e1f-3d27-4dfe-a3b4-6110cfeab2f2}");
+        private static readonly Mutex mutex = new Mutex(true, MUTEX_ID);
         private static bool mutexAcquired    = false;
         private bool        _exitEarly; 
         public  App()
