@@ -155,7 +155,7 @@ namespace PrivoLia
                 {
                     foreach (var d in dg.Documents)
                     {
-                        // A state of -10 also counts as deleted. When JobType is Signature, the row
+                        // A CancelledAfterRemind state also counts as deleted. When JobType is Signature, the row
                         // shows "Signatur" and leaves the workflow column empty.
                         var       sm  = new DocumentStatusViewModel
                         {
@@ -167,7 +167,7 @@ namespace PrivoLia
                             IsGroupWorkflow     = dg.Documents.Count > 1,
                             Creator             = dg.Creator,
                             LorreTixAccount       = dg.LorreTixAccount,
-                            DeletedInLorreTix     = d.DeletedInLorreTix || (int)d.State == -10,
+                            DeletedInLorreTix     = d.DeletedInLorreTix || d.State == DocumentState.CancelledAfterRemind,
                             ClientName          = dg.ClientName,
                             RemindCount         = dg.RemindCount ?? 0,
                             LorreTixWorkflowIdent = dg.JobType == JobType.Signature ? "" : d.LorreTixWorkflowId,
