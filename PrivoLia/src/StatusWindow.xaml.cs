@@ -70,10 +70,10 @@ namespace PrivoLia
                 foreach (var documentStatusViewModel in StatusModel.DocumentData)
                 {
                     documentStatusViewModel.IsVisible = string.IsNullOrEmpty(value) ||
-                                                        documentStatusViewModel.JobType.ToString().ToLowerInvariant().Contains(value.ToLowerInvariant())   ||
+                                                        documentStatusViewModel.JobType.ToLowerInvariant().Contains(value.ToLowerInvariant())   ||
                                                         (documentStatusViewModel.ClientName ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
-                                                        || (documentStatusViewModel.LorreTixGroupId?.ToString() ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
-                                                        || (documentStatusViewModel.LorreTixWorkflowIdent?.ToString() ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
+                                                        || (documentStatusViewModel.LorreTixGroupId ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
+                                                        || (documentStatusViewModel.LorreTixWorkflowIdent ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
                                                         || statusToViewTextConverter.Convert(documentStatusViewModel.State).ToLowerInvariant().Contains(this.filter.ToLowerInvariant())
                                                         || (documentStatusViewModel.DocumentName ?? "").ToLowerInvariant().Contains(this.filter.ToLowerInvariant());
                 }
