@@ -251,7 +251,7 @@ namespace PrivoLia
             }
         }
 
-        private void UpdateService_UpdateOnce(List<UpdateFragment> obj, UpdateFragment latestUpdate)
+        private void UpdateService_UpdateOnce(List<UpdateFragment> updates, UpdateFragment latestUpdate)
         {
             notifier.Info("Eine neue Version steht zur Verfügung", "Öffnen Sie die Konfiguration, um das Update herunterzuladen.", "fp-sign-agent:update-list", true);
         }

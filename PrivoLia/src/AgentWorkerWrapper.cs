@@ -69,12 +69,12 @@ namespace PrivoLia
             }
         }
 
-        private void AgentServiceWorker_ProcessingFinished(Event obj)
+        private void AgentServiceWorker_ProcessingFinished(Event evt)
         {
             // Called without a null check, so an event with no subscriber throws
             // NullReferenceException on the worker thread. Unlike the other service handlers, it
             // does not check AgentServiceEnabled.
-            ProcessingFinished(obj);
+            ProcessingFinished(evt);
         }
 
         private void AgentServiceWorker_WorkStarted()
@@ -89,10 +89,10 @@ namespace PrivoLia
                 WorkFinished?.Invoke();
         }
 
-        private void AgentServiceWorker_WorkError(string obj)
+        private void AgentServiceWorker_WorkError(string msg)
         {
             if (AgentServiceEnabled)
-                WorkError?.Invoke(obj);
+                WorkError?.Invoke(msg);
         }
 
         /// <summary>
@@ -126,10 +126,10 @@ namespace PrivoLia
                 WorkFinished?.Invoke();
         }
 
-        private void AgentWorker_WorkError(string obj)
+        private void AgentWorker_WorkError(string msg)
         {
             if (!AgentServiceEnabled)
-                WorkError?.Invoke(obj);
+                WorkError?.Invoke(msg);
         }
 
         public event Action<Event> ProcessingFinished;
