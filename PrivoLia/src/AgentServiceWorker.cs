@@ -77,12 +77,12 @@ namespace PrivoLia
 
                 // Waits in 500 ms steps for up to about ten minutes (600000 ms, roughly 1201
                 // sleeps), ending early once TriggerUpdate has finished.
-                int i = 0;
+                int elapsed = 0;
                 do
                 {
                     System.Threading.Thread.Sleep(SleepInterval);
-                    i += SleepInterval;
-                } while (i <= (10 * 60 * 1000) && !updateTriggered);
+                    elapsed += SleepInterval;
+                } while (elapsed <= (10 * 60 * 1000) && !updateTriggered);
             }
         }
 
@@ -133,7 +133,7 @@ namespace PrivoLia
                             torderelAgentClient.TriggerUpdate(loginService.Username);
                             // Baseline version taken right after the trigger; the loop waits for a
                             // value different from this one.
-                            int remoteHashCode = torderelAgentClient.GetCurrentDataVersion();
+                            int previousVersion = torderelAgentClient.GetCurrentDataVersion();
 
                             int version;
                             int loopIteration = 0;
@@ -143,14 +143,14 @@ namespace PrivoLia
                                 version = torderelAgentClient.GetCurrentDataVersion();
                                 log.Debug("remoteVersion: " + version);
                                 System.Threading.Thread.Sleep(dataVersionUpdateInterval);
-                            } while (version == remoteHashCode && loopIteration < dataVersionMaxUpdateCount);
+                            } while (version == previousVersion && loopIteration < dataVersionMaxUpdateCount);
                             
-                            if (version == remoteHashCode)
+                            if (version == previousVersion)
                             {
                                 log.Warn("no server-side version increment detected");
                             }
 
-                            remoteHashCode = version;
+                            previousVersion = version;
                         }
                         catch (Exception ex)
                         {
