@@ -157,7 +157,7 @@ namespace PrivoLia
                     {
                         // A CancelledAfterRemind state also counts as deleted. When JobType is Signature, the row
                         // shows "Signatur" and leaves the workflow column empty.
-                        var       sm  = new DocumentStatusViewModel
+                        var       documentStatusViewModel  = new DocumentStatusViewModel
                         {
                             Created             = dg.Created,
                             TorderelDocumentId     = d.TorderelDocumentId,
@@ -178,7 +178,7 @@ namespace PrivoLia
                             HistoryLink         = $"{settings.LorreTixAppUrl}/request/history/{d.LorreTixWorkflowId}"
                         };
 
-                        StatusModel.DocumentData.Add(sm);
+                        StatusModel.DocumentData.Add(documentStatusViewModel);
                     }
                 }
             }
