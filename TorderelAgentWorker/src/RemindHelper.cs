@@ -34,15 +34,15 @@ public class RemindHelper
         Log.Debug("settings.RemindOlderThan: " + settings.RemindOlderThan);
         // The setting is read as days, not hours: it is multiplied into minutes below and raised
         // to at least one day.
-        int minHoursFromUserSettings = settings.RemindOlderThan.Value;
-        if (minHoursFromUserSettings < 1)
+        int minDaysFromUserSettings = settings.RemindOlderThan.Value;
+        if (minDaysFromUserSettings < 1)
         {
-            Log.Warn($"Remind-time of {minHoursFromUserSettings} is too short. Minimum is {1}.");
-            minHoursFromUserSettings = 1;
+            Log.Warn($"Remind-time of {minDaysFromUserSettings} is too short. Minimum is {1}.");
+            minDaysFromUserSettings = 1;
         }
 
         // Days to minutes; for example 3 gives 3 * 60 * 24 = 4320 minutes.
-        remindMinutes = minHoursFromUserSettings * 60 * 24;
+        remindMinutes = minDaysFromUserSettings * 60 * 24;
         // The .Value reads throw if any of these nullable settings is unset.
         remindCount = settings.RemindCount.Value;
         remindEnabled = settings.ReminderEnabled.Value;
