@@ -51,12 +51,12 @@ public static class DocumentCandidateIdentifier
 
         // Only the document file id is compared, so the saved record is matched to a DMS document
         // purely by that id.
-        var matchesfiid = CheckMatch(srcInformation, infoMap, (a, b) => a.DocumentFileId == b.DocumentFileId);
-        LogMatch("documentFileId", matchesfiid);
+        var fileIdMatches = CheckMatch(srcInformation, infoMap, (a, b) => a.DocumentFileId == b.DocumentFileId);
+        LogMatch("documentFileId", fileIdMatches);
 
         // A single criterion list is passed, so the intersection is that list itself and any
         // duplicate id yields no match rather than a guess.
-        DocumentInfo matchedDocument = GetMatch(matchesfiid);
+        DocumentInfo matchedDocument = GetMatch(fileIdMatches);
         if (matchedDocument == null)
         {
             Log.Info("No matching candidate found");
@@ -87,16 +87,16 @@ public static class DocumentCandidateIdentifier
 
         // Exactly one survivor is required; zero or several both give null, so an ambiguous match
         // is never picked.
-        var alltoktns = IntersectAll(matchlists);
+        var intersection = IntersectAll(matchlists);
         DocumentInfo ret = null;
-        if (alltoktns == null || alltoktns.Count == 0)
+        if (intersection == null || intersection.Count == 0)
         {
             Log.Debug("No intersection found");
         }
-        else if (alltoktns.Count == 1)
+        else if (intersection.Count == 1)
         {
             Log.Debug("Found exactly one intersection");
-            ret = alltoktns[0];
+            ret = intersection[0];
         }
         else
         {
@@ -147,11 +147,11 @@ public static class DocumentCandidateIdentifier
         var ret = new List<DocumentInfo>();
         // Iterates keys and looks each value up again, which keeps the list order of the
         // dictionary rather than of the input list.
-        foreach (var ccinfo in infoMap.Keys)
+        foreach (var candidateInformation in infoMap.Keys)
         {
-            if (matcher(srcInformation, ccinfo))
+            if (matcher(srcInformation, candidateInformation))
             {
-                ret.Add(infoMap[ccinfo]);
+                ret.Add(infoMap[candidateInformation]);
             }
         }
 
