@@ -805,27 +805,27 @@ namespace TorderelAgentWorker
 
                             // Each TORDEREL failure reason maps to its own document state. Any reason
                             // not listed becomes Aborted.
-                            if (e is TorderelDocumentException ddoce)
+                            if (e is TorderelDocumentException documentException)
                             {
-                                if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.CHECKED_OUT)
+                                if (documentException.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.CHECKED_OUT)
                                 {
                                     doc.State = DocumentState.CheckedOut;
                                 }
-                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.READONLY)
+                                else if (documentException.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.READONLY)
                                 {
                                     doc.State = DocumentState.ReadOnly;
                                 }
-                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.PDF_NOT_ACCESSIBLE)
+                                else if (documentException.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.PDF_NOT_ACCESSIBLE)
                                 {
                                     doc.State = DocumentState.ChangedInDms;
                                     ContextHelper.PopulateCurrentContext(e);
                                 }
-                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_TOO_BIG)
+                                else if (documentException.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.DOCUMENT_TOO_BIG)
                                 {
                                     doc.State = DocumentState.ChangedInDms;
                                     ContextHelper.PopulateCurrentContext(e);
                                 }
-                                else if (ddoce.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.NO_DATA)
+                                else if (documentException.Reason == TorderelDocumentException.TorderelDocumentExceptionReason.NO_DATA)
                                 {
                                     doc.State = DocumentState.DeletedInDms;
                                     ContextHelper.PopulateCurrentContext(e);
@@ -1012,13 +1012,13 @@ namespace TorderelAgentWorker
 
                 foreach(var dg in docGroups)
                 {
-                    var diff = dg.LastUpdate ;
-                    var nday = DateTime.Now.AddDays(-days);
+                    var lastUpdate = dg.LastUpdate ;
+                    var cutoff = DateTime.Now.AddDays(-days);
 
                     // Groups whose LastUpdate is older than CleanupAfterDays are removed.
-                    bool delete = diff < nday;
+                    bool delete = lastUpdate < cutoff;
 
-                    Log.Debug($"{diff} < {nday} = {delete}");
+                    Log.Debug($"{lastUpdate} < {cutoff} = {delete}");
                     
                     // must not be skipped as the evaluation of cleanup is state-dependant
                     if (delete) 
