@@ -951,8 +951,7 @@ namespace TorderelAgentWorker
             // null.
             var torderelDocInfo = _torderelConnector.GetDocumentInfo(doc.TorderelDocumentId, doc.TorderelStructureItemId, false);
             var torderelDocumentToUpdate = torderelDocInfo.FirstOrDefault();
-            var currentFile = torderelDocumentToUpdate?.SelectedFilename;
-            return currentFile;
+            return torderelDocumentToUpdate?.SelectedFilename;
         }
 
         private void DeleteInLorreTixIfRequired(DocumentGroup dg, Document doc, string logPrefix)
@@ -1173,8 +1172,7 @@ namespace TorderelAgentWorker
                 exists = existingFiles.Where(fn => String.Compare(fn, reportNameTmp, StringComparison.InvariantCultureIgnoreCase) == 0).Any();
             }
 
-            reportName = reportNameTmp;
-            return reportName;
+            return reportNameTmp;
         }
 
         private bool TryUpdateDocumentStateInDms(Document doc, string torderelState)
