@@ -70,10 +70,10 @@ namespace PrivoLia
                 foreach (var documentStatusViewModel in StatusModel.DocumentData)
                 {
                     documentStatusViewModel.IsVisible = string.IsNullOrEmpty(value) ||
-                                                        documentStatusViewModel.JobType.ToString().ToLowerInvariant().Contains(value.ToLowerInvariant())   ||
+                                                        documentStatusViewModel.JobType.ToLowerInvariant().Contains(value.ToLowerInvariant())   ||
                                                         (documentStatusViewModel.ClientName ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
-                                                        || (documentStatusViewModel.LorreTixGroupId?.ToString() ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
-                                                        || (documentStatusViewModel.LorreTixWorkflowIdent?.ToString() ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
+                                                        || (documentStatusViewModel.LorreTixGroupId ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
+                                                        || (documentStatusViewModel.LorreTixWorkflowIdent ?? "").ToLowerInvariant().Contains(value.ToLowerInvariant())
                                                         || statusToViewTextConverter.Convert(documentStatusViewModel.State).ToLowerInvariant().Contains(this.filter.ToLowerInvariant())
                                                         || (documentStatusViewModel.DocumentName ?? "").ToLowerInvariant().Contains(this.filter.ToLowerInvariant());
                 }
@@ -155,9 +155,9 @@ namespace PrivoLia
                 {
                     foreach (var d in dg.Documents)
                     {
-                        // A state of -10 also counts as deleted. When JobType is Signature, the row
+                        // A CancelledAfterRemind state also counts as deleted. When JobType is Signature, the row
                         // shows "Signatur" and leaves the workflow column empty.
-                        var       sm  = new DocumentStatusViewModel
+                        var       documentStatusViewModel  = new DocumentStatusViewModel
                         {
                             Created             = dg.Created,
                             TorderelDocumentId     = d.TorderelDocumentId,
@@ -167,7 +167,7 @@ namespace PrivoLia
                             IsGroupWorkflow     = dg.Documents.Count > 1,
                             Creator             = dg.Creator,
                             LorreTixAccount       = dg.LorreTixAccount,
-                            DeletedInLorreTix     = d.DeletedInLorreTix || (int)d.State == -10,
+                            DeletedInLorreTix     = d.DeletedInLorreTix || d.State == DocumentState.CancelledAfterRemind,
                             ClientName          = dg.ClientName,
                             RemindCount         = dg.RemindCount ?? 0,
                             LorreTixWorkflowIdent = dg.JobType == JobType.Signature ? "" : d.LorreTixWorkflowId,
@@ -178,7 +178,7 @@ namespace PrivoLia
                             HistoryLink         = $"{settings.LorreTixAppUrl}/request/history/{d.LorreTixWorkflowId}"
                         };
 
-                        StatusModel.DocumentData.Add(sm);
+                        StatusModel.DocumentData.Add(documentStatusViewModel);
                     }
                 }
             }
