@@ -26,7 +26,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Model
 
         public static void SetErrorMessage(
             this ProcessingState processingState,
-            string errorMeesage,
+            string errorMessage,
             ErrorContext? errorContext = null,
             bool? loading = null,
             bool? selectionFinished = null,
@@ -35,7 +35,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Model
             // Resetting first clears the normal Message. Without errorContext, ErrorContext goes
             // back to IGNORE.
             processingState.Reset();
-            processingState.ErrorMessage = errorMeesage;
+            processingState.ErrorMessage = errorMessage;
 
             if (errorContext.HasValue)
             {
