@@ -552,16 +552,16 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             log.Info("Data selection done - starting workflow");
             Task.Run(() =>
             {
-                // step and ex track the current stage for the log. Only step reaches the user
-                // message; the reported context comes from the exception itself.
+                // step and errorContext track the current stage for the log. Only step reaches the
+                // user message; the reported context comes from the exception itself.
                 var step = "Es ist ein Fehler aufgetreten";
-                var ex = ErrorContext.IGNORE;
+                var errorContext = ErrorContext.IGNORE;
                 try
                 {
                     state.SetStatus("Daten werden an FP Sign übertragen", true, true);
 
                     step = "Bei der Übergabe der Daten an FP Sign ist ein Fehler aufgetreten";
-                    ex = ErrorContext.LORRETIX_GENERIC_ERROR;
+                    errorContext = ErrorContext.LORRETIX_GENERIC_ERROR;
 
                     // If this call fails, nothing has been saved yet. Once it succeeds, a later
                     // save failure leaves a started workflow with no stored state.
@@ -572,7 +572,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     state.SetStatus("Status wird gespeichert");
 
                     step = "Bei Speichern des Status ist ein Fehler aufgetreten";
-                    ex = ErrorContext.IGNORE;
+                    errorContext = ErrorContext.IGNORE;
 
                     // When the service returns no expiry, 60 minutes from now is assumed. The
                     // single-document path uses TokenExpirationDate directly.
@@ -595,7 +595,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     if (!String.IsNullOrEmpty(docState))
                     {
                         state.SetStatus("Aktualisiere Status im TORDEREL DMS");
-                        ex = ErrorContext.IGNORE;
+                        errorContext = ErrorContext.IGNORE;
 
                         log.Info(logPrefix + "Setting document state to " + docState);
 
@@ -622,20 +622,20 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     // error shown.
                     ExitApplication();
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    log.Warn("Error starting workflow: " + ex3.Message, ex3);
+                    log.Warn("Error starting workflow: " + ex.Message, ex);
 
-                    var message = step + "\r\n" + ex3.Message;
+                    var message = step + "\r\n" + ex.Message;
                     var context = ErrorContext.UNKNOWN;
-                    if (ex3 is ConnectorBaseException cbex)
+                    if (ex is ConnectorBaseException cbex)
                     {
                         context = cbex.ErrorContext;
                     }
                     // The message shown to the user is the step text plus the exception text. The
                     // context falls back to UNKNOWN for exceptions that carry none.
                     state.SetErrorMessage(message, context, false, null, true);
-                    ContextHelper.PopulateCurrentContext(ex3);
+                    ContextHelper.PopulateCurrentContext(ex);
                 }
             });
         }
@@ -659,13 +659,13 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             Task.Run(() =>
             {
                 var step = "Es ist ein Fehler aufgetreten";
-                var ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
+                var errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
                 try
                 {
                     state.SetStatus("Daten werden an FP Sign übertragen", true, true);
 
                     step = "Bei der Übergabe der Daten an FP Sign ist ein Fehler aufgetreten";
-                    ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.LORRETIX_GENERIC_ERROR;
+                    errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.LORRETIX_GENERIC_ERROR;
 
                     var response = svc.StartWorkflow(workflowData, settings);
                     log.Info(logPrefix + "Received documentToken " + response.Token);
@@ -674,7 +674,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     state.SetStatus("Status wird gespeichert");
 
                     step = "Bei Speichern des Status ist ein Fehler aufgetreten";
-                    ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
+                    errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
 
                     var groupWithDocuments = ToGroupWithDocuments(workflowData, loginService, response.Token, response.TokenExpirationDate);
 
@@ -693,7 +693,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     if (!String.IsNullOrEmpty(docState))
                     {
                         state.SetStatus("Aktualisiere Status im TORDEREL DMS");
-                        ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
+                        errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
 
                         log.Info(logPrefix + "Setting document state to " + docState);
 
@@ -716,18 +716,18 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     state.SetStatus(loading: false, processingFinished: true);
                     ExitApplication();
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    log.Warn("Error starting workflow: " + ex3.Message, ex3);
+                    log.Warn("Error starting workflow: " + ex.Message, ex);
 
-                    var message = step + "\r\n" + ex3.Message;
+                    var message = step + "\r\n" + ex.Message;
                     var context = DE.Zalritec.Torderel.CommonLib.ErrorContext.UNKNOWN;
-                    if (ex3 is DE.Zalritec.Torderel.CommonLib.ConnectorBaseException cbex)
+                    if (ex is DE.Zalritec.Torderel.CommonLib.ConnectorBaseException cbex)
                     {
                         context = cbex.ErrorContext;
                     }
                     state.SetErrorMessage(message, context, false, null, true);
-                    ContextHelper.PopulateCurrentContext(ex3);
+                    ContextHelper.PopulateCurrentContext(ex);
                 }
             });
         }
@@ -819,7 +819,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         public async Task InitAndLoadDocumentsAsync(CancellationToken ct)
         {
             string step = "Es ist ein Fehler aufgetreten";
-            ErrorContext ex = ErrorContext.IGNORE;
+            ErrorContext errorContext = ErrorContext.IGNORE;
 
             log.Info("Loading document");
             State.SetStatus("Lade Dokumenteninformationen", true);
@@ -827,12 +827,12 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             log.Debug("Getting document-id from json file");
 
             step = "Bei der Übergabe der Dokumenten-Informationen ist ein Fehler aufgetreten";
-            ex = ErrorContext.TORDEREL_DMS_NO_DATA_FROM_JSON;
+            errorContext = ErrorContext.TORDEREL_DMS_NO_DATA_FROM_JSON;
 
             State.SetStatus("Dokumenteninformationen werden aus TORDEREL abgerufen");
 
             step = "Beim Abruf des Dokuments aus TORDEREL DMS ist ein Fehler aufgetreten";
-            ex = ErrorContext.TORDEREL_DMS_NO_DATA;
+            errorContext = ErrorContext.TORDEREL_DMS_NO_DATA;
 
             log.Debug("Getting document and metadata");
 
@@ -945,7 +945,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     // Non-TORDEREL exceptions show only the generic step text, not the exception
                     // message.
                     State.ErrorMessage = step;
-                    State.ErrorContext = ex;
+                    State.ErrorContext = errorContext;
                 }
             }
         }
