@@ -847,7 +847,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     var cmdParams = CommandlineParser.ParseCommandlineRequest();
 
-                    var tmp = new List<TorderelDocumentInfo>();
+                    var loadedGroups = new List<TorderelDocumentInfo>();
 
                     var parallelOptions = new ParallelOptions() { MaxDegreeOfParallelism = settings.TorderelDmsMaxParallelDownloads.Value, CancellationToken = ct };
                     // The loop keeps going after an error so that all downloads finish. Only the
@@ -870,11 +870,11 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                                 documentInfo = TorderelConnector.GetDocumentInfos(item.document_id, settings.LorreTixSetDocumentNameToFileName.Value);
                             }
 
-                            // tmp is a plain List shared by the workers, so adding to it needs the
-                            // lock.
-                            lock (tmp)
+                            // loadedGroups is a plain List shared by the workers, so adding to it
+                            // needs the lock.
+                            lock (loadedGroups)
                             {
-                                AddLoadedDocumentsToGroup(item.document_id, documentInfo, tmp);
+                                AddLoadedDocumentsToGroup(item.document_id, documentInfo, loadedGroups);
                             }
                         }
                         catch (Exception e)
@@ -891,21 +891,21 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
 
                     // Sorting by client name gives a stable display order regardless of which
                     // parallel download finishes first.
-                    tmp = tmp.OrderBy(o => o.ClientDisplayName).ToList();
+                    loadedGroups = loadedGroups.OrderBy(o => o.ClientDisplayName).ToList();
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         // Rendering is suspended while the items are added, so the view updates
                         // once instead of once per item.
                         using (Application.Current.Dispatcher.DisableProcessing())
                         {
-                            foreach (var item in tmp)
+                            foreach (var item in loadedGroups)
                             {
                                 this.AllTorderelDocumentGroups.Add(item);
                             }
                         }
                     });
 
-                    var docCount = tmp.SelectMany(di => di.Documents).Count();
+                    var docCount = loadedGroups.SelectMany(di => di.Documents).Count();
                     // A single document is selected automatically. The short delay and BeginInvoke
                     // let the view build its items before the selection handler runs.
                     if (docCount == 1)
@@ -957,17 +957,17 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// </summary>
         private void AddLoadedDocumentsToGroup(string documentId, List<DocumentInfo> documentInfos, List<TorderelDocumentInfo> target)
         {
-            TorderelDocumentInfo di = target.Where(dg => dg.DocumentId == documentId).FirstOrDefault();
-            bool hasDi = false;
-            if (di == null && documentInfos.Count > 0)
+            TorderelDocumentInfo group = target.Where(dg => dg.DocumentId == documentId).FirstOrDefault();
+            bool isNewGroup = false;
+            if (group == null && documentInfos.Count > 0)
             {
-                hasDi = true;
-                di = new TorderelDocumentInfo()
+                isNewGroup = true;
+                group = new TorderelDocumentInfo()
                 {
                     DocumentId = documentId,
                     Documents = new List<DocumentListModel>()
                 };
-                target.Add(di);
+                target.Add(group);
             }
             foreach (var documentInfo in documentInfos)
             {
@@ -975,14 +975,14 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     SelectedChanged = HandleDocumentSelectionChanged
                 };
-                di.Documents.Add(docModel);
+                group.Documents.Add(docModel);
                 docModel.ExtDocumentInfo.OnPropertyChanged(null);
             }
 
-            if (hasDi)
+            if (isNewGroup)
             {
-                di.DocumentDescription = di.Documents[0].DocumentInfo.Description;
-                di.ClientDisplayName = GetClientDisplayName(di.Documents[0].DocumentInfo.ClientId);
+                group.DocumentDescription = group.Documents[0].DocumentInfo.Description;
+                group.ClientDisplayName = GetClientDisplayName(group.Documents[0].DocumentInfo.ClientId);
             }
         }
 
@@ -1535,7 +1535,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 return;
             }
             var procStat = documentVM.AddProcessingStatus("Daten aus TORDEREL abrufen");
-            DocumentInfoViewModel.ProcessingStatus procStat2 = null;
+            DocumentInfoViewModel.ProcessingStatus stepStatus = null;
 
             try
             {
@@ -1543,21 +1543,21 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 document.ExtDocumentInfo.OnPropertyChanged(null);
                 var torderelAddressesReader = new TorderelAddressesReader(TorderelConnector, TorderelDataExtractor, DomainsService, settings);
 
-                var key1 = document.DocumentInfo.ClientId;
-                var key2 = "order" + document.DocumentInfo.OrderId + document.DocumentInfo.OrderYear;
-                var key3 = "law" + document.DocumentInfo.ClientId;
+                var clientKey = document.DocumentInfo.ClientId;
+                var orderKey = "order" + document.DocumentInfo.OrderId + document.DocumentInfo.OrderYear;
+                var lawKey = "law" + document.DocumentInfo.ClientId;
 
                 IReadOnlyList<AddresseeModel> foundAddresseesByClientId = null;
                 IReadOnlyList<AddresseeModel> foundAddresseesByOrder = null;
                 IReadOnlyList<AddresseeModel> foundAddresseesByLaw = null;
                 lock (cacheByClientId)
                 {
-                    if (!cacheByClientId.ContainsKey(key1))
+                    if (!cacheByClientId.ContainsKey(clientKey))
                     {
-                        var foundAddressesByClientId1 = torderelAddressesReader.GetByOrganizationAndAddressees(document.DocumentInfo);
-                        if (foundAddressesByClientId1 != null)
+                        var foundAddressesByClientId = torderelAddressesReader.GetByOrganizationAndAddressees(document.DocumentInfo);
+                        if (foundAddressesByClientId != null)
                         {
-                            foundAddresseesByClientId = foundAddressesByClientId1
+                            foundAddresseesByClientId = foundAddressesByClientId
                                 .Select(addr => new AddresseeModel(addr))
                                 .ToList()
                                 .AsReadOnly();
@@ -1569,17 +1569,17 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                             }
 
                             log.Info("Checking SignatureOptions");
-                            procStat2 = documentVM.AddProcessingStatus("Signaturoptionen bestimmen");
+                            stepStatus = documentVM.AddProcessingStatus("Signaturoptionen bestimmen");
                             ErrorMessage = "Beim Abruf der verfügbaren Signaturoptionen aus FP Sign ist ein Fehler aufgetreten";
                             ErrorContext = ErrorContext.IGNORE;
                         }
 
                         // A null result is cached as null, so this client is not queried again and
                         // contributes nothing.
-                        cacheByClientId[key1] = foundAddresseesByClientId;
-                        procStat2?.SetFinished();
+                        cacheByClientId[clientKey] = foundAddresseesByClientId;
+                        stepStatus?.SetFinished();
                     }
-                    foundAddresseesByClientId = cacheByClientId[key1];
+                    foundAddresseesByClientId = cacheByClientId[clientKey];
                 }
 
                 log.Debug("TORDEREL Anwalt classic licensed: " + LicenseService.Features.Law.IsLicensed.ToString() + " | Enabled: " + settings.EnableLawExtraction.Value.ToString());
@@ -1595,22 +1595,22 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     lock (cacheByLaw)
                     {
-                        if (!cacheByLaw.ContainsKey(key3))
+                        if (!cacheByLaw.ContainsKey(lawKey))
                         {
-                            procStat2 = documentVM.AddProcessingStatus("Aktenbeteiligte bestimmen");
+                            stepStatus = documentVM.AddProcessingStatus("Aktenbeteiligte bestimmen");
                             // torderel-informationen
-                            var findAssignedAddressesForClient = torderelAddressesReader.GetAddressesForLawFile(document.DocumentInfo);
-                            ReadOnlyCollection<AddresseeModel> foundAddresseesByLaw1 = new List<AddresseeModel>().AsReadOnly();
-                            if (findAssignedAddressesForClient != null)
+                            var foundAddressesForLawFile = torderelAddressesReader.GetAddressesForLawFile(document.DocumentInfo);
+                            ReadOnlyCollection<AddresseeModel> lawAddressees = new List<AddresseeModel>().AsReadOnly();
+                            if (foundAddressesForLawFile != null)
                             {
-                                foundAddresseesByLaw1 = findAssignedAddressesForClient
+                                lawAddressees = foundAddressesForLawFile
                                     .Select(addr => new AddresseeModel(addr))
                                     .ToList().AsReadOnly();
                             }
-                            procStat2.SetFinished();
-                            cacheByLaw[key3] = foundAddresseesByLaw1;
+                            stepStatus.SetFinished();
+                            cacheByLaw[lawKey] = lawAddressees;
                         }
-                        foundAddresseesByLaw = cacheByLaw[key3];
+                        foundAddresseesByLaw = cacheByLaw[lawKey];
                     }
                 }
 
@@ -1620,25 +1620,25 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     {
                         lock (cacheByOrder)
                         {
-                            if (!cacheByOrder.ContainsKey(key2))
+                            if (!cacheByOrder.ContainsKey(orderKey))
                             {
                                 log.Info("Checking EO comfort / order management");
-                                procStat2 = documentVM.AddProcessingStatus("Zuständigkeiten bestimmen");
+                                stepStatus = documentVM.AddProcessingStatus("Zuständigkeiten bestimmen");
                                 ErrorMessage = "Beim Abruf der Zuständigkeiten ist ein Fehler aufgetreten";
                                 ErrorContext = ErrorContext.IGNORE;
 
-                                ReadOnlyCollection<AddresseeModel> foundAddresseesByOrder1 = new List<AddresseeModel>().AsReadOnly();
+                                ReadOnlyCollection<AddresseeModel> orderAddressees = new List<AddresseeModel>().AsReadOnly();
                                 var foundAddressesForOrder = torderelAddressesReader.GetAddressesForOrder(document.DocumentInfo);
                                 if (foundAddressesForOrder != null)
                                 {
-                                    foundAddresseesByOrder1 = foundAddressesForOrder
+                                    orderAddressees = foundAddressesForOrder
                                                 .Select(addr => new AddresseeModel(addr))
                                                 .ToList().AsReadOnly();
                                 }
-                                cacheByOrder[key2] = foundAddresseesByOrder1;
-                                procStat2.SetFinished();
+                                cacheByOrder[orderKey] = orderAddressees;
+                                stepStatus.SetFinished();
                             }
-                            foundAddresseesByOrder = cacheByOrder[key2];
+                            foundAddresseesByOrder = cacheByOrder[orderKey];
                         }
                     }
                 }
