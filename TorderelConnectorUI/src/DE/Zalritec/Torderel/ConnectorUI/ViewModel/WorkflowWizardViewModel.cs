@@ -84,7 +84,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         private String workflowStepHeader = "";
         private String workflowStepInformation = "";
         private WorkflowData workflowData;
-        private LorreTixSignatureChecker signSignatureChecker;
+        private LorreTixSignatureChecker signatureChecker;
         private TorderelAgentClient torderelAgentClient;
         private ConvertParameters convertParameters;
         private RepairWrapper repairWrapper;
@@ -216,7 +216,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             DomainsService = domainsService;
             this.torderelAgentClient = torderelAgentClient;
             this.LicenseService = licenseService;
-            this.signSignatureChecker = new LorreTixSignatureChecker(lorreTixService);
+            this.signatureChecker = new LorreTixSignatureChecker(lorreTixService);
             this.convertParameters = new ConvertParameters()
             {
                 ConvertToPdfA = settings.ConvertToPdfA.Value,
@@ -1797,7 +1797,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     foreach (var option in entry.Value.ToList())
                     {
-                        if (!signSignatureChecker.IsSignatureLevelAllowed(entry.Key, signingIsRequested, option))
+                        if (!signatureChecker.IsSignatureLevelAllowed(entry.Key, signingIsRequested, option))
                         {
                             entry.Value.Remove(option);
                         }
