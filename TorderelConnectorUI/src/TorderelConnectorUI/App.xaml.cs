@@ -212,9 +212,9 @@ namespace TorderelConnectorUI
                 log.Warn(ex.Message, ex);
                 var message = "Es ist ein Fehler aufgetreten\r\n" + ex.Message;
                 var errorContext = ErrorContext.IGNORE;
-                if (ex is ConnectorBaseException openEx)
+                if (ex is ConnectorBaseException connectorEx)
                 {
-                    errorContext = openEx.ErrorContext;
+                    errorContext = connectorEx.ErrorContext;
                 }
 
                 ServiceData.State.SetErrorMessage(message, errorContext);
@@ -222,7 +222,7 @@ namespace TorderelConnectorUI
             }
         }
 
-        private void StartSignature(CommandlineParser commandlineParser, TorderelConnectorService.TorderelConnector torderelConnector, LorreTixService workflowStarter, WorkflowData workflowData, TorderelAgentClient torderelAgentClient)
+        private void StartSignature(CommandlineParser commandlineParser, TorderelConnectorService.TorderelConnector torderelConnector, LorreTixService lorreTixService, WorkflowData workflowData, TorderelAgentClient torderelAgentClient)
         {
             log.Info("Starting signature");
             var processWindow = new ProcessWindow();
@@ -433,7 +433,7 @@ namespace TorderelConnectorUI
                             break;
                     }
 
-                    var post = workflowStarter.StartSignature(
+                    var post = lorreTixService.StartSignature(
                         workflowData,
                         selectedDocument.Value.Value,
                         preselectedPlaceholderPosition,
@@ -499,9 +499,9 @@ namespace TorderelConnectorUI
                     log.Warn(logPrefix + ex.Message, ex);
                     var messageDetail = message + "\r\n" + ex.Message;
                     var errorContext = context;
-                    if (ex is ConnectorBaseException openEx)
+                    if (ex is ConnectorBaseException connectorEx)
                     {
-                        errorContext = openEx.ErrorContext;
+                        errorContext = connectorEx.ErrorContext;
                     }
 
                     // The error goes to the shared processing state, which the progress window
@@ -623,8 +623,8 @@ namespace TorderelConnectorUI
             // back to the caller.
             if (!Dispatcher.CheckAccess())
             {
-                Func<IDictionary<string, List<DocumentInfo>>, Window, KeyValuePair<string, DocumentInfo>?> d = SelectDocument;
-                return (KeyValuePair<string, DocumentInfo>?)Dispatcher.Invoke(d, documentData, dialogParent);
+                Func<IDictionary<string, List<DocumentInfo>>, Window, KeyValuePair<string, DocumentInfo>?> selectDocument = SelectDocument;
+                return (KeyValuePair<string, DocumentInfo>?)Dispatcher.Invoke(selectDocument, documentData, dialogParent);
             }
 
             var dialog = new DocumentSelectDialog(documentData);
