@@ -313,7 +313,6 @@ namespace TorderelConnectorUI
                         Convert(selectedDocument);
                     }
 
-                    var keyOfSelectedValue = selectedDocument.Value.Key;
                     var docVm = new DocumentInfoViewModel(selectedDocument.Value.Value);
 
                     workflowData.SelectedDocuments.Add(docVm);

@@ -11,10 +11,9 @@ namespace TorderelConnectorUI
         public static string[] Environment()
         {
             string[] args = Array.Empty<string>();
-            DebugSettings settings = null;
             var selector = new DebugSelector();
             selector.ShowDialog();
-            settings = selector.Settings;
+            DebugSettings settings = selector.Settings;
             string jsonFile = settings.JsonFile;
             if (settings.Result == DebugSelectorResult.CONFIG)
             {

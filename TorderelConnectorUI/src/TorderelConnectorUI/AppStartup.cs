@@ -366,12 +366,10 @@ namespace TorderelConnectorUI
 
                 window.DmsInformationCallback = TorderelConnectionChecker.GetDmsInformation;
 
-                ServiceData sd = App.ServiceData;
                 window.AgentServiceInformationCallback = (SettingsModel model) =>
                 {
-                    var connectionChecker = new AgentServiceConnectionChecker(sd.TorderelAgentClient);
-                    AgentServiceInformation info = connectionChecker.GetAgentServiceInformation(model);
-                    return info;
+                    var connectionChecker = new AgentServiceConnectionChecker(serv.TorderelAgentClient);
+                    return connectionChecker.GetAgentServiceInformation(model);
                 };
 
                 var result = window.ShowDialog();

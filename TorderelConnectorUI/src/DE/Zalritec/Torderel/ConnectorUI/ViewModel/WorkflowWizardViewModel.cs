@@ -541,7 +541,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// </summary>
         private void StartGroupWorkflowAsync()
         {
-            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] "; ;
+            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] ";
             var workflowData = this.WorkflowData;
             var state = this.State;
             var svc = App.ServiceData.LorreTixDocFolderService;
@@ -647,7 +647,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// </summary>
         private void StartSingleDocumentWorkflowAsync()
         {
-            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] "; ;
+            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] ";
             var workflowData = this.WorkflowData;
             var state = this.State;
             var svc = App.ServiceData.LorreTixService;
@@ -1923,7 +1923,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     log.Debug($"saving temp file to {tempFile}");
                     File.WriteAllBytes(tempFile, doc.DocumentInfo.FileContent);
 
-                    var proc = Process.Start(tempFile);
+                    Process.Start(tempFile);
                 }
                 catch (Exception ex)
                 {
@@ -2045,12 +2045,11 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 return null;
             }
 
-            var documentListModel = this.AllTorderelDocumentGroups
+            return this.AllTorderelDocumentGroups
                 .SelectMany(di => di.Documents)
                 .Where(dlm => dlm?.ExtDocumentInfo != null)
                 .Where(dlm => dlm.ExtDocumentInfo == item)
                 .FirstOrDefault();
-            return documentListModel;
         }
 
         public bool CanRename(WorkflowData o)
