@@ -11,7 +11,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Model
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(DocumentListModel));
 
-        private DocumentInfoViewModel _documentInfo;
+        private DocumentInfoViewModel _extDocumentInfo;
 
         // Invoked when the selection state changes
         public Action<DocumentListModel> SelectedChanged;
@@ -27,16 +27,16 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Model
 
         public DocumentInfoViewModel ExtDocumentInfo
         {
-            get { return _documentInfo; }
+            get { return _extDocumentInfo; }
             set
             {
-                _documentInfo = value;
+                _extDocumentInfo = value;
             }
         }
 
         public DocumentInfo DocumentInfo
         {
-            get { return _documentInfo?.DocumentInfo; }
+            get { return _extDocumentInfo?.DocumentInfo; }
         }
 
         private bool isSelected;
