@@ -84,7 +84,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         private String workflowStepHeader = "";
         private String workflowStepInformation = "";
         private WorkflowData workflowData;
-        private LorreTixSignatureChecker signSignatureChecker;
+        private LorreTixSignatureChecker signatureChecker;
         private TorderelAgentClient torderelAgentClient;
         private ConvertParameters convertParameters;
         private RepairWrapper repairWrapper;
@@ -216,7 +216,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             DomainsService = domainsService;
             this.torderelAgentClient = torderelAgentClient;
             this.LicenseService = licenseService;
-            this.signSignatureChecker = new LorreTixSignatureChecker(lorreTixService);
+            this.signatureChecker = new LorreTixSignatureChecker(lorreTixService);
             this.convertParameters = new ConvertParameters()
             {
                 ConvertToPdfA = settings.ConvertToPdfA.Value,
@@ -541,7 +541,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// </summary>
         private void StartGroupWorkflowAsync()
         {
-            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] "; ;
+            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] ";
             var workflowData = this.WorkflowData;
             var state = this.State;
             var svc = App.ServiceData.LorreTixDocFolderService;
@@ -552,16 +552,16 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             log.Info("Data selection done - starting workflow");
             Task.Run(() =>
             {
-                // step and ex track the current stage for the log. Only step reaches the user
-                // message; the reported context comes from the exception itself.
+                // step and errorContext track the current stage for the log. Only step reaches the
+                // user message; the reported context comes from the exception itself.
                 var step = "Es ist ein Fehler aufgetreten";
-                var ex = ErrorContext.IGNORE;
+                var errorContext = ErrorContext.IGNORE;
                 try
                 {
                     state.SetStatus("Daten werden an FP Sign übertragen", true, true);
 
                     step = "Bei der Übergabe der Daten an FP Sign ist ein Fehler aufgetreten";
-                    ex = ErrorContext.LORRETIX_GENERIC_ERROR;
+                    errorContext = ErrorContext.LORRETIX_GENERIC_ERROR;
 
                     // If this call fails, nothing has been saved yet. Once it succeeds, a later
                     // save failure leaves a started workflow with no stored state.
@@ -572,7 +572,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     state.SetStatus("Status wird gespeichert");
 
                     step = "Bei Speichern des Status ist ein Fehler aufgetreten";
-                    ex = ErrorContext.IGNORE;
+                    errorContext = ErrorContext.IGNORE;
 
                     // When the service returns no expiry, 60 minutes from now is assumed. The
                     // single-document path uses TokenExpirationDate directly.
@@ -595,7 +595,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     if (!String.IsNullOrEmpty(docState))
                     {
                         state.SetStatus("Aktualisiere Status im TORDEREL DMS");
-                        ex = ErrorContext.IGNORE;
+                        errorContext = ErrorContext.IGNORE;
 
                         log.Info(logPrefix + "Setting document state to " + docState);
 
@@ -622,20 +622,20 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     // error shown.
                     ExitApplication();
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    log.Warn("Error starting workflow: " + ex3.Message, ex3);
+                    log.Warn("Error starting workflow: " + ex.Message, ex);
 
-                    var message = step + "\r\n" + ex3.Message;
+                    var message = step + "\r\n" + ex.Message;
                     var context = ErrorContext.UNKNOWN;
-                    if (ex3 is ConnectorBaseException cbex)
+                    if (ex is ConnectorBaseException cbex)
                     {
                         context = cbex.ErrorContext;
                     }
                     // The message shown to the user is the step text plus the exception text. The
                     // context falls back to UNKNOWN for exceptions that carry none.
                     state.SetErrorMessage(message, context, false, null, true);
-                    ContextHelper.PopulateCurrentContext(ex3);
+                    ContextHelper.PopulateCurrentContext(ex);
                 }
             });
         }
@@ -647,7 +647,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// </summary>
         private void StartSingleDocumentWorkflowAsync()
         {
-            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] "; ;
+            string logPrefix = "[" + WorkflowData?.SelectedDocuments[0]?.DocumentInfo?.Id + "] ";
             var workflowData = this.WorkflowData;
             var state = this.State;
             var svc = App.ServiceData.LorreTixService;
@@ -659,13 +659,13 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             Task.Run(() =>
             {
                 var step = "Es ist ein Fehler aufgetreten";
-                var ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
+                var errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
                 try
                 {
                     state.SetStatus("Daten werden an FP Sign übertragen", true, true);
 
                     step = "Bei der Übergabe der Daten an FP Sign ist ein Fehler aufgetreten";
-                    ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.LORRETIX_GENERIC_ERROR;
+                    errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.LORRETIX_GENERIC_ERROR;
 
                     var response = svc.StartWorkflow(workflowData, settings);
                     log.Info(logPrefix + "Received documentToken " + response.Token);
@@ -674,7 +674,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     state.SetStatus("Status wird gespeichert");
 
                     step = "Bei Speichern des Status ist ein Fehler aufgetreten";
-                    ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
+                    errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
 
                     var groupWithDocuments = ToGroupWithDocuments(workflowData, loginService, response.Token, response.TokenExpirationDate);
 
@@ -693,7 +693,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     if (!String.IsNullOrEmpty(docState))
                     {
                         state.SetStatus("Aktualisiere Status im TORDEREL DMS");
-                        ex = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
+                        errorContext = DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE;
 
                         log.Info(logPrefix + "Setting document state to " + docState);
 
@@ -716,18 +716,18 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     state.SetStatus(loading: false, processingFinished: true);
                     ExitApplication();
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    log.Warn("Error starting workflow: " + ex3.Message, ex3);
+                    log.Warn("Error starting workflow: " + ex.Message, ex);
 
-                    var message = step + "\r\n" + ex3.Message;
+                    var message = step + "\r\n" + ex.Message;
                     var context = DE.Zalritec.Torderel.CommonLib.ErrorContext.UNKNOWN;
-                    if (ex3 is DE.Zalritec.Torderel.CommonLib.ConnectorBaseException cbex)
+                    if (ex is DE.Zalritec.Torderel.CommonLib.ConnectorBaseException cbex)
                     {
                         context = cbex.ErrorContext;
                     }
                     state.SetErrorMessage(message, context, false, null, true);
-                    ContextHelper.PopulateCurrentContext(ex3);
+                    ContextHelper.PopulateCurrentContext(ex);
                 }
             });
         }
@@ -819,7 +819,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         public async Task InitAndLoadDocumentsAsync(CancellationToken ct)
         {
             string step = "Es ist ein Fehler aufgetreten";
-            ErrorContext ex = ErrorContext.IGNORE;
+            ErrorContext errorContext = ErrorContext.IGNORE;
 
             log.Info("Loading document");
             State.SetStatus("Lade Dokumenteninformationen", true);
@@ -827,12 +827,12 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
             log.Debug("Getting document-id from json file");
 
             step = "Bei der Übergabe der Dokumenten-Informationen ist ein Fehler aufgetreten";
-            ex = ErrorContext.TORDEREL_DMS_NO_DATA_FROM_JSON;
+            errorContext = ErrorContext.TORDEREL_DMS_NO_DATA_FROM_JSON;
 
             State.SetStatus("Dokumenteninformationen werden aus TORDEREL abgerufen");
 
             step = "Beim Abruf des Dokuments aus TORDEREL DMS ist ein Fehler aufgetreten";
-            ex = ErrorContext.TORDEREL_DMS_NO_DATA;
+            errorContext = ErrorContext.TORDEREL_DMS_NO_DATA;
 
             log.Debug("Getting document and metadata");
 
@@ -847,7 +847,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     var cmdParams = CommandlineParser.ParseCommandlineRequest();
 
-                    var tmp = new List<TorderelDocumentInfo>();
+                    var loadedGroups = new List<TorderelDocumentInfo>();
 
                     var parallelOptions = new ParallelOptions() { MaxDegreeOfParallelism = settings.TorderelDmsMaxParallelDownloads.Value, CancellationToken = ct };
                     // The loop keeps going after an error so that all downloads finish. Only the
@@ -870,11 +870,11 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                                 documentInfo = TorderelConnector.GetDocumentInfos(item.document_id, settings.LorreTixSetDocumentNameToFileName.Value);
                             }
 
-                            // tmp is a plain List shared by the workers, so adding to it needs the
-                            // lock.
-                            lock (tmp)
+                            // loadedGroups is a plain List shared by the workers, so adding to it
+                            // needs the lock.
+                            lock (loadedGroups)
                             {
-                                AddLoadedDocumentsToGroup(item.document_id, documentInfo, tmp);
+                                AddLoadedDocumentsToGroup(item.document_id, documentInfo, loadedGroups);
                             }
                         }
                         catch (Exception e)
@@ -891,21 +891,21 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
 
                     // Sorting by client name gives a stable display order regardless of which
                     // parallel download finishes first.
-                    tmp = tmp.OrderBy(o => o.ClientDisplayName).ToList();
+                    loadedGroups = loadedGroups.OrderBy(o => o.ClientDisplayName).ToList();
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         // Rendering is suspended while the items are added, so the view updates
                         // once instead of once per item.
                         using (Application.Current.Dispatcher.DisableProcessing())
                         {
-                            foreach (var item in tmp)
+                            foreach (var item in loadedGroups)
                             {
                                 this.AllTorderelDocumentGroups.Add(item);
                             }
                         }
                     });
 
-                    var docCount = tmp.SelectMany(di => di.Documents).Count();
+                    var docCount = loadedGroups.SelectMany(di => di.Documents).Count();
                     // A single document is selected automatically. The short delay and BeginInvoke
                     // let the view build its items before the selection handler runs.
                     if (docCount == 1)
@@ -945,7 +945,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     // Non-TORDEREL exceptions show only the generic step text, not the exception
                     // message.
                     State.ErrorMessage = step;
-                    State.ErrorContext = ex;
+                    State.ErrorContext = errorContext;
                 }
             }
         }
@@ -957,17 +957,17 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
         /// </summary>
         private void AddLoadedDocumentsToGroup(string documentId, List<DocumentInfo> documentInfos, List<TorderelDocumentInfo> target)
         {
-            TorderelDocumentInfo di = target.Where(dg => dg.DocumentId == documentId).FirstOrDefault();
-            bool hasDi = false;
-            if (di == null && documentInfos.Count > 0)
+            TorderelDocumentInfo group = target.Where(dg => dg.DocumentId == documentId).FirstOrDefault();
+            bool isNewGroup = false;
+            if (group == null && documentInfos.Count > 0)
             {
-                hasDi = true;
-                di = new TorderelDocumentInfo()
+                isNewGroup = true;
+                group = new TorderelDocumentInfo()
                 {
                     DocumentId = documentId,
                     Documents = new List<DocumentListModel>()
                 };
-                target.Add(di);
+                target.Add(group);
             }
             foreach (var documentInfo in documentInfos)
             {
@@ -975,14 +975,14 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     SelectedChanged = HandleDocumentSelectionChanged
                 };
-                di.Documents.Add(docModel);
+                group.Documents.Add(docModel);
                 docModel.ExtDocumentInfo.OnPropertyChanged(null);
             }
 
-            if (hasDi)
+            if (isNewGroup)
             {
-                di.DocumentDescription = di.Documents[0].DocumentInfo.Description;
-                di.ClientDisplayName = GetClientDisplayName(di.Documents[0].DocumentInfo.ClientId);
+                group.DocumentDescription = group.Documents[0].DocumentInfo.Description;
+                group.ClientDisplayName = GetClientDisplayName(group.Documents[0].DocumentInfo.ClientId);
             }
         }
 
@@ -1535,7 +1535,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 return;
             }
             var procStat = documentVM.AddProcessingStatus("Daten aus TORDEREL abrufen");
-            DocumentInfoViewModel.ProcessingStatus procStat2 = null;
+            DocumentInfoViewModel.ProcessingStatus stepStatus = null;
 
             try
             {
@@ -1543,21 +1543,21 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 document.ExtDocumentInfo.OnPropertyChanged(null);
                 var torderelAddressesReader = new TorderelAddressesReader(TorderelConnector, TorderelDataExtractor, DomainsService, settings);
 
-                var key1 = document.DocumentInfo.ClientId;
-                var key2 = "order" + document.DocumentInfo.OrderId + document.DocumentInfo.OrderYear;
-                var key3 = "law" + document.DocumentInfo.ClientId;
+                var clientKey = document.DocumentInfo.ClientId;
+                var orderKey = "order" + document.DocumentInfo.OrderId + document.DocumentInfo.OrderYear;
+                var lawKey = "law" + document.DocumentInfo.ClientId;
 
                 IReadOnlyList<AddresseeModel> foundAddresseesByClientId = null;
                 IReadOnlyList<AddresseeModel> foundAddresseesByOrder = null;
                 IReadOnlyList<AddresseeModel> foundAddresseesByLaw = null;
                 lock (cacheByClientId)
                 {
-                    if (!cacheByClientId.ContainsKey(key1))
+                    if (!cacheByClientId.ContainsKey(clientKey))
                     {
-                        var foundAddressesByClientId1 = torderelAddressesReader.GetByOrganizationAndAddressees(document.DocumentInfo);
-                        if (foundAddressesByClientId1 != null)
+                        var foundAddressesByClientId = torderelAddressesReader.GetByOrganizationAndAddressees(document.DocumentInfo);
+                        if (foundAddressesByClientId != null)
                         {
-                            foundAddresseesByClientId = foundAddressesByClientId1
+                            foundAddresseesByClientId = foundAddressesByClientId
                                 .Select(addr => new AddresseeModel(addr))
                                 .ToList()
                                 .AsReadOnly();
@@ -1569,17 +1569,17 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                             }
 
                             log.Info("Checking SignatureOptions");
-                            procStat2 = documentVM.AddProcessingStatus("Signaturoptionen bestimmen");
+                            stepStatus = documentVM.AddProcessingStatus("Signaturoptionen bestimmen");
                             ErrorMessage = "Beim Abruf der verfügbaren Signaturoptionen aus FP Sign ist ein Fehler aufgetreten";
                             ErrorContext = ErrorContext.IGNORE;
                         }
 
                         // A null result is cached as null, so this client is not queried again and
                         // contributes nothing.
-                        cacheByClientId[key1] = foundAddresseesByClientId;
-                        procStat2?.SetFinished();
+                        cacheByClientId[clientKey] = foundAddresseesByClientId;
+                        stepStatus?.SetFinished();
                     }
-                    foundAddresseesByClientId = cacheByClientId[key1];
+                    foundAddresseesByClientId = cacheByClientId[clientKey];
                 }
 
                 log.Debug("TORDEREL Anwalt classic licensed: " + LicenseService.Features.Law.IsLicensed.ToString() + " | Enabled: " + settings.EnableLawExtraction.Value.ToString());
@@ -1595,22 +1595,22 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     lock (cacheByLaw)
                     {
-                        if (!cacheByLaw.ContainsKey(key3))
+                        if (!cacheByLaw.ContainsKey(lawKey))
                         {
-                            procStat2 = documentVM.AddProcessingStatus("Aktenbeteiligte bestimmen");
+                            stepStatus = documentVM.AddProcessingStatus("Aktenbeteiligte bestimmen");
                             // torderel-informationen
-                            var findAssignedAddressesForClient = torderelAddressesReader.GetAddressesForLawFile(document.DocumentInfo);
-                            ReadOnlyCollection<AddresseeModel> foundAddresseesByLaw1 = new List<AddresseeModel>().AsReadOnly();
-                            if (findAssignedAddressesForClient != null)
+                            var foundAddressesForLawFile = torderelAddressesReader.GetAddressesForLawFile(document.DocumentInfo);
+                            ReadOnlyCollection<AddresseeModel> lawAddressees = new List<AddresseeModel>().AsReadOnly();
+                            if (foundAddressesForLawFile != null)
                             {
-                                foundAddresseesByLaw1 = findAssignedAddressesForClient
+                                lawAddressees = foundAddressesForLawFile
                                     .Select(addr => new AddresseeModel(addr))
                                     .ToList().AsReadOnly();
                             }
-                            procStat2.SetFinished();
-                            cacheByLaw[key3] = foundAddresseesByLaw1;
+                            stepStatus.SetFinished();
+                            cacheByLaw[lawKey] = lawAddressees;
                         }
-                        foundAddresseesByLaw = cacheByLaw[key3];
+                        foundAddresseesByLaw = cacheByLaw[lawKey];
                     }
                 }
 
@@ -1620,25 +1620,25 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     {
                         lock (cacheByOrder)
                         {
-                            if (!cacheByOrder.ContainsKey(key2))
+                            if (!cacheByOrder.ContainsKey(orderKey))
                             {
                                 log.Info("Checking EO comfort / order management");
-                                procStat2 = documentVM.AddProcessingStatus("Zuständigkeiten bestimmen");
+                                stepStatus = documentVM.AddProcessingStatus("Zuständigkeiten bestimmen");
                                 ErrorMessage = "Beim Abruf der Zuständigkeiten ist ein Fehler aufgetreten";
                                 ErrorContext = ErrorContext.IGNORE;
 
-                                ReadOnlyCollection<AddresseeModel> foundAddresseesByOrder1 = new List<AddresseeModel>().AsReadOnly();
+                                ReadOnlyCollection<AddresseeModel> orderAddressees = new List<AddresseeModel>().AsReadOnly();
                                 var foundAddressesForOrder = torderelAddressesReader.GetAddressesForOrder(document.DocumentInfo);
                                 if (foundAddressesForOrder != null)
                                 {
-                                    foundAddresseesByOrder1 = foundAddressesForOrder
+                                    orderAddressees = foundAddressesForOrder
                                                 .Select(addr => new AddresseeModel(addr))
                                                 .ToList().AsReadOnly();
                                 }
-                                cacheByOrder[key2] = foundAddresseesByOrder1;
-                                procStat2.SetFinished();
+                                cacheByOrder[orderKey] = orderAddressees;
+                                stepStatus.SetFinished();
                             }
-                            foundAddresseesByOrder = cacheByOrder[key2];
+                            foundAddresseesByOrder = cacheByOrder[orderKey];
                         }
                     }
                 }
@@ -1797,7 +1797,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 {
                     foreach (var option in entry.Value.ToList())
                     {
-                        if (!signSignatureChecker.IsSignatureLevelAllowed(entry.Key, signingIsRequested, option))
+                        if (!signatureChecker.IsSignatureLevelAllowed(entry.Key, signingIsRequested, option))
                         {
                             entry.Value.Remove(option);
                         }
@@ -1923,7 +1923,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                     log.Debug($"saving temp file to {tempFile}");
                     File.WriteAllBytes(tempFile, doc.DocumentInfo.FileContent);
 
-                    var proc = Process.Start(tempFile);
+                    Process.Start(tempFile);
                 }
                 catch (Exception ex)
                 {
@@ -2045,12 +2045,11 @@ namespace DE.Zalritec.Torderel.ConnectorUI.ViewModel
                 return null;
             }
 
-            var documentListModel = this.AllTorderelDocumentGroups
+            return this.AllTorderelDocumentGroups
                 .SelectMany(di => di.Documents)
                 .Where(dlm => dlm?.ExtDocumentInfo != null)
                 .Where(dlm => dlm.ExtDocumentInfo == item)
                 .FirstOrDefault();
-            return documentListModel;
         }
 
         public bool CanRename(WorkflowData o)
