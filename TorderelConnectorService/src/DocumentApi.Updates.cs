@@ -155,7 +155,7 @@ namespace TorderelConnectorService
                 // concurrent callers share a single refresh instead of each querying the server. A
                 // call six minutes after the last refresh reloads the list, one after four minutes
                 // reuses it.
-                if (stateCache == null || (DateTime.Now - lastStateCheck).TotalMinutes > 5)
+                if (stateCache == null || (DateTime.Now - lastStateCheck).TotalMinutes > STATE_CACHE_IN_MINUTES)
                 {
                     using var client = connectionFactory.GetDmsClient();
                     var request = new RestRequest("documentstates", Method.Get);

@@ -32,7 +32,7 @@ public class LorreTixSignatureChecker
             AccessTimeout = TimeSpan.FromSeconds(5),
             DefaultPolicy = new CacheItemPolicy
             {
-                SlidingExpiration = TimeSpan.FromMinutes(60)
+                SlidingExpiration = TimeSpan.FromMinutes(cacheDuration)
             }
         };
     }
