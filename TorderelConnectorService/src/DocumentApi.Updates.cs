@@ -360,9 +360,7 @@ namespace TorderelConnectorService
         private string GetTimestamp(DateTime? dt = null)
         {
             // one minute in the past
-            var result = (dt ?? DateTime.Now).AddMinutes(-1).ToString("O");
-
-            return result;
+            return (dt ?? DateTime.Now).AddMinutes(-1).ToString("O");
         }
     }
 }

@@ -59,7 +59,7 @@ namespace TorderelConnectorService
         {
             log.Debug($"ToDocumentFolder(WorkflowData workflowData)");
 
-            DocumentFolder document = new()
+            return new DocumentFolder()
             {
                 Workflows = ToWorkflows(workflowData),
                 Name = workflowData.SelectedFilename ?? workflowData.SelectedDocuments[0].DocumentInfo.SelectedFilename,
@@ -68,7 +68,6 @@ namespace TorderelConnectorService
                     Url = settings.LandingPageWorkflowCreation
                 }
             };
-            return document;
         }
 
         /// <summary>

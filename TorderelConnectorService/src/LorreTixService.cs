@@ -598,8 +598,7 @@ namespace TorderelConnectorService
 
             request.AddQueryParameter ( "asWorkflowOriginator", "false" );
             request.AddQueryParameter ( "email", userEMailAddress );
-            bool includeMobile = extenalMobilePresent;
-            request.AddQueryParameter ( "includeMobile", includeMobile.ToString () );
+            request.AddQueryParameter ( "includeMobile", extenalMobilePresent.ToString () );
 
             var response = restClient.Execute ( request );
             LorreTixApiv2ErrorHelper.Validate ( response );

@@ -160,8 +160,7 @@ namespace TorderelConnectorService
         private IEnumerable<AddressInformation> GetCustomAddressees()
         {
             var customAddresseeReader = new TorderelConnectorService.Torderel.CustomAddresseesReader();
-            var customAddressees = customAddresseeReader.GetCustomAddressees();
-            return customAddressees;
+            return customAddresseeReader.GetCustomAddressees();
         }
 
         internal List<AddressInformation> CollectAddressesForOrder(string orderId, string orderYear)
