@@ -129,7 +129,7 @@ namespace Torderel.Tests
             var result = login.TryLogin();
 
             Assert.True(result.LoginSuccess);
-            Assert.True(login.IsLoginSuccesful);
+            Assert.True(login.IsLoginSuccessful);
             Assert.Equal(1001, login.TenantId);
             Assert.Equal(Creator, CurrentContext.Username);
             Assert.Equal(501, CurrentContext.UserIdInt);
@@ -143,7 +143,7 @@ namespace Torderel.Tests
 
             login.LogoutAndDeleteCredentials();
 
-            Assert.False(login.IsLoginSuccesful);
+            Assert.False(login.IsLoginSuccessful);
             Assert.False(login.HasSavedCredentials);
             Assert.Null(credentials.GetCredentials());
             Assert.Null(CurrentContext.TenantIdInt);
@@ -161,7 +161,7 @@ namespace Torderel.Tests
             Assert.False(result.LoginSuccess);
             Assert.Equal(invalidCredentials, result.InvalidCredentials);
             Assert.StartsWith(message, result.Message);
-            Assert.False(login.IsLoginSuccesful);
+            Assert.False(login.IsLoginSuccessful);
             Assert.Null(CurrentContext.TenantIdInt);
         }
 
@@ -348,7 +348,7 @@ namespace Torderel.Tests
 
             Assert.False(licenses.Features.TorderelConnector.IsLicensed);
             Assert.False(licenses.Features.AgentService.IsLicensed);
-            Assert.True(login.IsLoginSuccesful);
+            Assert.True(login.IsLoginSuccessful);
         }
 
         [Fact]

@@ -222,9 +222,9 @@ namespace Torderel.Tests
         [InlineData("Privat", false, false)]
         public void DomainDecidesWhichAddressesApply(string domain, bool client, bool law)
         {
-            Assert.Equal((client, law, client), (domains.ClientAdressesSupported(domain), domains.LawAddressesSupported(domain), domains.OrderManagementSupported(domain)));
+            Assert.Equal((client, law, client), (domains.ClientAddressesSupported(domain), domains.LawAddressesSupported(domain), domains.OrderManagementSupported(domain)));
             // Offline only the built-in client domains are known.
-            Assert.Equal(client, DomainsService.OfflineDomainsService.ClientAdressesSupported(domain));
+            Assert.Equal(client, DomainsService.OfflineDomainsService.ClientAddressesSupported(domain));
             Assert.False(DomainsService.OfflineDomainsService.LawAddressesSupported(domain));
         }
 

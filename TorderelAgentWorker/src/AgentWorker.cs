@@ -139,7 +139,7 @@ namespace TorderelAgentWorker
 
             // Throws only when login is still not successful and the refresh callback did not
             // report failure. This includes the case where no callback is set.
-            if (!this.loginService.IsLoginSuccesful && ! authFailed)
+            if (!this.loginService.IsLoginSuccessful && ! authFailed)
             {
                 throw new LorreTixLoginException(LoginError.UnknownAccount);
             }

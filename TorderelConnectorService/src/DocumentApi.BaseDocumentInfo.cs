@@ -61,7 +61,7 @@ namespace TorderelConnectorService
             // Needs ClientId and DomainId already filled in. The law check runs only when the
             // client check returns false.
             documentInfo.IsClientAddressesSupported =
-                domainsService.ClientAdressesSupported(documentInfo) ||
+                domainsService.ClientAddressesSupported(documentInfo) ||
                 domainsService.LawAddressesSupported(documentInfo);
             log.Info("clientId: " + documentInfo.ClientId);
 

@@ -321,7 +321,7 @@ namespace TorderelConnectorService
             return result;
         }
 
-        public void AddFileToExtistingDocument(string torderelDocumentId, string filename, byte[] fileContent)
+        public void AddFileToExistingDocument(string torderelDocumentId, string filename, byte[] fileContent)
         {
             using (var dmsClient = connectionFactory.GetDmsClient())
             {

@@ -153,7 +153,7 @@ public class TorderelAddressesReader
 
         if (documentInfo.IsClientAddressesSupported)
         {
-            collectedAddresses.AddRange(torderelDataExtractor.CollectAdressesForClientId(
+            collectedAddresses.AddRange(torderelDataExtractor.CollectAddressesForClientId(
                 clientId, includeDirectParties));
 
             // This filter runs again inside PostProcess; repeating it removes nothing more, since
@@ -461,7 +461,7 @@ public class TorderelAddressesReader
             if (!string.IsNullOrEmpty(party.ClientId))
             {
                 // for this party we get the addresses by clientId
-                var addressesFromLawParty = torderelDataExtractor.CollectAdressesForClientId(party.ClientId, false);
+                var addressesFromLawParty = torderelDataExtractor.CollectAddressesForClientId(party.ClientId, false);
                 log.Debug(addressesFromLawParty);
             }
         }

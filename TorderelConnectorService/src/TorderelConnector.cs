@@ -104,16 +104,16 @@ namespace TorderelConnectorService
             return relationshipApi.RelationshipsGet(filter: "has_addressee_id eq " + naturalPersonId);
         }
 
-        public List<Relationship> GetRelationsForLegalPersionId(string legalPersionId)
+        public List<Relationship> GetRelationsForLegalPersonId(string legalPersonId)
         {
-            if (string.IsNullOrEmpty(legalPersionId))
+            if (string.IsNullOrEmpty(legalPersonId))
             {
                 return null;
             }
 
             // This builds the same filter as the natural-person lookup. Both person kinds are
             // queried as addressee ids.
-            return relationshipApi.RelationshipsGet(filter: "has_addressee_id eq " + legalPersionId);
+            return relationshipApi.RelationshipsGet(filter: "has_addressee_id eq " + legalPersonId);
         }
 
         public List<Employee> GetEmployeesForOrganization(string organizationId, string establishmentId)
@@ -409,7 +409,7 @@ namespace TorderelConnectorService
         {
             try
             {
-                documentApi.AddFileToExtistingDocument(torderelDocumentId, filename, fileContent);
+                documentApi.AddFileToExistingDocument(torderelDocumentId, filename, fileContent);
                 return true;
             }
             catch (Exception exc)

@@ -65,7 +65,7 @@ namespace TorderelConnectorService
             cache.Add(key, value, DateTimeOffset.Now.AddMinutes(cacheDuration));
         }
 
-        public IEnumerable<AddressInformation> CollectAdressesForClientId(string clientId, bool includePrivateEmailOfEmployees)
+        public IEnumerable<AddressInformation> CollectAddressesForClientId(string clientId, bool includePrivateEmailOfEmployees)
         {
             var desiredClient = torderelConnector.GetClientForUserId(clientId);
             if (desiredClient == null)
@@ -73,10 +73,10 @@ namespace TorderelConnectorService
                 log.Info($"Client not found by client uid {clientId}");
                 return new List<AddressInformation>();
             }
-            return CollectAdressesForClient(desiredClient, includePrivateEmailOfEmployees);
+            return CollectAddressesForClient(desiredClient, includePrivateEmailOfEmployees);
         }
 
-        public IEnumerable<AddressInformation> CollectAdressesForClient(ModelClient client, bool includePrivateEmailOfEmployees)
+        public IEnumerable<AddressInformation> CollectAddressesForClient(ModelClient client, bool includePrivateEmailOfEmployees)
         {
             IEnumerable<AddressInformation> clientInformation = new List<AddressInformation>();
             IEnumerable<AddressInformation> institutionInformation = new List<AddressInformation>();
@@ -416,7 +416,7 @@ namespace TorderelConnectorService
                 result.AddRange(ProcessClientRelationships(relationships, AddressScope.CLIENT));
 
 
-                var legalRelationships = torderelConnector.GetRelationsForLegalPersionId(client.LegalPersonId);
+                var legalRelationships = torderelConnector.GetRelationsForLegalPersonId(client.LegalPersonId);
                 result.AddRange(ProcessClientRelationships(legalRelationships, AddressScope.CLIENT));
 
                 // For each related legal person (addressee type _2), its own relationships are
@@ -429,7 +429,7 @@ namespace TorderelConnectorService
                         if (rel.IsAddresseeType == DE.Zalritec.Torderel.TorderelLib.Model.Relationship.IsAddresseeTypeEnum._2)
                         {
                             log.Debug("Found legal-person " + rel.IsAddresseeId);
-                            var subLegalRelationships = torderelConnector.GetRelationsForLegalPersionId(rel.IsAddresseeId);
+                            var subLegalRelationships = torderelConnector.GetRelationsForLegalPersonId(rel.IsAddresseeId);
                             var addInfos = ProcessClientRelationships(subLegalRelationships, AddressScope.CLIENT);
                             foreach (var ai in addInfos)
                             {

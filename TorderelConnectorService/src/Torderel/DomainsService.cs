@@ -100,9 +100,9 @@ namespace TorderelConnectorService.Torderel
             }
         }
 
-        public bool ClientAdressesSupported(DocumentInfo documentInfo)
+        public bool ClientAddressesSupported(DocumentInfo documentInfo)
         {
-            return ClientAdressesSupported(documentInfo?.DomainName);
+            return ClientAddressesSupported(documentInfo?.DomainName);
         }
 
         public bool LawAddressesSupported(DocumentInfo documentInfo)
@@ -132,7 +132,7 @@ namespace TorderelConnectorService.Torderel
             return false;
         }
 
-        public bool ClientAdressesSupported(string domainName)
+        public bool ClientAddressesSupported(string domainName)
         {
             if (string.IsNullOrEmpty(domainName))
             {
@@ -165,7 +165,7 @@ namespace TorderelConnectorService.Torderel
         /// </summary>
         public bool OrderManagementSupported(string domainName)
         {
-            return ClientAdressesSupported(domainName);
+            return ClientAddressesSupported(domainName);
         }
     }
 }

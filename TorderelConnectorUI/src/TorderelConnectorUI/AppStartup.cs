@@ -211,14 +211,14 @@ namespace TorderelConnectorUI
                 window.ShowDialog();
 
                 // loginResult is reassigned here but not read afterwards; the outcome is decided
-                // from LoginService.IsLoginSuccesful below.
+                // from LoginService.IsLoginSuccessful below.
                 loginResult = window.LoginModel.LoginResult;
             }
 
             // If the user closes the dialog without logging in, the process ends here.
             // Environment.Exit(0) terminates it even if the WPF shutdown calls before it do not
             // end the process.
-            if (!srvData.LoginService.IsLoginSuccesful)
+            if (!srvData.LoginService.IsLoginSuccessful)
             {
                 log.Info("Login canceled");
                 System.Windows.Application.Current.Shutdown();

@@ -56,7 +56,7 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
         /// <summary>
         /// Gets whether user is currently logged in
         /// </summary>
-        public bool IsLoginSuccesful
+        public bool IsLoginSuccessful
         {
             get { return !string.IsNullOrEmpty(ConnectionFactoryV2?.BearerToken); }
         }
@@ -173,7 +173,7 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
             {
                 log.Debug("Authenticating for API 2.0");
 
-                var tokenResponse = LoginAndExtraktToken(ConnectionFactoryV2.GetAuthRestClient(), username, password);
+                var tokenResponse = LoginAndExtractToken(ConnectionFactoryV2.GetAuthRestClient(), username, password);
                 if (!string.IsNullOrEmpty(tokenResponse.BearerToken))
                 {
                     // The stored value already carries the "Bearer " prefix, so it is sent as the
@@ -259,7 +259,7 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
                 CurrentContext.TenantId = tenantId?.ToString();
                 CurrentContext.TenantIdInt = tenantId;
                 CurrentContext.UserIdInt = userId;
-                OnPropertyChanged(nameof(IsLoginSuccesful));
+                OnPropertyChanged(nameof(IsLoginSuccessful));
                 OnPropertyChanged(nameof(Username));
             };
         }
@@ -361,7 +361,7 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
             OnPropertyChanged(nameof(HasSavedCredentials));
             OnPropertyChanged(nameof(SavedUsername));
             OnPropertyChanged(nameof(SavedPassword));
-            OnPropertyChanged(nameof(IsLoginSuccesful));
+            OnPropertyChanged(nameof(IsLoginSuccessful));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -418,7 +418,7 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
             return JsonConvert.DeserializeObject<Token>(response.Content);
         }
 
-        private LoginResponse LoginAndExtraktToken(RestClient authClient, string username, string password)
+        private LoginResponse LoginAndExtractToken(RestClient authClient, string username, string password)
         {
             // The POST carries the username and password in the JSON body; the GET to the same
             // path in GetAuthInformation uses the bearer token instead.
