@@ -330,8 +330,8 @@ namespace TorderelConnectorService
             workflowCreation.Attachments = new List<com.lorretix.apiv2.Models.Document> ();
             // Attachments come from SelectedAttachments, filtered again by IsAttachment, so an
             // entry not flagged as an attachment is dropped.
-            var attachmentDocments = workflowData.SelectedAttachments.Where ( di => di.DocumentInfo.IsAttachment ).ToList ();
-            foreach ( var attachment in attachmentDocments )
+            var attachmentDocuments = workflowData.SelectedAttachments.Where ( di => di.DocumentInfo.IsAttachment ).ToList ();
+            foreach ( var attachment in attachmentDocuments )
             {
                 log.Info ( $"Attachment: {attachment.DocumentInfo.FileContent.Count ()} bytes" );
                 var attachmentDoc = new com.lorretix.apiv2.Models.Document ()
@@ -588,7 +588,7 @@ namespace TorderelConnectorService
         /// This returns only the option ids for the given address. includeMobile is sent as "True"
         /// or "False" from bool.ToString.
         /// </summary>
-        public int[] GetAvailableSignatureOptionIds ( string userEMailAddress, bool extenalMobilePresent )
+        public int[] GetAvailableSignatureOptionIds ( string userEMailAddress, bool externalMobilePresent )
         {
             log.Debug ( $"GetAvailableSignatureOptionIds({userEMailAddress})" );
             var stopWatch = Stopwatch.StartNew ();
@@ -598,7 +598,7 @@ namespace TorderelConnectorService
 
             request.AddQueryParameter ( "asWorkflowOriginator", "false" );
             request.AddQueryParameter ( "email", userEMailAddress );
-            request.AddQueryParameter ( "includeMobile", extenalMobilePresent.ToString () );
+            request.AddQueryParameter ( "includeMobile", externalMobilePresent.ToString () );
 
             var response = restClient.Execute ( request );
             LorreTixApiv2ErrorHelper.Validate ( response );

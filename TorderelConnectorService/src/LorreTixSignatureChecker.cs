@@ -37,9 +37,9 @@ public class LorreTixSignatureChecker
         };
     }
 
-    public bool IsSignatureLevelAllowed(string userEMailAddress, bool extenalMobilePresent, SignatureOption signatureOptionParam)
+    public bool IsSignatureLevelAllowed(string userEMailAddress, bool externalMobilePresent, SignatureOption signatureOptionParam)
     {
-        log.Debug($"IsSignatureLevelAllowed({userEMailAddress}, {extenalMobilePresent}, {signatureOptionParam}");
+        log.Debug($"IsSignatureLevelAllowed({userEMailAddress}, {externalMobilePresent}, {signatureOptionParam}");
 
         // Whitelisted options are allowed without a service call or a cache lookup.
         if (whitelistedOptions.Contains(signatureOptionParam))
@@ -57,7 +57,7 @@ public class LorreTixSignatureChecker
         int[] allowedOptions;
         // The key hashes the lower-cased address together with the mobile flag, so each flag value
         // is cached separately and an address differing only in case shares one entry.
-        string cachekey = Tools.Sha256(userEMailAddress.ToLowerInvariant() + extenalMobilePresent.ToString());
+        string cachekey = Tools.Sha256(userEMailAddress.ToLowerInvariant() + externalMobilePresent.ToString());
         string? cachedValue = (string?)cache[cachekey];
         if (!string.IsNullOrEmpty(cachedValue))
         {
@@ -69,11 +69,11 @@ public class LorreTixSignatureChecker
         else
         {
             log.Debug($"No cached value found for {userEMailAddress}");
-            allowedOptions = svc.GetAvailableSignatureOptionIds(userEMailAddress, extenalMobilePresent);
+            allowedOptions = svc.GetAvailableSignatureOptionIds(userEMailAddress, externalMobilePresent);
             // An empty answer is not cached, so the service is asked again on the next check.
             if (allowedOptions.Length == 0)
             {
-                    log.Warn($"No signature options for {userEMailAddress}, {extenalMobilePresent}");
+                    log.Warn($"No signature options for {userEMailAddress}, {externalMobilePresent}");
                 }
             else
             {

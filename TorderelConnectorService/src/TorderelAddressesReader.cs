@@ -76,16 +76,16 @@ public class TorderelAddressesReader
             var collectedAddresses = torderelDataExtractor.CollectAddressesForOrder(documentInfo.OrderId, documentInfo.OrderYear);
             if (collectedAddresses != null)
             {
-                List<AddressInformation> mergedAdresses = new();
+                List<AddressInformation> mergedAddresses = new();
                 foreach (AddressInformation item in collectedAddresses)
                 {
                     // Linear search per item, so merging is quadratic in the number of collected
                     // entries. Entries sharing an EmployeeId collapse into the first one seen,
                     // which keeps its own data and gains the later entries' roles.
-                    AddressInformation? foundAdr = mergedAdresses.Find(ai => ai.EmployeeId == item.EmployeeId);
+                    AddressInformation? foundAdr = mergedAddresses.Find(ai => ai.EmployeeId == item.EmployeeId);
                     if (foundAdr == null)
                     {
-                        mergedAdresses.Add(item);
+                        mergedAddresses.Add(item);
                     }
                     else
                     {
@@ -93,7 +93,7 @@ public class TorderelAddressesReader
                     }
                 }
 
-                result.AddRange(mergedAdresses);
+                result.AddRange(mergedAddresses);
                 // PostProcess returns a new sorted list, so the result must be reassigned rather
                 // than relying on the list passed in.
                 result = PostProcess(result);
