@@ -37,27 +37,27 @@ namespace TorderelConnectorService
             var documentInfo = new DocumentInfo();
             // Parsed as dynamic, so a missing JSON field yields null through the ?. chains and
             // nothing is checked against a schema.
-            dynamic ddata = JsonConvert.DeserializeObject(docResponse.Content);
+            dynamic documentData = JsonConvert.DeserializeObject(docResponse.Content);
 
-            documentInfo.Id = ddata?.id;
-            documentInfo.UserUid = ddata?.user?.id;
-            documentInfo.ClientId = ddata?.correspondence_partner_guid;
-            documentInfo.CheckedOut = ddata?.checked_out;
-            documentInfo.ReadOnly = ddata?.read_only;
-            documentInfo.Description = ddata?.description;
-            documentInfo.FileExtension = ddata?.extension;
+            documentInfo.Id = documentData?.id;
+            documentInfo.UserUid = documentData?.user?.id;
+            documentInfo.ClientId = documentData?.correspondence_partner_guid;
+            documentInfo.CheckedOut = documentData?.checked_out;
+            documentInfo.ReadOnly = documentData?.read_only;
+            documentInfo.Description = documentData?.description;
+            documentInfo.FileExtension = documentData?.extension;
             // If the response has no extension, FileExtension is null and this call throws before
             // the lock checks run.
             documentInfo.SelectedFilename = $"{documentInfo.Description}.{documentInfo.FileExtension.ToLowerInvariant()}"
                 .SanitizeFilename();
-            documentInfo.DomainName = ddata?.domain?.name;
-            documentInfo.DomainId = ddata?.domain?.id;
-            documentInfo.DmsNumber = ddata?.number;
-            documentInfo.OrderId = ddata?.order?.number;
-            documentInfo.OrderYear = ddata?.order?.assessment_year;
+            documentInfo.DomainName = documentData?.domain?.name;
+            documentInfo.DomainId = documentData?.domain?.id;
+            documentInfo.DmsNumber = documentData?.number;
+            documentInfo.OrderId = documentData?.order?.number;
+            documentInfo.OrderYear = documentData?.order?.assessment_year;
             // This overwrites the assessment year set just above, so OrderYear always ends up as
             // the creation year.
-            documentInfo.OrderYear = ddata?.order?.creation_year;
+            documentInfo.OrderYear = documentData?.order?.creation_year;
             // Needs ClientId and DomainId already filled in. The law check runs only when the
             // client check returns false.
             documentInfo.IsClientAddressesSupported =

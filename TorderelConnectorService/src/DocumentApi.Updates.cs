@@ -246,15 +246,15 @@ namespace TorderelConnectorService
             var infos = GetDocumentInfosWithoutFileContent(torderelDocumentId);
             var result = new List<string>();
 
-            foreach (var i in infos)
+            foreach (var info in infos)
             {
-                foreach (var fn in i.AvailableFilenames)
+                foreach (var filename in info.AvailableFilenames)
                 {
-                    if (!string.IsNullOrEmpty(fn))
+                    if (!string.IsNullOrEmpty(filename))
                     {
                         // Every non-empty name gets the item's extension appended, so one item
                         // with two names yields two entries.
-                        result.Add(fn + "." + i.FileExtension);
+                        result.Add(filename + "." + info.FileExtension);
                     }
                 }
             }

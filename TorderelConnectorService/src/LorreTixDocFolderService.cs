@@ -80,9 +80,9 @@ namespace TorderelConnectorService
 
             List<Attachment> attachments = GetAttachments(workflowData);
 
-            for (int doci = 0; doci < workflowData.SelectedDocuments.Count; doci++) // 0. Dokument wird in Workflow verpackt
+            for (int documentIndex = 0; documentIndex < workflowData.SelectedDocuments.Count; documentIndex++) // 0. Dokument wird in Workflow verpackt
             {
-                DocumentInfoViewModel document = workflowData.SelectedDocuments[doci];
+                DocumentInfoViewModel document = workflowData.SelectedDocuments[documentIndex];
                 if (document.DocumentInfo.IsAttachment)
                 {
                     continue;
@@ -273,7 +273,7 @@ namespace TorderelConnectorService
                         // the casts to int drop the fractional part, so X = 72.9 gives Left = 72.
                         foreach (var textPosition in doc.Placeholders[item.SelectedPlaceholder])
                         {
-                            SignaturePosition sPos = new()
+                            SignaturePosition signaturePosition = new()
                             {
                                 Width = (int)textPosition.PositionAndSize.Width,
                                 Height = (int)textPosition.PositionAndSize.Height,
@@ -282,7 +282,7 @@ namespace TorderelConnectorService
                                 Page = textPosition.Page
                             };
 
-                            recipient.PresetPositions.Add(sPos);
+                            recipient.PresetPositions.Add(signaturePosition);
                         }
                     }
                 }

@@ -82,14 +82,14 @@ public class TorderelAddressesReader
                     // Linear search per item, so merging is quadratic in the number of collected
                     // entries. Entries sharing an EmployeeId collapse into the first one seen,
                     // which keeps its own data and gains the later entries' roles.
-                    AddressInformation? foundAdr = mergedAddresses.Find(ai => ai.EmployeeId == item.EmployeeId);
-                    if (foundAdr == null)
+                    AddressInformation? foundAddress = mergedAddresses.Find(ai => ai.EmployeeId == item.EmployeeId);
+                    if (foundAddress == null)
                     {
                         mergedAddresses.Add(item);
                     }
                     else
                     {
-                        foundAdr.AddResponsibilities(item.Roles);
+                        foundAddress.AddResponsibilities(item.Roles);
                     }
                 }
 

@@ -22,8 +22,8 @@ namespace TorderelConnectorService
                 // is attempted.
                 return new DmsInformation() { TorderelConnectAvailable = false, DmsInstalled = false, DokabInstalled = false, StatusSupported = false, RevisionsSupported = false };
             }
-            var dc = new TorderelConnector(new TorderelConnectionFactory(settings, new DefaultTorderelCredentialProvider(settings)), DomainsService.OfflineDomainsService);
-            var dmsInfo = dc.GetDmsInformation();
+            var connector = new TorderelConnector(new TorderelConnectionFactory(settings, new DefaultTorderelCredentialProvider(settings)), DomainsService.OfflineDomainsService);
+            var dmsInfo = connector.GetDmsInformation();
             if (dmsInfo.StatusValues?.Count > 0)
             {
                 // An empty entry is put first in the status list, but only when values exist; a
@@ -40,15 +40,15 @@ namespace TorderelConnectorService
         public static bool DoTorderelConnectionCheck(SettingsModel settings)
         {
             log.Info("Checking connection to torderel connect");
-            var dc = new TorderelConnector(new TorderelConnectionFactory(settings, new DefaultTorderelCredentialProvider(settings)), DomainsService.OfflineDomainsService);
-            var version = dc.GetVersion();
+            var connector = new TorderelConnector(new TorderelConnectionFactory(settings, new DefaultTorderelCredentialProvider(settings)), DomainsService.OfflineDomainsService);
+            var version = connector.GetVersion();
             if (version == null)
             {
                 log.Warn("Connection failed");
                 return false;
             }
             log.Info($"Connection to {version.VersionName} successful");
-            var dmsVersion = dc.GetDmsVersion();
+            var dmsVersion = connector.GetDmsVersion();
             if (dmsVersion == null)
             {
                 log.Warn("Connection to DMS API failed");

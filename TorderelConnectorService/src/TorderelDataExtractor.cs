@@ -283,7 +283,7 @@ namespace TorderelConnectorService
                             continue;
                         }
 
-                        var e = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(employee, addressee,
+                        var addressInformation = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(employee, addressee,
                             new List<string>(), DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail);
                         // The role is the organisation name, the establishment short name, or both
                         // joined by " / ". For example, "Org" and "Main" give "Org / Main". If
@@ -303,8 +303,8 @@ namespace TorderelConnectorService
                             }
                         }
 
-                        e.Roles.Add(desc);
-                        result.Add(e);
+                        addressInformation.Roles.Add(desc);
+                        result.Add(addressInformation);
                     }
                 }
                 log.Debug("CollectOrganizationInformation => " + (result?.Count));
@@ -347,27 +347,27 @@ namespace TorderelConnectorService
                                        };
                 foreach (var r in responsibilities)
                 {
-                    var empl = torderelConnector.GetEmployee(r.EmployeeId);
+                    var employee = torderelConnector.GetEmployee(r.EmployeeId);
                     // Responsibilities that point to an unknown employee are logged and skipped
                     // rather than failing the whole collection.
-                    if (empl == null)
+                    if (employee == null)
                     {
                         log.Warn($"no employee for {r.EmployeeId}");
                         continue;
                     }
 
-                    var naturalPerson = torderelConnector.GetAddresseeForNaturalPerson(empl.NaturalPersonId);
+                    var naturalPerson = torderelConnector.GetAddresseeForNaturalPerson(employee.NaturalPersonId);
 
-                    var e = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(empl, naturalPerson,
+                    var addressInformation = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(employee, naturalPerson,
                         r.AreaOfResponsibilityNames, 
-                        DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail) { EmployeeId = empl.Id };
+                        DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail) { EmployeeId = employee.Id };
                     // The employee's own email is put at position 0 so that it comes before any
                     // address taken from the natural person.
-                    if (!string.IsNullOrEmpty(empl.Email))
+                    if (!string.IsNullOrEmpty(employee.Email))
                     {
-                        e.MailAddresses.Insert(0, empl.Email);
+                        addressInformation.MailAddresses.Insert(0, employee.Email);
                     }
-                    result.Add(e);
+                    result.Add(addressInformation);
                 }
 
                 log.Debug("CollectInstitutionInformation => " + (result?.Count));

@@ -195,11 +195,11 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
                 // header.
                 ConnectionFactoryV2.TenantId = tenantId.ToString();
 
-                var userMdl = GetUserProfileInformation(ConnectionFactoryV2.GetUserRestClient());
+                var userModel = GetUserProfileInformation(ConnectionFactoryV2.GetUserRestClient());
                 
-                userId = userMdl?.Id;
+                userId = userModel?.Id;
 
-                var loginErrorMaybe = CheckForError(userMdl);
+                var loginErrorMaybe = CheckForError(userModel);
                 if (loginErrorMaybe != null)
                 {
                     throw new LorreTixLoginException(loginErrorMaybe.Value);
@@ -306,11 +306,11 @@ namespace DE.Zalritec.Torderel.TorderelConnectorService
             return ReAuthenticate().LoginSuccess;
         }
 
-        public LoginError? CheckForError(UserAPIModel userMdl)
+        public LoginError? CheckForError(UserAPIModel userModel)
         {
             // Assumes a non-null model and profile; when called from TryLogin, a null here throws
             // inside its try and ends as a failed login.
-            var profile = userMdl.Profile;
+            var profile = userModel.Profile;
             // Terms of service are checked before privacy, so only the first missing agreement is
             // reported.
             if (!profile.HasAgreedTos)

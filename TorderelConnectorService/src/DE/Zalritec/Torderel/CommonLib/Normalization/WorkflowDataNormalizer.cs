@@ -8,27 +8,27 @@ namespace DE.Zalritec.Torderel.CommonLib.Normalization
     /// </summary>
     public class WorkflowDataNormalizer
     {
-        public static void Normalize(AddresseeModel mdl)
+        public static void Normalize(AddresseeModel addressee)
         {
             // A null model is ignored; null names stay null rather than becoming empty strings.
-            if (mdl == null) return;
-            mdl.FirstName = mdl.FirstName?.Trim();
-            mdl.Surname = mdl.Surname?.Trim();
+            if (addressee == null) return;
+            addressee.FirstName = addressee.FirstName?.Trim();
+            addressee.Surname = addressee.Surname?.Trim();
 
             // Each entry is normalized in place first, so entries that normalize to empty are
             // dropped by the RemoveAll that follows.
-            for (int i = 0; i < mdl.MailAddresses.Count; i++)
+            for (int i = 0; i < addressee.MailAddresses.Count; i++)
             {
-                mdl.MailAddresses[i] = NormalizeMailAddress(mdl.MailAddresses[i]);
+                addressee.MailAddresses[i] = NormalizeMailAddress(addressee.MailAddresses[i]);
             }
             // Removal runs after the loop so the index-based loop never sees a shrinking list.
-            mdl.MailAddresses.RemoveAll(item => string.IsNullOrEmpty(item));
+            addressee.MailAddresses.RemoveAll(item => string.IsNullOrEmpty(item));
 
-            for (int i = 0; i < mdl.PhoneNumbers.Count; i++)
+            for (int i = 0; i < addressee.PhoneNumbers.Count; i++)
             {
-                mdl.PhoneNumbers[i] = NormalizePhoneNumber(mdl.PhoneNumbers[i]);
+                addressee.PhoneNumbers[i] = NormalizePhoneNumber(addressee.PhoneNumbers[i]);
             }
-            mdl.PhoneNumbers.RemoveAll(item => string.IsNullOrEmpty(item));
+            addressee.PhoneNumbers.RemoveAll(item => string.IsNullOrEmpty(item));
         }
 
         public static string NormalizeMailAddress(string address)
@@ -43,7 +43,7 @@ namespace DE.Zalritec.Torderel.CommonLib.Normalization
             if (phoneNumber == null) return null;
             return PhonenumberNormalizer.Normalize(phoneNumber);
         }
-        public static void Normalize(DocumentInfo di)
+        public static void Normalize(DocumentInfo documentInfo)
         {
         }
     }
