@@ -27,14 +27,14 @@ namespace TorderelConnectorService
 
             TorderelResponseValidator.Validate(structureResponse);
 
-            dynamic structureResponseReloaded = JsonConvert.DeserializeObject(structureResponse.Content);
-            if (structureResponseReloaded == null || structureResponseReloaded?.Count == 0)
+            dynamic structureItems = JsonConvert.DeserializeObject(structureResponse.Content);
+            if (structureItems == null || structureItems?.Count == 0)
             {
-                log.Info("Unsupported amount of structure items: " + structureResponseReloaded?.Count);
+                log.Info("Unsupported amount of structure items: " + structureItems?.Count);
                 throw new TorderelDocumentException(TorderelDocumentException.TorderelDocumentExceptionReason.NO_STRUCTURE_ELEMENT, DE.Zalritec.Torderel.CommonLib.ErrorContext.IGNORE);
             }
 
-            foreach (var entry in structureResponseReloaded)
+            foreach (var entry in structureItems)
             {
                 if (entry.type != 1)
                 {
@@ -55,7 +55,7 @@ namespace TorderelConnectorService
                     }
                     else
                     {
-                        if (structureResponseReloaded.Count == 1)
+                        if (structureItems.Count == 1)
                         {
                             log.Warn("Sie haben versucht einen Dokumenten-Link zu verarbeiten");
                         }

@@ -172,18 +172,18 @@ namespace TorderelConnectorService
 
         #region Responsibilities
 
-        public List<Responsibility> GetResponsibilitiesForClientId(string userId)
+        public List<Responsibility> GetResponsibilitiesForClientId(string clientId)
         {
-            if (userId == null)
+            if (clientId == null)
                 return null;
 
             try
             {
-                return clientApi.ClientsClientIdResponsibilitiesGet(userId);
+                return clientApi.ClientsClientIdResponsibilitiesGet(clientId);
             }
             catch (Exception exc)
             {
-                log.Warn("Error fetching responsibilities for userId " + userId, exc);
+                log.Warn("Error fetching responsibilities for userId " + clientId, exc);
                 return null;
             }
         }

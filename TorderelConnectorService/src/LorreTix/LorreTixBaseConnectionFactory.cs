@@ -45,14 +45,14 @@ public abstract class LorreTixBaseConnectionFactory
             options.Timeout = TimeSpan.FromSeconds(Settings.TimeoutLorreTix.Value);
         options.BaseUrl = BaseUrl;
         ConnectionFactoryTools.AddProxy(options, Settings);
-        var anonymousClient = new RestClient(options);
-        ConnectionFactoryTools.SetDefaults(anonymousClient);
+        var client = new RestClient(options);
+        ConnectionFactoryTools.SetDefaults(client);
         // The header is skipped when the token is empty even if authentication was requested, so
         // the request goes out unauthenticated.
         if (includeAuthentication && !string.IsNullOrEmpty(BearerToken))
-            anonymousClient.AddDefaultHeader("Authorization", BearerToken);
+            client.AddDefaultHeader("Authorization", BearerToken);
         if (includeTenantId && !string.IsNullOrEmpty(TenantId))
-            anonymousClient.AddDefaultHeader("Tenant", TenantId);
-        return anonymousClient;
+            client.AddDefaultHeader("Tenant", TenantId);
+        return client;
     }
 }

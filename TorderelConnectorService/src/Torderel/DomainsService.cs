@@ -24,7 +24,7 @@ namespace TorderelConnectorService.Torderel
         /// </summary>
         private static readonly object lockHelper = new object();
 
-        private const string SUPPORTED_DOMAIN_NAME = "Mandanten";
+        private const string CLIENT_DOMAIN_NAME = "Mandanten";
         private const string LAW_DOMAIN_NAME = "Akten";
 
         private IList<DomainInformation> domains;
@@ -145,7 +145,7 @@ namespace TorderelConnectorService.Torderel
             var matchingDomain = domains.Where(d => d.Name == domainName).FirstOrDefault();
             // An area counts as supported only when it maps to the client domain; unknown names
             // are unsupported.
-            if (matchingDomain != null && string.Equals(matchingDomain.DomainName, SUPPORTED_DOMAIN_NAME))
+            if (matchingDomain != null && string.Equals(matchingDomain.DomainName, CLIENT_DOMAIN_NAME))
             {
                 log.Debug(domainName + " is supported");
                 return true;

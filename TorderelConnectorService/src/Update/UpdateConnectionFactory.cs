@@ -24,16 +24,16 @@ namespace TorderelConnectorService.Update
         public RestClient GetRestClient()
         {
             // Without a configured timeout the RestSharp default applies; the setting is in seconds.
-            var client = new RestClientOptions()
+            var clientOptions = new RestClientOptions()
             {
                 Timeout = settings.TimeoutLorreTix is int timeout ? TimeSpan.FromSeconds(timeout) : null
             };
 
             // The proxy goes onto the options before the client exists, since the client takes its
             // options in the constructor.
-            ConnectionFactoryTools.AddProxy(client, settings);
+            ConnectionFactoryTools.AddProxy(clientOptions, settings);
 
-            var restClient = new RestClient(client);
+            var restClient = new RestClient(clientOptions);
 
             ConnectionFactoryTools.SetDefaults(restClient);
 
