@@ -304,7 +304,7 @@ namespace TorderelConnectorService
             string result;
             using (var client = connectionFactory.GetDmsClient())
             {
-                var request = new RestRequest($"document-files/{""}", Method.Post);
+                var request = new RestRequest("document-files/", Method.Post);
                 request.AddParameter(new BodyParameter("", fileContent, "application/octet-stream", DataFormat.Binary));
 
                 log.Info($@"Uploading ({fileContent.Length} bytes)");
