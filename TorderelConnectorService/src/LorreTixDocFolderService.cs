@@ -59,7 +59,7 @@ namespace TorderelConnectorService
         {
             log.Debug($"ToDocumentFolder(WorkflowData workflowData)");
 
-            DocumentFolder document = new()
+            return new DocumentFolder()
             {
                 Workflows = ToWorkflows(workflowData),
                 Name = workflowData.SelectedFilename ?? workflowData.SelectedDocuments[0].DocumentInfo.SelectedFilename,
@@ -68,7 +68,6 @@ namespace TorderelConnectorService
                     Url = settings.LandingPageWorkflowCreation
                 }
             };
-            return document;
         }
 
         /// <summary>
@@ -81,9 +80,9 @@ namespace TorderelConnectorService
 
             List<Attachment> attachments = GetAttachments(workflowData);
 
-            for (int doci = 0; doci < workflowData.SelectedDocuments.Count; doci++) // 0. Dokument wird in Workflow verpackt
+            for (int documentIndex = 0; documentIndex < workflowData.SelectedDocuments.Count; documentIndex++) // 0. Dokument wird in Workflow verpackt
             {
-                DocumentInfoViewModel document = workflowData.SelectedDocuments[doci];
+                DocumentInfoViewModel document = workflowData.SelectedDocuments[documentIndex];
                 if (document.DocumentInfo.IsAttachment)
                 {
                     continue;
@@ -274,7 +273,7 @@ namespace TorderelConnectorService
                         // the casts to int drop the fractional part, so X = 72.9 gives Left = 72.
                         foreach (var textPosition in doc.Placeholders[item.SelectedPlaceholder])
                         {
-                            SignaturePosition sPos = new()
+                            SignaturePosition signaturePosition = new()
                             {
                                 Width = (int)textPosition.PositionAndSize.Width,
                                 Height = (int)textPosition.PositionAndSize.Height,
@@ -283,7 +282,7 @@ namespace TorderelConnectorService
                                 Page = textPosition.Page
                             };
 
-                            recipient.PresetPositions.Add(sPos);
+                            recipient.PresetPositions.Add(signaturePosition);
                         }
                     }
                 }

@@ -76,24 +76,24 @@ public class TorderelAddressesReader
             var collectedAddresses = torderelDataExtractor.CollectAddressesForOrder(documentInfo.OrderId, documentInfo.OrderYear);
             if (collectedAddresses != null)
             {
-                List<AddressInformation> mergedAdresses = new();
+                List<AddressInformation> mergedAddresses = new();
                 foreach (AddressInformation item in collectedAddresses)
                 {
                     // Linear search per item, so merging is quadratic in the number of collected
                     // entries. Entries sharing an EmployeeId collapse into the first one seen,
                     // which keeps its own data and gains the later entries' roles.
-                    AddressInformation? foundAdr = mergedAdresses.Find(ai => ai.EmployeeId == item.EmployeeId);
-                    if (foundAdr == null)
+                    AddressInformation? foundAddress = mergedAddresses.Find(ai => ai.EmployeeId == item.EmployeeId);
+                    if (foundAddress == null)
                     {
-                        mergedAdresses.Add(item);
+                        mergedAddresses.Add(item);
                     }
                     else
                     {
-                        foundAdr.AddResponsibilities(item.Roles);
+                        foundAddress.AddResponsibilities(item.Roles);
                     }
                 }
 
-                result.AddRange(mergedAdresses);
+                result.AddRange(mergedAddresses);
                 // PostProcess returns a new sorted list, so the result must be reassigned rather
                 // than relying on the list passed in.
                 result = PostProcess(result);
@@ -153,7 +153,7 @@ public class TorderelAddressesReader
 
         if (documentInfo.IsClientAddressesSupported)
         {
-            collectedAddresses.AddRange(torderelDataExtractor.CollectAdressesForClientId(
+            collectedAddresses.AddRange(torderelDataExtractor.CollectAddressesForClientId(
                 clientId, includeDirectParties));
 
             // This filter runs again inside PostProcess; repeating it removes nothing more, since
@@ -461,7 +461,7 @@ public class TorderelAddressesReader
             if (!string.IsNullOrEmpty(party.ClientId))
             {
                 // for this party we get the addresses by clientId
-                var addressesFromLawParty = torderelDataExtractor.CollectAdressesForClientId(party.ClientId, false);
+                var addressesFromLawParty = torderelDataExtractor.CollectAddressesForClientId(party.ClientId, false);
                 log.Debug(addressesFromLawParty);
             }
         }

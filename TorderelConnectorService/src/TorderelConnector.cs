@@ -104,16 +104,16 @@ namespace TorderelConnectorService
             return relationshipApi.RelationshipsGet(filter: "has_addressee_id eq " + naturalPersonId);
         }
 
-        public List<Relationship> GetRelationsForLegalPersionId(string legalPersionId)
+        public List<Relationship> GetRelationsForLegalPersonId(string legalPersonId)
         {
-            if (string.IsNullOrEmpty(legalPersionId))
+            if (string.IsNullOrEmpty(legalPersonId))
             {
                 return null;
             }
 
             // This builds the same filter as the natural-person lookup. Both person kinds are
             // queried as addressee ids.
-            return relationshipApi.RelationshipsGet(filter: "has_addressee_id eq " + legalPersionId);
+            return relationshipApi.RelationshipsGet(filter: "has_addressee_id eq " + legalPersonId);
         }
 
         public List<Employee> GetEmployeesForOrganization(string organizationId, string establishmentId)
@@ -172,18 +172,18 @@ namespace TorderelConnectorService
 
         #region Responsibilities
 
-        public List<Responsibility> GetResponsibilitiesForClientId(string userId)
+        public List<Responsibility> GetResponsibilitiesForClientId(string clientId)
         {
-            if (userId == null)
+            if (clientId == null)
                 return null;
 
             try
             {
-                return clientApi.ClientsClientIdResponsibilitiesGet(userId);
+                return clientApi.ClientsClientIdResponsibilitiesGet(clientId);
             }
             catch (Exception exc)
             {
-                log.Warn("Error fetching responsibilities for userId " + userId, exc);
+                log.Warn("Error fetching responsibilities for userId " + clientId, exc);
                 return null;
             }
         }
@@ -409,7 +409,7 @@ namespace TorderelConnectorService
         {
             try
             {
-                documentApi.AddFileToExtistingDocument(torderelDocumentId, filename, fileContent);
+                documentApi.AddFileToExistingDocument(torderelDocumentId, filename, fileContent);
                 return true;
             }
             catch (Exception exc)

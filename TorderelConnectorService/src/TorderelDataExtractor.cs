@@ -65,7 +65,7 @@ namespace TorderelConnectorService
             cache.Add(key, value, DateTimeOffset.Now.AddMinutes(cacheDuration));
         }
 
-        public IEnumerable<AddressInformation> CollectAdressesForClientId(string clientId, bool includePrivateEmailOfEmployees)
+        public IEnumerable<AddressInformation> CollectAddressesForClientId(string clientId, bool includePrivateEmailOfEmployees)
         {
             var desiredClient = torderelConnector.GetClientForUserId(clientId);
             if (desiredClient == null)
@@ -73,10 +73,10 @@ namespace TorderelConnectorService
                 log.Info($"Client not found by client uid {clientId}");
                 return new List<AddressInformation>();
             }
-            return CollectAdressesForClient(desiredClient, includePrivateEmailOfEmployees);
+            return CollectAddressesForClient(desiredClient, includePrivateEmailOfEmployees);
         }
 
-        public IEnumerable<AddressInformation> CollectAdressesForClient(ModelClient client, bool includePrivateEmailOfEmployees)
+        public IEnumerable<AddressInformation> CollectAddressesForClient(ModelClient client, bool includePrivateEmailOfEmployees)
         {
             IEnumerable<AddressInformation> clientInformation = new List<AddressInformation>();
             IEnumerable<AddressInformation> institutionInformation = new List<AddressInformation>();
@@ -160,8 +160,7 @@ namespace TorderelConnectorService
         private IEnumerable<AddressInformation> GetCustomAddressees()
         {
             var customAddresseeReader = new TorderelConnectorService.Torderel.CustomAddresseesReader();
-            var customAddressees = customAddresseeReader.GetCustomAddressees();
-            return customAddressees;
+            return customAddresseeReader.GetCustomAddressees();
         }
 
         internal List<AddressInformation> CollectAddressesForOrder(string orderId, string orderYear)
@@ -284,7 +283,7 @@ namespace TorderelConnectorService
                             continue;
                         }
 
-                        var e = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(employee, addressee,
+                        var addressInformation = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(employee, addressee,
                             new List<string>(), DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail);
                         // The role is the organisation name, the establishment short name, or both
                         // joined by " / ". For example, "Org" and "Main" give "Org / Main". If
@@ -304,8 +303,8 @@ namespace TorderelConnectorService
                             }
                         }
 
-                        e.Roles.Add(desc);
-                        result.Add(e);
+                        addressInformation.Roles.Add(desc);
+                        result.Add(addressInformation);
                     }
                 }
                 log.Debug("CollectOrganizationInformation => " + (result?.Count));
@@ -348,27 +347,27 @@ namespace TorderelConnectorService
                                        };
                 foreach (var r in responsibilities)
                 {
-                    var empl = torderelConnector.GetEmployee(r.EmployeeId);
+                    var employee = torderelConnector.GetEmployee(r.EmployeeId);
                     // Responsibilities that point to an unknown employee are logged and skipped
                     // rather than failing the whole collection.
-                    if (empl == null)
+                    if (employee == null)
                     {
                         log.Warn($"no employee for {r.EmployeeId}");
                         continue;
                     }
 
-                    var naturalPerson = torderelConnector.GetAddresseeForNaturalPerson(empl.NaturalPersonId);
+                    var naturalPerson = torderelConnector.GetAddresseeForNaturalPerson(employee.NaturalPersonId);
 
-                    var e = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(empl, naturalPerson,
+                    var addressInformation = new DE.Zalritec.Torderel.TorderelLib.Models.AddressInformation(employee, naturalPerson,
                         r.AreaOfResponsibilityNames, 
-                        DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail) { EmployeeId = empl.Id };
+                        DE.Zalritec.Torderel.TorderelLib.Models.AddressScope.INSTITUTION, includePrivateEmail) { EmployeeId = employee.Id };
                     // The employee's own email is put at position 0 so that it comes before any
                     // address taken from the natural person.
-                    if (!string.IsNullOrEmpty(empl.Email))
+                    if (!string.IsNullOrEmpty(employee.Email))
                     {
-                        e.MailAddresses.Insert(0, empl.Email);
+                        addressInformation.MailAddresses.Insert(0, employee.Email);
                     }
-                    result.Add(e);
+                    result.Add(addressInformation);
                 }
 
                 log.Debug("CollectInstitutionInformation => " + (result?.Count));
@@ -417,7 +416,7 @@ namespace TorderelConnectorService
                 result.AddRange(ProcessClientRelationships(relationships, AddressScope.CLIENT));
 
 
-                var legalRelationships = torderelConnector.GetRelationsForLegalPersionId(client.LegalPersonId);
+                var legalRelationships = torderelConnector.GetRelationsForLegalPersonId(client.LegalPersonId);
                 result.AddRange(ProcessClientRelationships(legalRelationships, AddressScope.CLIENT));
 
                 // For each related legal person (addressee type _2), its own relationships are
@@ -430,7 +429,7 @@ namespace TorderelConnectorService
                         if (rel.IsAddresseeType == DE.Zalritec.Torderel.TorderelLib.Model.Relationship.IsAddresseeTypeEnum._2)
                         {
                             log.Debug("Found legal-person " + rel.IsAddresseeId);
-                            var subLegalRelationships = torderelConnector.GetRelationsForLegalPersionId(rel.IsAddresseeId);
+                            var subLegalRelationships = torderelConnector.GetRelationsForLegalPersonId(rel.IsAddresseeId);
                             var addInfos = ProcessClientRelationships(subLegalRelationships, AddressScope.CLIENT);
                             foreach (var ai in addInfos)
                             {

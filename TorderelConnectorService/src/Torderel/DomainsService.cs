@@ -24,7 +24,7 @@ namespace TorderelConnectorService.Torderel
         /// </summary>
         private static readonly object lockHelper = new object();
 
-        private const string SUPPORTED_DOMAIN_NAME = "Mandanten";
+        private const string CLIENT_DOMAIN_NAME = "Mandanten";
         private const string LAW_DOMAIN_NAME = "Akten";
 
         private IList<DomainInformation> domains;
@@ -100,9 +100,9 @@ namespace TorderelConnectorService.Torderel
             }
         }
 
-        public bool ClientAdressesSupported(DocumentInfo documentInfo)
+        public bool ClientAddressesSupported(DocumentInfo documentInfo)
         {
-            return ClientAdressesSupported(documentInfo?.DomainName);
+            return ClientAddressesSupported(documentInfo?.DomainName);
         }
 
         public bool LawAddressesSupported(DocumentInfo documentInfo)
@@ -132,7 +132,7 @@ namespace TorderelConnectorService.Torderel
             return false;
         }
 
-        public bool ClientAdressesSupported(string domainName)
+        public bool ClientAddressesSupported(string domainName)
         {
             if (string.IsNullOrEmpty(domainName))
             {
@@ -145,7 +145,7 @@ namespace TorderelConnectorService.Torderel
             var matchingDomain = domains.Where(d => d.Name == domainName).FirstOrDefault();
             // An area counts as supported only when it maps to the client domain; unknown names
             // are unsupported.
-            if (matchingDomain != null && string.Equals(matchingDomain.DomainName, SUPPORTED_DOMAIN_NAME))
+            if (matchingDomain != null && string.Equals(matchingDomain.DomainName, CLIENT_DOMAIN_NAME))
             {
                 log.Debug(domainName + " is supported");
                 return true;
@@ -165,7 +165,7 @@ namespace TorderelConnectorService.Torderel
         /// </summary>
         public bool OrderManagementSupported(string domainName)
         {
-            return ClientAdressesSupported(domainName);
+            return ClientAddressesSupported(domainName);
         }
     }
 }

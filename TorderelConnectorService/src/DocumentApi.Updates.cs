@@ -155,7 +155,7 @@ namespace TorderelConnectorService
                 // concurrent callers share a single refresh instead of each querying the server. A
                 // call six minutes after the last refresh reloads the list, one after four minutes
                 // reuses it.
-                if (stateCache == null || (DateTime.Now - lastStateCheck).TotalMinutes > 5)
+                if (stateCache == null || (DateTime.Now - lastStateCheck).TotalMinutes > STATE_CACHE_IN_MINUTES)
                 {
                     using var client = connectionFactory.GetDmsClient();
                     var request = new RestRequest("documentstates", Method.Get);
@@ -246,15 +246,15 @@ namespace TorderelConnectorService
             var infos = GetDocumentInfosWithoutFileContent(torderelDocumentId);
             var result = new List<string>();
 
-            foreach (var i in infos)
+            foreach (var info in infos)
             {
-                foreach (var fn in i.AvailableFilenames)
+                foreach (var filename in info.AvailableFilenames)
                 {
-                    if (!string.IsNullOrEmpty(fn))
+                    if (!string.IsNullOrEmpty(filename))
                     {
                         // Every non-empty name gets the item's extension appended, so one item
                         // with two names yields two entries.
-                        result.Add(fn + "." + i.FileExtension);
+                        result.Add(filename + "." + info.FileExtension);
                     }
                 }
             }
@@ -304,7 +304,7 @@ namespace TorderelConnectorService
             string result;
             using (var client = connectionFactory.GetDmsClient())
             {
-                var request = new RestRequest($"document-files/{""}", Method.Post);
+                var request = new RestRequest("document-files/", Method.Post);
                 request.AddParameter(new BodyParameter("", fileContent, "application/octet-stream", DataFormat.Binary));
 
                 log.Info($@"Uploading ({fileContent.Length} bytes)");
@@ -321,7 +321,7 @@ namespace TorderelConnectorService
             return result;
         }
 
-        public void AddFileToExtistingDocument(string torderelDocumentId, string filename, byte[] fileContent)
+        public void AddFileToExistingDocument(string torderelDocumentId, string filename, byte[] fileContent)
         {
             using (var dmsClient = connectionFactory.GetDmsClient())
             {
@@ -360,9 +360,7 @@ namespace TorderelConnectorService
         private string GetTimestamp(DateTime? dt = null)
         {
             // one minute in the past
-            var result = (dt ?? DateTime.Now).AddMinutes(-1).ToString("O");
-
-            return result;
+            return (dt ?? DateTime.Now).AddMinutes(-1).ToString("O");
         }
     }
 }
