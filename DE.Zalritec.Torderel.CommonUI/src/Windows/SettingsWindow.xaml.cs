@@ -66,7 +66,7 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
         /// This default collection is created once and shared by every SettingsWindow instance
         /// until a setter assigns a new one; the SettingsService setter fills it in place.
         /// </summary>
-        public static readonly DependencyProperty placeholdersProperty =
+        public static readonly DependencyProperty PlaceholdersProperty =
             DependencyProperty.Register("Placeholders", typeof(ObservableCollection<WpfBindingStringWrapper>),
                 typeof(SettingsWindow),
                 new PropertyMetadata(new ObservableCollection<WpfBindingStringWrapper>()));
@@ -81,7 +81,7 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
                 typeof(SettingsWindow),
                 new PropertyMetadata(new AgentServiceInformation()));
 
-        public static readonly DependencyProperty DmsStatusInformationProperty =
+        public static readonly DependencyProperty DmsInformationProperty =
             DependencyProperty.Register("DmsInformation", typeof(DmsInformation), typeof(SettingsWindow),
                 new PropertyMetadata(new DmsInformation()));
 
@@ -253,8 +253,8 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
         public ICommand DeleteFromPlaceholders { get; set; }
         public ObservableCollection<WpfBindingStringWrapper> Placeholders
         {
-            get => (ObservableCollection<WpfBindingStringWrapper>)GetValue(placeholdersProperty);
-            set => SetValue(placeholdersProperty, value);
+            get => (ObservableCollection<WpfBindingStringWrapper>)GetValue(PlaceholdersProperty);
+            set => SetValue(PlaceholdersProperty, value);
         }
 
         public ICommand DeleteFromPlaceholdersSignature { get; set; }
@@ -272,8 +272,8 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
 
         public DmsInformation DmsInformation
         {
-            get => (DmsInformation)GetValue(DmsStatusInformationProperty);
-            set => SetValue(DmsStatusInformationProperty, value);
+            get => (DmsInformation)GetValue(DmsInformationProperty);
+            set => SetValue(DmsInformationProperty, value);
         }
 
         public bool HasValidationErrors
