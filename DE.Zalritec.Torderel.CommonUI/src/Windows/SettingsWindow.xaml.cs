@@ -342,14 +342,14 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
 
         /// <summary>
         /// Handled set to true blocks the input, so text that contains any non-digit is rejected.
-        /// Despite its name, IsTextNumeric returns true for non-numeric text.
+        /// IsTextNonNumeric returns true for text that contains a non-digit.
         /// </summary>
         private void NumericOnly(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = IsTextNumeric(e.Text);
+            e.Handled = IsTextNonNumeric(e.Text);
         }
 
-        private static bool IsTextNumeric(string str)
+        private static bool IsTextNonNumeric(string str)
         {
             var reg = new System.Text.RegularExpressions.Regex("[^0-9]");
             return reg.IsMatch(str);
