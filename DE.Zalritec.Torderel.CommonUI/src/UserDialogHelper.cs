@@ -9,7 +9,7 @@ namespace DE.Zalritec.Torderel.CommonUI
     /// </summary>
     public static class UserDialogHelper
     {
-        private static bool? choice;
+        private static bool? convertFormChoice;
         private static bool? repairChoice;
 
         /// <summary>
@@ -23,17 +23,17 @@ namespace DE.Zalritec.Torderel.CommonUI
             // still get a UI-thread dialog; any answer other than Yes counts as No.
             return Application.Current.Dispatcher.Invoke(() =>
             {
-                if (!choice.HasValue)
+                if (!convertFormChoice.HasValue)
                 {
                     MessageBoxResult result = MessageBox.Show("Sollen bei der Konvertierung PDF-Formulare erstellt werden?\r\n\r\nDie Einstellungen zu dieser Funktion können im Konfigurationsdialog vorgenommen werden.",
                         "Konvertierung von Dokumenten mit Formularen",
                         MessageBoxButton.YesNo,
                         MessageBoxImage.Question);
 
-                    choice = result == MessageBoxResult.Yes;
+                    convertFormChoice = result == MessageBoxResult.Yes;
                 }
 
-                return choice.Value;
+                return convertFormChoice.Value;
             });
         }
 
