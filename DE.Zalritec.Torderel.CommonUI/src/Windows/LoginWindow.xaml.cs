@@ -19,12 +19,12 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
         {
             get
             {
-                return LoginViewModel.LoginModel;
+                return loginViewModel.LoginModel;
             }
         }
 
         private readonly LoginService loginService;
-        private readonly LoginViewModel LoginViewModel;
+        private readonly LoginViewModel loginViewModel;
         private static readonly ILog log = LogManager.GetLogger(typeof(LoginWindow));
 
         public LoginWindow(LoginService loginService, string errorMessage = null)
@@ -33,8 +33,8 @@ namespace DE.Zalritec.Torderel.CommonUI.Windows
 
             this.loginService = loginService;
 
-            LoginViewModel = new LoginViewModel(loginService);
-            DataContext = LoginViewModel;
+            loginViewModel = new LoginViewModel(loginService);
+            DataContext = loginViewModel;
 
             // A name typed earlier in this session wins over a saved one, and the saved one wins
             // over the default.
