@@ -120,16 +120,14 @@ namespace PdfLib
                     continue;
                 }
 
-                string pattern = placeholder;
-
                 TextSearchOptions searchOptions = new TextSearchOptions(UseRegex);
-                TextFragmentAbsorber markerAbsorber = new TextFragmentAbsorber(pattern, searchOptions);
+                TextFragmentAbsorber markerAbsorber = new TextFragmentAbsorber(placeholder, searchOptions);
 
                 pdfDocument.Pages.Accept(markerAbsorber);
 
                 foreach (TextFragment t in markerAbsorber.TextFragments)
                 {
-                    log.Debug("Detected '" + pattern + "': " + t.Position);
+                    log.Debug("Detected '" + placeholder + "': " + t.Position);
 
                     // Group results by actual text found instead of the regex
                     if (!results.TryGetValue(t.Text, out List<TextPosition> lst))
@@ -143,7 +141,7 @@ namespace PdfLib
 
                 if (RemoveText)
                 {
-                    log.Info("Removing '" + pattern + "' from document");
+                    log.Info("Removing '" + placeholder + "' from document");
                     // Setting ReplaceAdjustment to None keeps the surrounding text where it is
                     // when the placeholder is blanked out.
                     markerAbsorber.TextReplaceOptions.ReplaceAdjustmentAction = Aspose.Pdf.Text.TextReplaceOptions.ReplaceAdjustment.None;
