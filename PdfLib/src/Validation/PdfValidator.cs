@@ -216,8 +216,7 @@ namespace PdfLib.Validation
             // validation goes on.
             try
             {
-				var isLockedByDocMdp = signatureHandler.GetAccessPermissions() == DocMDPAccessPermissions.NoChanges;
-				return isLockedByDocMdp;
+				return signatureHandler.GetAccessPermissions() == DocMDPAccessPermissions.NoChanges;
             }
             catch (Exception)
             {
