@@ -196,10 +196,10 @@ namespace PdfLib
 
                     foreach (TextPosition t in kvp.Value)
                     {
-                        PageDimension currHeight = PdfPageDimensionCollector.PageDimensions[t.Page];
+                        PageDimension pageDimension = PdfPageDimensionCollector.PageDimensions[t.Page];
                         // The flip runs last, after all adjustments made in bottom-up coordinates.
                         // For example, page height 842, box height 80 and Y 100 give 662.
-                        t.PositionAndSize.Y = (currHeight.Height - t.PositionAndSize.Height) - t.PositionAndSize.Y;
+                        t.PositionAndSize.Y = (pageDimension.Height - t.PositionAndSize.Height) - t.PositionAndSize.Y;
                     }
                 }
             }
