@@ -20,7 +20,7 @@ namespace PdfLib.data
 		{
 			// This is the centre point of the original box, used for the centred and middle
 			// placements.
-			var MajorDiagonal = new Aspose.Pdf.Point(original.X + original.Width / 2d, original.Y + original.Height / 2d);
+			var center = new Aspose.Pdf.Point(original.X + original.Width / 2d, original.Y + original.Height / 2d);
 
 			switch (signaturePosition)
 			{
@@ -35,7 +35,7 @@ namespace PdfLib.data
 				case SignaturePosition.TOP_CENTER:
 				case SignaturePosition.MIDDLE_CENTER:
 				case SignaturePosition.BOTTOM_CENTER:
-					target.X = MajorDiagonal.X - (target.Width / 2);
+					target.X = center.X - (target.Width / 2);
 					break;
 				case SignaturePosition.TOP_RIGHT:
 				case SignaturePosition.MIDDLE_RIGHT:
@@ -55,7 +55,7 @@ namespace PdfLib.data
 				case SignaturePosition.MIDDLE_LEFT:
 				case SignaturePosition.MIDDLE_CENTER:
 				case SignaturePosition.MIDDLE_RIGHT:
-					target.Y = MajorDiagonal.Y - (target.Height / 2);
+					target.Y = center.Y - (target.Height / 2);
 					break;
 				case SignaturePosition.BOTTOM_LEFT:
 				case SignaturePosition.BOTTOM_CENTER:
