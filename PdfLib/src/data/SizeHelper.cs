@@ -19,28 +19,28 @@ namespace PdfLib.data
 		/// </summary>
 		public static void Adjust(PositionAndSize positionAndSize, double desiredWidth, double desiredHeight)
 		{
-			double NewWidth = (positionAndSize.Width + PADDING);
+			double newWidth = (positionAndSize.Width + PADDING);
 			if (desiredWidth + PADDING > SizeHelper.MIN_WIDTH)
 			{
-				NewWidth = desiredWidth + PADDING;
+				newWidth = desiredWidth + PADDING;
 			}
-			if (NewWidth < SizeHelper.MIN_WIDTH)
+			if (newWidth < SizeHelper.MIN_WIDTH)
 			{
-				NewWidth = SizeHelper.MIN_WIDTH;
+				newWidth = SizeHelper.MIN_WIDTH;
 			}
-			positionAndSize.Width = NewWidth;
+			positionAndSize.Width = newWidth;
 
 
-			double NewHeight = positionAndSize.Height + PADDING;
+			double newHeight = positionAndSize.Height + PADDING;
 			if (desiredHeight + PADDING > SizeHelper.MIN_HEIGHT)
 			{
-				NewHeight = desiredHeight + PADDING;
+				newHeight = desiredHeight + PADDING;
 			}
-			if (NewHeight < SizeHelper.MIN_HEIGHT)
+			if (newHeight < SizeHelper.MIN_HEIGHT)
 			{
-				NewHeight = SizeHelper.MIN_HEIGHT;
+				newHeight = SizeHelper.MIN_HEIGHT;
 			}
-			positionAndSize.Height = NewHeight;
+			positionAndSize.Height = newHeight;
 		}
 	}
 }
