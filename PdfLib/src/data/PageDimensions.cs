@@ -17,7 +17,7 @@ namespace PdfLib.data
 		{
 			get
 			{
-				return FindByIndex(index);
+				return FindByPage(index);
 			}
 			// Pages can be replaced only through Add or Insert.
 			set 
@@ -25,9 +25,9 @@ namespace PdfLib.data
 				throw new NotSupportedException();
 			}
 		}
-		private PageDimension FindByIndex(int index)
+		private PageDimension FindByPage(int page)
 		{
-			var result = values.Where(val => val.Page == index).FirstOrDefault();
+			var result = values.Where(val => val.Page == page).FirstOrDefault();
 			if (result == null)
 			{
 				// Thrown when no entry has this page number, even if Count is larger than the
