@@ -165,8 +165,8 @@ namespace PdfLib
                     if (!newPdf.Convert(options))
                     {
                         logStream.Flush();
-                        string log = Encoding.Default.GetString(logStream.ToArray());
-                        PdfTools.log.Warn(log);
+                        string conversionLog = Encoding.Default.GetString(logStream.ToArray());
+                        PdfTools.log.Warn(conversionLog);
                         throw new Exception("PDF conversion failed");
                     }
                     else
@@ -174,8 +174,8 @@ namespace PdfLib
                         if (PdfTools.log.IsDebugEnabled)
                         {
                             logStream.Flush();
-                            string log = Encoding.Default.GetString(logStream.ToArray());
-                            PdfTools.log.Debug(log);
+                            string conversionLog = Encoding.Default.GetString(logStream.ToArray());
+                            PdfTools.log.Debug(conversionLog);
                         }
                     }
 
