@@ -64,7 +64,7 @@ namespace PdfLib
                     SizeHelper.Adjust(t.PositionAndSize);
                     LocationHelper.Adjust(t.PositionAndSize, t.OriginalPositionAndSize, dimensions.PageDimensions[t.Page], signaturePosition);
 
-                    PositionAndSize psas = t.PositionAndSize;
+                    PositionAndSize positionAndSize = t.PositionAndSize;
 
                     // draw rectangle onto page
                     Page pageForEdit = doc.Pages[t.Page];
@@ -75,7 +75,7 @@ namespace PdfLib
                     Graph gr = new Graph((float)pageForEdit.PageInfo.Width, (float)pageForEdit.PageInfo.Height);
                     gr.IsChangePosition = false;
                     pageForEdit.Paragraphs.Add(gr);
-                    Aspose.Pdf.Drawing.Rectangle rect = new Aspose.Pdf.Drawing.Rectangle((float)psas.X, (float)psas.Y, (float)psas.Width, (float)psas.Height);
+                    Aspose.Pdf.Drawing.Rectangle rect = new Aspose.Pdf.Drawing.Rectangle((float)positionAndSize.X, (float)positionAndSize.Y, (float)positionAndSize.Width, (float)positionAndSize.Height);
                     rect.GraphInfo.Color = RandomColor();
                     rect.GraphInfo.LineWidth = 0.1f;
                     rect.GraphInfo.FillColor = Aspose.Pdf.Color.Transparent;
@@ -88,7 +88,7 @@ namespace PdfLib
             doc.Dispose();
         }
 
-        private static readonly Random r = new Random();
+        private static readonly Random random = new Random();
         private static Aspose.Pdf.Color RandomColor()
         {
             // Channel values fall in 50..255 because the upper bound of Random.Next is exclusive;
@@ -96,7 +96,7 @@ namespace PdfLib
             const int minColor = 50;
             const int maxColor = 256;
 
-            return Aspose.Pdf.Color.FromArgb(r.Next(minColor, maxColor), r.Next(minColor, maxColor), r.Next(minColor, maxColor));
+            return Aspose.Pdf.Color.FromArgb(random.Next(minColor, maxColor), random.Next(minColor, maxColor), random.Next(minColor, maxColor));
         }
     }
 }
