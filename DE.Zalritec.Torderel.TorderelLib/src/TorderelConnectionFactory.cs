@@ -111,7 +111,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 UseDefaultCredentials = true,
                 Timeout = TimeSpan.FromSeconds(settings.TimeoutTorderelConnect ?? 30),
                 Interceptors = [
-                    new ResttLoggingInterceptor()
+                    new RestLoggingInterceptor()
                 ],
             };
             if (settings.TorderelConnectTrustAllSSLCerts.Value)

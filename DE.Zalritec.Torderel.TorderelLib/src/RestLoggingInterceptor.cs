@@ -8,7 +8,7 @@ using RestSharp.Interceptors;
 
 namespace DE.Zalritec.Torderel.TorderelLib
 {
-    public class ResttLoggingInterceptor : Interceptor
+    public class RestLoggingInterceptor : Interceptor
     {
         private static readonly ILog log = LogManager.GetLogger("Torderel.Request");
 
