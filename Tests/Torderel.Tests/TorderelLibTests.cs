@@ -90,7 +90,7 @@ namespace Torderel.Tests
             var clients = new ClientApi(factory);
             Assert.Equal(3, clients.ClientsClientIdResponsibilitiesGet("c-1").Count);
             Assert.Equal(new[] { "Jahresabschluss", "Einkommensteuer" },
-                clients.ClientsClientIdResponsibilitiesGetForEmployee("e-2").Select(r => r.AreaOfResponsibilityName));
+                clients.ResponsibilitiesGetForEmployee("e-2").Select(r => r.AreaOfResponsibilityName));
             Assert.Equal(4, new ResponsibilityApi(factory).GetResponsibilities().Count);
         }
 

@@ -196,7 +196,7 @@ namespace TorderelConnectorService
 
             try
             {
-                return clientApi.ClientsClientIdResponsibilitiesGetForEmployee(employeeId);
+                return clientApi.ResponsibilitiesGetForEmployee(employeeId);
             }
             catch (Exception exc)
             {

@@ -83,10 +83,10 @@ namespace DE.Zalritec.Torderel.TorderelLib.Api
         }
 
         /// <summary>
-        /// Despite its name, this queries the top-level responsibilities endpoint filtered by
-        /// employee, not a client path.
+        /// Queries the top-level responsibilities endpoint filtered by employee, not a client
+        /// path.
         /// </summary>
-        public List<Responsibility> ClientsClientIdResponsibilitiesGetForEmployee(string employeeId)
+        public List<Responsibility> ResponsibilitiesGetForEmployee(string employeeId)
         {
             var localVarPath = "/responsibilities";
 
