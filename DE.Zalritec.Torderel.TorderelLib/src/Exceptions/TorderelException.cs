@@ -56,9 +56,9 @@ namespace DE.Zalritec.Torderel.TorderelLib.Exceptions
 
         }
 
-        public TorderelApiException(Error Error, ErrorContext ctx) : base(ctx)
+        public TorderelApiException(Error error, ErrorContext ctx) : base(ctx)
         {
-            TorderelError = Error;
+            TorderelError = error;
         }
 
         public TorderelApiException(string message, ErrorContext ctx) : base(message, ctx)
@@ -82,7 +82,7 @@ namespace DE.Zalritec.Torderel.TorderelLib.Exceptions
 
         }
 
-        public NotFoundByTorderelException(Error Error, ErrorContext ctx) : base(Error, ctx)
+        public NotFoundByTorderelException(Error error, ErrorContext ctx) : base(error, ctx)
         {
 
         }
