@@ -27,7 +27,7 @@ namespace DE.Zalritec.Torderel.TorderelLib.Api
         /// <returns>List of responsibilities</returns>
         public List<Responsibility> GetResponsibilities()
         {
-            List<Responsibility> resx_out = new List<Responsibility>();
+            List<Responsibility> responsibilities = new List<Responsibility>();
 
             // This client is disposed after the call, unlike the shared clients from the factory
             // used elsewhere.
@@ -47,10 +47,10 @@ namespace DE.Zalritec.Torderel.TorderelLib.Api
 
                 // Deserialized directly with Newtonsoft rather than through ApiTools; an empty
                 // body yields null instead of the initial empty list.
-                resx_out = JsonConvert.DeserializeObject<List<Responsibility>>(localVarResponse.Content);
+                responsibilities = JsonConvert.DeserializeObject<List<Responsibility>>(localVarResponse.Content);
             }
 
-            return resx_out;
+            return responsibilities;
         }
     }
 }
