@@ -35,15 +35,15 @@ namespace DE.Zalritec.Torderel.TorderelLib.Api
 
             List<DomainInformation> result = new List<DomainInformation>();
             
-            dynamic jRes = JsonConvert.DeserializeObject(response.Content);
+            dynamic jsonDomains = JsonConvert.DeserializeObject(response.Content);
             // The content is expected to be a JSON array; each element yields exactly one entry,
             // in the order the service returns them.
-            foreach (dynamic dRes in jRes)
+            foreach (dynamic jsonDomain in jsonDomains)
             {
                 result.Add(new DomainInformation()
                 {
-                    Name = dRes.name?.Value,
-                    DomainName = dRes.correspondence_partner?.domain?.Value
+                    Name = jsonDomain.name?.Value,
+                    DomainName = jsonDomain.correspondence_partner?.domain?.Value
                 });
             }
 
