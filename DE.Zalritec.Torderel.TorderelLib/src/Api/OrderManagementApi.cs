@@ -29,14 +29,14 @@ public class OrderManagementApi(TorderelConnectionFactory connectionFactory)
         
         queryParams.AddRange(ApiTools.ParameterToKeyValuePairs("", "filter", filterValue));
         
-        var localVarRequestOptions = new RestRequest(localVarPath, Method.Get);
+        var localVarRequest = new RestRequest(localVarPath, Method.Get);
 
         foreach (var queryParameter in queryParams)
         {
-            localVarRequestOptions.AddQueryParameter(queryParameter.Key, queryParameter.Value);
+            localVarRequest.AddQueryParameter(queryParameter.Key, queryParameter.Value);
         }
 
-        var localVarResponse = connectionFactory.GetOrderManagementClient().Execute<dynamic>(localVarRequestOptions);
+        var localVarResponse = connectionFactory.GetOrderManagementClient().Execute<dynamic>(localVarRequest);
 
         // Validation runs before the body is parsed, so only responses the validator accepts are
         // deserialized.
