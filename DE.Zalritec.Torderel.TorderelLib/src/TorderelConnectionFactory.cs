@@ -35,8 +35,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 Path = "torderel/api/dms/v2",
                 Port = int.Parse(settings.TorderelConnectPort),
             }.Uri;
-            var dmsClient = GetBaseClient(baseUrl);
-            return dmsClient;
+            return GetBaseClient(baseUrl);
         }
 
         public RestClient GetMasterDataApiClient()
@@ -48,8 +47,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 Path = "torderel/api/master-data/v1",
                 Port = int.Parse(settings.TorderelConnectPort)
             }.Uri;
-            var client = GetBaseClient(baseUrl);
-            return client;
+            return GetBaseClient(baseUrl);
         }
 
         public RestClient GetLawApiClient()
@@ -61,8 +59,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 Path = "torderel/api/law/v1",
                 Port = int.Parse(settings.TorderelConnectPort)
             }.Uri;
-            var client = GetBaseClient(baseUrl);
-            return client;
+            return GetBaseClient(baseUrl);
         }
 
         public RestClient GetDomainsApiClient()
@@ -74,8 +71,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 Path = "torderel/api/dms/v2/domains",
                 Port = int.Parse(settings.TorderelConnectPort)
             }.Uri;
-            var client = GetBaseClient(baseUrl);
-            return client;
+            return GetBaseClient(baseUrl);
         }
 
         public RestClient GetResponsibilityApiClient()
@@ -87,8 +83,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 Path = "torderel/api/master-data/v1/responsibilities",
                 Port = int.Parse(settings.TorderelConnectPort)
             }.Uri;
-            var client = GetBaseClient(baseUrl);
-            return client;
+            return GetBaseClient(baseUrl);
         }
 
         public RestClient GetOrderManagementClient()
@@ -100,8 +95,7 @@ namespace DE.Zalritec.Torderel.TorderelLib
                 Path = "torderel/api/order-management/v1",
                 Port = int.Parse(settings.TorderelConnectPort)
             }.Uri;
-            var client = GetBaseClient(baseUrl);
-            return client;
+            return GetBaseClient(baseUrl);
         }
 
         private RestClient GetBaseClient(Uri baseUrl, bool useBasicAuthOnDebug = true)

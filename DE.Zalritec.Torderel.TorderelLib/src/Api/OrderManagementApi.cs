@@ -57,14 +57,12 @@ public class OrderManagementApi(TorderelConnectionFactory connectionFactory)
             return new OrderInformation();
         }
 
-        var result = new OrderInformation
+        return new OrderInformation
         {
             ResponsibleId1 = response[0]?.order_responsible1_id,
             ResponsibleId2 = response[0]?.order_responsible2_id,
             PartnerId = response[0]?.order_partner_id,
             ClientResponsibleId = response[0]?.client_responsible_id
         };
-        
-        return result;
     }
 }

@@ -256,8 +256,7 @@ namespace DE.Zalritec.Torderel.TorderelLib.Models
             // Shares arrays and collections with the original: FileContent, AvailableFilenames and
             // LinkedDocumentInfo are the same instances, and the PropertyChanged subscribers are
             // copied too.
-            var clone = (DocumentInfo)this.MemberwiseClone();
-            return clone;
+            return (DocumentInfo)this.MemberwiseClone();
         }
 
         /// <summary>
