@@ -54,11 +54,11 @@ namespace TorderelAgent.Remote.Client
                 var result = client.Execute<int>(request);
                 TorderelAgentResponseValidator.Validate(result);
 
-                var num = result.Data;
+                var dataVersion = result.Data;
 
-                log.Debug($"CurrentDataVersion: {num}");
+                log.Debug($"CurrentDataVersion: {dataVersion}");
 
-                return num;
+                return dataVersion;
             }
         }
 
@@ -172,11 +172,11 @@ namespace TorderelAgent.Remote.Client
                     var response = client.Execute(request);
                     TorderelAgentResponseValidator.Validate(response);
 
-                    var version = JsonSerializer.Deserialize<string>(response.Content);
+                    var product = JsonSerializer.Deserialize<string>(response.Content);
 
-                    log.Debug(version);
+                    log.Debug(product);
 
-                    return version;
+                    return product;
                 }
             }
             catch (Exception exc)
