@@ -200,9 +200,7 @@ namespace TorderelAgent.Remote.Client
                     var response = client.Execute(request);
                     TorderelAgentResponseValidator.Validate(response);
 
-                    var events = JsonSerializer.Deserialize<List<Event>>(response.Content);
-
-                    return events;
+                    return JsonSerializer.Deserialize<List<Event>>(response.Content);
                 }
             }
             catch (Exception exc)

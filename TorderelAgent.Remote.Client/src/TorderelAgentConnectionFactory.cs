@@ -49,8 +49,7 @@ namespace TorderelAgent.Remote.Client
                 options.Timeout = TimeSpan.FromSeconds(.030);
             }
 
-            var client = new RestClient(options);
-            return client;
+            return new RestClient(options);
         }
     }
 }
