@@ -242,16 +242,16 @@ public class DocToPdfConverter : BaseConverter
     private string GetHyphenationDictionaryPath(string culture)
     {
         var dictionaryFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dictionary");
-        var creds = culture.Split(new[] { '-', '_' });
-        if (creds.Length != 2)
+        var cultureParts = culture.Split(new[] { '-', '_' });
+        if (cultureParts.Length != 2)
         {
             log.Warn($"Could not parse location '{culture}'");
             return null;
         }
 
-        creds[0] = creds[0].ToLowerInvariant();
-        creds[1] = creds[1].ToUpperInvariant();
-        return Path.Combine(dictionaryFolder, "hyph_" + creds[0] + "_" + creds[1] + ".dic");
+        cultureParts[0] = cultureParts[0].ToLowerInvariant();
+        cultureParts[1] = cultureParts[1].ToUpperInvariant();
+        return Path.Combine(dictionaryFolder, "hyph_" + cultureParts[0] + "_" + cultureParts[1] + ".dic");
     }
 
     #endregion
