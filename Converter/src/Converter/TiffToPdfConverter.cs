@@ -121,8 +121,7 @@ public class TiffToPdfConverter : BaseConverter
                 {
                     log.Debug("Writing pdf");
                     pdf.Save(stream);
-                    var convertedPDF = stream.ToArray();
-                    return convertedPDF;
+                    return stream.ToArray();
                 }
             }
         }
