@@ -29,14 +29,14 @@ public class OrderManagementApi(TorderelConnectionFactory connectionFactory)
         
         queryParams.AddRange(ApiTools.ParameterToKeyValuePairs("", "filter", filterValue));
         
-        var localVarRequestOptions = new RestRequest(localVarPath, Method.Get);
+        var localVarRequest = new RestRequest(localVarPath, Method.Get);
 
         foreach (var queryParameter in queryParams)
         {
-            localVarRequestOptions.AddQueryParameter(queryParameter.Key, queryParameter.Value);
+            localVarRequest.AddQueryParameter(queryParameter.Key, queryParameter.Value);
         }
 
-        var localVarResponse = connectionFactory.GetOrderManagementClient().Execute<dynamic>(localVarRequestOptions);
+        var localVarResponse = connectionFactory.GetOrderManagementClient().Execute<dynamic>(localVarRequest);
 
         // Validation runs before the body is parsed, so only responses the validator accepts are
         // deserialized.
@@ -57,14 +57,12 @@ public class OrderManagementApi(TorderelConnectionFactory connectionFactory)
             return new OrderInformation();
         }
 
-        var result = new OrderInformation
+        return new OrderInformation
         {
             ResponsibleId1 = response[0]?.order_responsible1_id,
             ResponsibleId2 = response[0]?.order_responsible2_id,
             PartnerId = response[0]?.order_partner_id,
             ClientResponsibleId = response[0]?.client_responsible_id
         };
-        
-        return result;
     }
 }
