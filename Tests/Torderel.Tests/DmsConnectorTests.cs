@@ -192,7 +192,7 @@ namespace Torderel.Tests
         [Fact]
         public void ReadsCustomRecipientsFromCsv()
         {
-            Directory.CreateDirectory(PathNames.RoaminggApplicationDir);
+            Directory.CreateDirectory(PathNames.RoamingApplicationDir);
             File.WriteAllLines(PathNames.LocalRoamingCustomAddresseesSource, new[] { "Mail,Vorname,Nachname,Mobil", "karl@kunde.example, Karl ,Kunde,0171 2345678", ",Lisa" });
 
             var custom = new CustomAddresseesReader().GetCustomAddressees();

@@ -16,7 +16,7 @@ namespace DE.Zalritec.Torderel.CommonLib.Settings
         /// </summary>
         public static readonly string[] LICENSE_SIG_PUB_KEYS = new string[0];
 
-        public static string APDDATA_DIR => PathNames.RoaminggApplicationDir;
+        public static string APDDATA_DIR => PathNames.RoamingApplicationDir;
 
         public static string LOG_DIR => PathNames.LogsDir;
 

@@ -15,7 +15,7 @@ namespace DE.Zalritec.Torderel.CommonLib.Settings
         private const String ApplicationDirAgent = @"FP DBS\Agent-Service";
         private const String RoamingApplicationDirName = @"Zalritec\Torderel-Connector";
         private const String LibDataDirName = "LibData";
-        public static String RoaminggApplicationDir {
+        public static String RoamingApplicationDir {
             get {
                 // The roaming directory is created on first access, so every path derived from it
                 // can be written without further checks.
@@ -44,7 +44,7 @@ namespace DE.Zalritec.Torderel.CommonLib.Settings
         /// </summary>
         public static String LogsDir {
             get {
-                return System.IO.Path.Combine(RoaminggApplicationDir, "Logs");
+                return System.IO.Path.Combine(RoamingApplicationDir, "Logs");
             }
         }
 
@@ -79,7 +79,7 @@ namespace DE.Zalritec.Torderel.CommonLib.Settings
                 return System.IO.Path.Combine(LocalApplicationDataDir, "docCache");
             }
         }
-        public static String CachDirForEvents {
+        public static String CacheDirForEvents {
             get {
                 return System.IO.Path.Combine(LocalApplicationDataDir, "event-cache");
             }
@@ -99,20 +99,20 @@ namespace DE.Zalritec.Torderel.CommonLib.Settings
         /// <summary>
         /// Same file name as the template database, but stored in the roaming profile.
         /// </summary>
-        public static String DatebaseFile {
+        public static String DatabaseFile {
             get {
-                return System.IO.Path.Combine(RoaminggApplicationDir, DbFileName);
+                return System.IO.Path.Combine(RoamingApplicationDir, DbFileName);
             }
         }
         public static String LocalRoamingCustomAddresseesSource { 
             get {
-                return System.IO.Path.Combine(RoaminggApplicationDir, CustomAddresseesSourceFileName);
+                return System.IO.Path.Combine(RoamingApplicationDir, CustomAddresseesSourceFileName);
             } 
         }
        
         public static String LocalRoamingSettingsFileName {
             get {
-                return System.IO.Path.Combine(RoaminggApplicationDir, SettingsFileName);
+                return System.IO.Path.Combine(RoamingApplicationDir, SettingsFileName);
             }
         }
 

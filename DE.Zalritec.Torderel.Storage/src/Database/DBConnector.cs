@@ -30,7 +30,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
             this.dbFile = dbFile;
             if (string.IsNullOrEmpty(this.dbFile))
             {
-                this.dbFile = PathNames.DatebaseFile;
+                this.dbFile = PathNames.DatabaseFile;
                 log.Debug("using default-value for dbFile");
             }
 

@@ -218,7 +218,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Windows
                 {
                     Directory.Delete(path, true);
                 }
-                path = CommonLib.Settings.PathNames.CachDirForEvents;
+                path = CommonLib.Settings.PathNames.CacheDirForEvents;
                 if (Directory.Exists(path))
                 {
                     Directory.Delete(path, true);
@@ -235,7 +235,7 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Windows
             try
             {
                 // The database path is put in quotes so spaces in it don't split the argument.
-                string args = $"-n=10 -l=\"sqlite3.dll\" -h=\"{CommonLib.Settings.PathNames.DatebaseFile}\"";
+                string args = $"-n=10 -l=\"sqlite3.dll\" -h=\"{CommonLib.Settings.PathNames.DatabaseFile}\"";
                 Process.Start(@"C:\Program Files\HeidiSQL\heidisql.exe", args);
                 // The app quits right after starting the tool, so the database file is no longer
                 // held by this process.
@@ -256,10 +256,10 @@ namespace DE.Zalritec.Torderel.ConnectorUI.Windows
             try
             {
                 // If the file is missing nothing happens and the app keeps running.
-                if (File.Exists(CommonLib.Settings.PathNames.DatebaseFile))
+                if (File.Exists(CommonLib.Settings.PathNames.DatabaseFile))
                 {
                     // "/select," makes Explorer open the folder with the file highlighted.
-                    string args = "/select, \"" + CommonLib.Settings.PathNames.DatebaseFile + "\"";
+                    string args = "/select, \"" + CommonLib.Settings.PathNames.DatabaseFile + "\"";
                     Process.Start("explorer.exe", args);
                     Application.Current.Shutdown(0);
                 }
