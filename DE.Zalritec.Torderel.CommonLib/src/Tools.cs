@@ -87,12 +87,12 @@ namespace DE.Zalritec.Torderel.CommonLib
             }
         }
 
-        public static String GetJoinedList(IEnumerable<String> list, string seperator = ";")
+        public static String GetJoinedList(IEnumerable<String> list, string separator = ";")
         {
             string joinedStr = String.Empty;
             if (list != null)
             {
-                joinedStr = String.Join(seperator, list);
+                joinedStr = String.Join(separator, list);
             }
             return joinedStr;
         }
@@ -184,7 +184,7 @@ namespace DE.Zalritec.Torderel.CommonLib
             return value;
         }
 
-        public static string GetRegistryEntrys(string key, int value)
+        public static string GetRegistryEntry(string key, int value)
         {
             string systemOut = String.Empty;
 
