@@ -105,12 +105,12 @@ namespace DE.Zalritec.Torderel.CommonLib
             {
                 return String.Empty;
             }
-            string systemOut = String.Empty;
+            string entry = String.Empty;
 
             // Emits one .reg import line, "key"="value". Backslashes and quotes in the value are
             // escaped as regedit expects; the key is written as it is.
-            systemOut += "\"" + key + "\"" + "=\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" + "\r\n";
-            return systemOut;
+            entry += "\"" + key + "\"" + "=\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" + "\r\n";
+            return entry;
         }
 
         public static string GetRegistryEntryFromEnumDescription(string key, Enum value)
@@ -133,12 +133,12 @@ namespace DE.Zalritec.Torderel.CommonLib
             {
                 return String.Empty;
             }
-            string systemOut = String.Empty;
+            string entry = String.Empty;
 
             // Booleans become DWORD 1 or 0; a null bool produces no line.
-            systemOut += "\"" + key + "\"" + "=" + "dword:" + (value == true ? "00000001" : "00000000") + "\r\n";
+            entry += "\"" + key + "\"" + "=" + "dword:" + (value == true ? "00000001" : "00000000") + "\r\n";
 
-            return systemOut;
+            return entry;
         }
 
         public static string GetCommentedOutRegistryEntry(string key, bool forceAddComment)
@@ -158,13 +158,13 @@ namespace DE.Zalritec.Torderel.CommonLib
             {
                 return String.Empty;
             }
-            string systemOut = String.Empty;
+            string entry = String.Empty;
 
             // "X8" gives eight uppercase hex digits, as .reg dword lines need. For example, 255
             // becomes dword:000000FF, and -1 becomes dword:FFFFFFFF.
-            systemOut += "\"" + key + "\"" + "=" + "dword:" + value.Value.ToString("X8") + "\r\n";
+            entry += "\"" + key + "\"" + "=" + "dword:" + value.Value.ToString("X8") + "\r\n";
 
-            return systemOut;
+            return entry;
         }
 
         public static string GetRegistryEntry(string key, IEnumerable<String> values)
@@ -186,13 +186,13 @@ namespace DE.Zalritec.Torderel.CommonLib
 
         public static string GetRegistryEntry(string key, int value)
         {
-            string systemOut = String.Empty;
+            string entry = String.Empty;
 
             // Same output as the int? overload but for a non-nullable value, so it always writes a
             // line.
-            systemOut += "\"" + key + "\"" + "=" + "dword:" + string.Format("{0:X8}", value) + "\r\n";
+            entry += "\"" + key + "\"" + "=" + "dword:" + string.Format("{0:X8}", value) + "\r\n";
 
-            return systemOut;
+            return entry;
         }
 
         public static string GetDescription(this object source)
@@ -234,7 +234,7 @@ namespace DE.Zalritec.Torderel.CommonLib
         }
         public static string Sha256(string value)
         {
-            StringBuilder Sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
 
             using (SHA256 hash = SHA256Managed.Create())
             {
@@ -243,10 +243,10 @@ namespace DE.Zalritec.Torderel.CommonLib
                 Byte[] result = hash.ComputeHash(enc.GetBytes(value));
 
                 foreach (Byte b in result)
-                    Sb.Append(b.ToString("x2"));
+                    sb.Append(b.ToString("x2"));
             }
 
-            return Sb.ToString();
+            return sb.ToString();
         }
 
         public static Boolean IsStandardBrowserIE()
@@ -424,25 +424,25 @@ namespace DE.Zalritec.Torderel.CommonLib
                 // values in the cast.
                 long userId = CurrentContext.UserIdInt ?? 0;
                 long tenantId = CurrentContext.TenantIdInt ?? 0;
-                var id1 = GuidTools.GuidFromULongs((ulong)userId, (ulong)tenantId);
+                var accountGuid = GuidTools.GuidFromULongs((ulong)userId, (ulong)tenantId);
 
-                string s = "unknown";
-                ulong u1;
+                string text = "unknown";
+                ulong textHash;
                 using (var provider = new SHA1Managed())
                 {
                     // The first 8 bytes of the SHA-1 of the fixed text, read as a UInt64 in
                     // machine byte order.
-                    u1 = BitConverter.ToUInt64(provider.ComputeHash(Encoding.UTF8.GetBytes(s)), 0);
+                    textHash = BitConverter.ToUInt64(provider.ComputeHash(Encoding.UTF8.GetBytes(text)), 0);
                 }
                 var version = Constants.ApplicationVersion;
                 // Keeps digits only, so "1.2.3" gives 123. A version with more than 20 digits
                 // overflows and throws, which is caught below.
                 version = new Regex("[^\\d]").Replace(version, "");
-                var v = Convert.ToUInt64(version);
+                var versionNumber = Convert.ToUInt64(version);
 
-                var id2 = GuidTools.GuidFromULongs(u1, v);
+                var versionGuid = GuidTools.GuidFromULongs(textHash, versionNumber);
 
-                identifier = id1.ToString() + "-" + id2.ToString();
+                identifier = accountGuid.ToString() + "-" + versionGuid.ToString();
             }
             catch (Exception ex)
             {
