@@ -294,8 +294,7 @@ namespace DE.Zalritec.Torderel.CommonLib
             string mailToUrl = "mailto:";
             List<string> parts = new List<string>();
 
-            string cloudProviderName = to;
-            mailToUrl += cloudProviderName;
+            mailToUrl += to;
 
             if (!String.IsNullOrEmpty(subject))
             {
@@ -331,8 +330,7 @@ namespace DE.Zalritec.Torderel.CommonLib
 
         public static string GetSupportMailSubject()
         {
-            string subject = "Supportanfrage für FP Sign TORDEREL Connector, Version " + Constants.ApplicationVersion;
-            return subject;
+            return "Supportanfrage für FP Sign TORDEREL Connector, Version " + Constants.ApplicationVersion;
         }
 
         public static string GetSupportMailBody()
