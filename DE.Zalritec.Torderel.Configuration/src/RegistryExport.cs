@@ -15,12 +15,12 @@ namespace DE.Zalritec.Torderel.Configuration
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(RegistryExport));
 
-        public string GetRegistryExport(SettingsModel settingsModel, string DefaultLogin, bool? DisableProxy)
+        public string GetRegistryExport(SettingsModel settingsModel, string defaultLogin, bool? disableProxy)
         {
             // ProxyDisabled is overridden only for the export and restored afterwards. On an
             // exception it is not restored.
-            var ProxyDisabled = settingsModel.ProxyDisabled;
-            settingsModel.ProxyDisabled = DisableProxy ?? settingsModel.ProxyDisabled;
+            var proxyDisabled = settingsModel.ProxyDisabled;
+            settingsModel.ProxyDisabled = disableProxy ?? settingsModel.ProxyDisabled;
 
             var target = settingsModel;
             var configText = string.Empty;
@@ -36,9 +36,9 @@ namespace DE.Zalritec.Torderel.Configuration
                 // Add Registry Key and process reg file
                 configText += "[HKEY_LOCAL_MACHINE\\SOFTWARE\\Zalritec\\FP Sign TORDEREL Connector]\r\n\r\n";
 
-                if (!string.IsNullOrEmpty(DefaultLogin))
+                if (!string.IsNullOrEmpty(defaultLogin))
                 {
-                    configText += Tools.GetRegistryEntry("DefaultLogin", DefaultLogin);
+                    configText += Tools.GetRegistryEntry("DefaultLogin", defaultLogin);
                 }
 
                 var propertiesAndFields = AttributeTools.GetPropertiesAndAttributes<SettingsModel>();
@@ -142,7 +142,7 @@ namespace DE.Zalritec.Torderel.Configuration
                     }
                 }
 
-                settingsModel.ProxyDisabled = ProxyDisabled;
+                settingsModel.ProxyDisabled = proxyDisabled;
             }
             catch (Exception e)
             {
