@@ -49,7 +49,7 @@ public class DocumentDao
     public virtual List<DocumentGroup> ListDocGroupsWithoutLorreTixWorkflow(string? lorreTixAccount = null)
    {
         // An explicit argument takes precedence over the LorreTixAccount property.
-        string? faid = lorreTixAccount ?? this.LorreTixAccount;
+        string? account = lorreTixAccount ?? this.LorreTixAccount;
         using var conn = dbConnector.Connect();
         var cmd = conn.CreateCommand();
         cmd.CommandText = $@"
@@ -65,7 +65,7 @@ public class DocumentDao
 
         // The account clause is added only for a non-empty account. Groups with no account always
         // match.
-        if (! string.IsNullOrEmpty(faid))
+        if (! string.IsNullOrEmpty(account))
         {
             cmd.CommandText += @"
  OR dg.LorreTixAccount = @LorreTixAccount";
@@ -75,7 +75,7 @@ public class DocumentDao
 
 
         cmd.CommandText += ";";
-        PopulateAccountForDocumentGroup(cmd, faid);
+        PopulateAccountForDocumentGroup(cmd, account);
         return ToDocumentGroups(cmd.ExecuteReader());
     }
 
@@ -86,14 +86,14 @@ public class DocumentDao
 
     public IEnumerable<DocumentGroup> ListAllDocumentGroups(string? lorreTixAccount, DateTime? after)
     {
-        string? faid = lorreTixAccount ?? this.LorreTixAccount;
+        string? account = lorreTixAccount ?? this.LorreTixAccount;
 
         using var conn = dbConnector.Connect();
         var cmd = conn.CreateCommand();
         cmd.CommandText = @"
                     SELECT * FROM document_group dg WHERE (dg.LorreTixAccount is NULL";
 
-        if (! string.IsNullOrEmpty(faid))
+        if (! string.IsNullOrEmpty(account))
         {
             cmd.CommandText += " OR lower(dg.LorreTixAccount) = @LorreTixAccount";
         }
@@ -101,7 +101,7 @@ public class DocumentDao
         cmd.CommandText += ")";
         cmd.CommandText = cmd.CommandText ?? "";
 
-        PopulateAccountForDocumentGroup(cmd, faid);
+        PopulateAccountForDocumentGroup(cmd, account);
 
         // This is appended after the parameter is bound. That works because parameters do not
         // depend on the command text.
@@ -127,17 +127,17 @@ public class DocumentDao
 
     public List<DocumentGroupWithDocuments> ListAllDocumentGroupsAfter(DocumentGroup dg)
     {
-        string? faid = dg?.LorreTixAccount;
+        string? account = dg?.LorreTixAccount;
         DateTime? after = dg?.Created;
 
         // Returns an empty list when the reference group has no account or no creation time,
         // instead of listing everything.
-        if (faid == null || after == null)
+        if (account == null || after == null)
         {
             return new List<DocumentGroupWithDocuments>();
         }
 
-        return this.ListAllDocumentGroups(faid, after).Select(dgrp => this.PopulateDocuments(dgrp)).ToList();
+        return this.ListAllDocumentGroups(account, after).Select(dgrp => this.PopulateDocuments(dgrp)).ToList();
     }
 
     public DocumentGroupWithDocuments PopulateDocuments(DocumentGroup dg)
