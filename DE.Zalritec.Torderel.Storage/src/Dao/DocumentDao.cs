@@ -252,12 +252,12 @@ public class DocumentDao
         return ToDocumentGroups(cmd.ExecuteReader());
     }
 
-    protected static List<DocumentGroup> ToDocumentGroups(SqliteDataReader dataReaderList)
+    protected static List<DocumentGroup> ToDocumentGroups(SqliteDataReader reader)
     {
         var documentGroups = new List<DocumentGroup>();
-        while (dataReaderList.Read())
+        while (reader.Read())
         {
-            documentGroups.Add(ReadDocumentGroup(dataReaderList));
+            documentGroups.Add(ReadDocumentGroup(reader));
         }
 
         // Queries that join documents return one row per document, so a group with three open
@@ -269,12 +269,12 @@ public class DocumentDao
             .ToList();
     }
     
-    private static List<Document> ToDocuments(SqliteDataReader dataReaderList)
+    private static List<Document> ToDocuments(SqliteDataReader reader)
     {
         var documents = new List<Document>();
-        while (dataReaderList.Read())
+        while (reader.Read())
         {
-            documents.Add(ReadDocument(dataReaderList));
+            documents.Add(ReadDocument(reader));
         }
         return documents;
     }
@@ -396,19 +396,19 @@ public class DocumentDao
         command.Parameters.AddWithValue("GroupId", dg.Id);
         command.ExecuteNonQuery();
 
-        using var sqlCommand2 = conn.CreateCommand();
-        sqlCommand2.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
-        sqlCommand2.Parameters.AddWithValue("GroupId", dg.Id);
-        sqlCommand2.ExecuteNonQuery();
+        using var groupCommand = conn.CreateCommand();
+        groupCommand.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
+        groupCommand.Parameters.AddWithValue("GroupId", dg.Id);
+        groupCommand.ExecuteNonQuery();
     }
 
     public void DeleteByDocumentId(int documentId)
     {
         using var conn = this.dbConnector.Connect();
-        using var sqlCommand1 = conn.CreateCommand();
-        sqlCommand1.CommandText = "SELECT COUNT(*) FROM document WHERE Id = @documentId;"; // no injection risk since the params are Int32
-        sqlCommand1.Parameters.AddWithValue("documentId", documentId);
-        var reader  = sqlCommand1.ExecuteReader();
+        using var countCommand = conn.CreateCommand();
+        countCommand.CommandText = "SELECT COUNT(*) FROM document WHERE Id = @documentId;"; // no injection risk since the params are Int32
+        countCommand.Parameters.AddWithValue("documentId", documentId);
+        var reader  = countCommand.ExecuteReader();
         reader.Read();
         var count = reader.GetInt32(0);
 
@@ -419,13 +419,13 @@ public class DocumentDao
             throw new ArgumentException($"{count} associated with id {documentId}");
         }
 
-        using var sqlCommand2 = conn.CreateCommand();
-        sqlCommand2.CommandText = @"SELECT id FROM document_group WHERE document_group.id 
+        using var groupIdCommand = conn.CreateCommand();
+        groupIdCommand.CommandText = @"SELECT id FROM document_group WHERE document_group.id 
                     IN (
                         SELECT document.GroupId FROM document WHERE document.id = @documentId
                     );";
-        sqlCommand2.Parameters.AddWithValue("documentId", documentId);
-        reader = sqlCommand2.ExecuteReader();
+        groupIdCommand.Parameters.AddWithValue("documentId", documentId);
+        reader = groupIdCommand.ExecuteReader();
         reader.Read();
         var documentGroupId= reader.GetInt32(0);
         // Deletes the whole group this document belongs to, including its sibling documents, and
@@ -446,10 +446,10 @@ public class DocumentDao
         command.Parameters.AddWithValue("GroupId", documentGroupId);
         command.ExecuteNonQuery();
 
-        using var sqlCommand2 = connection.CreateCommand();
-        sqlCommand2.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
-        sqlCommand2.Parameters.AddWithValue("GroupId", documentGroupId);
-        sqlCommand2.ExecuteNonQuery();
+        using var groupCommand = connection.CreateCommand();
+        groupCommand.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
+        groupCommand.Parameters.AddWithValue("GroupId", documentGroupId);
+        groupCommand.ExecuteNonQuery();
     }
 
     public void Update(DocumentGroupWithDocuments dgWithDocs)
