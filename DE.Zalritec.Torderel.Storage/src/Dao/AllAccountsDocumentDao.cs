@@ -37,9 +37,9 @@ namespace DE.Zalritec.Torderel.Storage.Dao
 
 		public override IEnumerable<DocumentGroup> ListAllDocumentGroups(string lorreTixAccount = null)
 		{
-			using (var connectionn = dbConnector.Connect())
+			using (var connection = dbConnector.Connect())
 			{
-				var cmd = connectionn.CreateCommand();
+				var cmd = connection.CreateCommand();
 				var query = @"
                     SELECT * FROM document_group dg";
 	            // Newest groups first; the argument is ignored and hidden groups are included.

@@ -72,7 +72,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                 if (version == 0)
                 {
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"
+                    ExecuteCommand($@"
                         create table document
                         (
 	                        Id integer primary key autoincrement,
@@ -109,7 +109,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                 {
                     log.Info("Updating Database to Version 2");
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"ALTER TABLE document ADD COLUMN LorreTixAccount nvarchar(256)", conn, transaction);
+                    ExecuteCommand($@"ALTER TABLE document ADD COLUMN LorreTixAccount nvarchar(256)", conn, transaction);
                     SetSchemaVersion(version + 1, conn, transaction);
                     transaction.Commit();
                     version++;
@@ -120,7 +120,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                 {
                     log.Info("Updating Database to Version 3");
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"CREATE INDEX document_fps_account ON document(LorreTixAccount)", conn, transaction);
+                    ExecuteCommand($@"CREATE INDEX document_fps_account ON document(LorreTixAccount)", conn, transaction);
                     SetSchemaVersion(version + 1, conn, transaction);
                     transaction.Commit();
                     version++;
@@ -132,8 +132,8 @@ namespace DE.Zalritec.Torderel.Storage.Database
                 {
                     log.Info("Updating Database to Version 4");
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"ALTER TABLE document ADD COLUMN LastRemind datetime", conn, transaction);
-                    ExectueCommand($@"ALTER TABLE document ADD COLUMN RemindCount integer default 0 ", conn, transaction);
+                    ExecuteCommand($@"ALTER TABLE document ADD COLUMN LastRemind datetime", conn, transaction);
+                    ExecuteCommand($@"ALTER TABLE document ADD COLUMN RemindCount integer default 0 ", conn, transaction);
                     SetSchemaVersion(version + 1, conn, transaction);
                     transaction.Commit();
                     version++;
@@ -149,7 +149,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                     // The table rebuild is split into separately committed steps, each on a fresh
                     // connection, and the backup table is kept afterwards.
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"
+                    ExecuteCommand($@"
                         -- backup
                         create table IF NOT EXISTS document_bak_v4 as select * from document;", conn, transaction);
                     transaction.Commit();
@@ -157,7 +157,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
 
                     conn = Connect();
                     transaction = conn.BeginTransaction();
-                    ExectueCommand($@"DROP TABLE IF EXISTS document;", conn, transaction);
+                    ExecuteCommand($@"DROP TABLE IF EXISTS document;", conn, transaction);
                     transaction.Commit();
                     conn.Close();
 
@@ -165,7 +165,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                     transaction = conn.BeginTransaction();
                     // This batch runs in one transaction, so any failure rolls back everything up
                     // to the version write.
-                    ExectueCommand($@"
+                    ExecuteCommand($@"
                         -- we need a temporary table
                         CREATE TABLE  document_tmp AS SELECT * FROM document_bak_v4;
 
@@ -268,7 +268,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                 if (version == 5)
                 {
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"
+                    ExecuteCommand($@"
                         ALTER TABLE document ADD COLUMN DeletedInLorreTix int NOT NULL default 0;
                         ", conn, transaction);
                     SetSchemaVersion(version + 1, conn, transaction);
@@ -280,7 +280,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                 if (version == 6)
                 {
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"
+                    ExecuteCommand($@"
                         ALTER TABLE document_group ADD COLUMN Creator nvarchar(256);
                         ", conn, transaction);
                     SetSchemaVersion(version + 1, conn, transaction);
@@ -292,7 +292,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                 if (version == 7)
                 {
                     var transaction = conn.BeginTransaction();
-                    ExectueCommand($@"ALTER TABLE document ADD COLUMN ErrorCount int NOT NULL default 0;", conn,
+                    ExecuteCommand($@"ALTER TABLE document ADD COLUMN ErrorCount int NOT NULL default 0;", conn,
                         transaction);
                     SetSchemaVersion(version + 1, conn, transaction);
                     transaction.Commit();
@@ -305,7 +305,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
                     var transaction = conn.BeginTransaction();
                     // ON DELETE CASCADE removes a document's information row together with the
                     // document.
-                    ExectueCommand($@"
+                    ExecuteCommand($@"
                         CREATE TABLE document_information
                         (
 	                        DocumentId INTEGER NOT NULL PRIMARY KEY,
@@ -336,7 +336,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
             }
         }
 
-        private static void ExectueCommand(string sql, SqliteConnection conn, SqliteTransaction transaction)
+        private static void ExecuteCommand(string sql, SqliteConnection conn, SqliteTransaction transaction)
         {
             new SqliteCommand(sql, conn, transaction)
                 .ExecuteNonQuery();
@@ -344,7 +344,7 @@ namespace DE.Zalritec.Torderel.Storage.Database
 
         private static void SetSchemaVersion(int version, SqliteConnection conn, SqliteTransaction transaction)
         {
-            ExectueCommand($"PRAGMA user_version = {version.ToString()}", conn, transaction);
+            ExecuteCommand($"PRAGMA user_version = {version.ToString()}", conn, transaction);
         }
 
         private static int GetSchemaVersion(SqliteConnection conn)
