@@ -22,7 +22,6 @@ namespace DE.Zalritec.Torderel.Configuration
             var proxyDisabled = settingsModel.ProxyDisabled;
             settingsModel.ProxyDisabled = disableProxy ?? settingsModel.ProxyDisabled;
 
-            var target = settingsModel;
             var configText = string.Empty;
             try
             {
@@ -64,7 +63,7 @@ namespace DE.Zalritec.Torderel.Configuration
                         var configItemType = prop.PropertyType;
                         var innerTypeOfNullable = Nullable.GetUnderlyingType(configItemType);
 
-                        object valAsObject = prop.GetValue(target);
+                        object valAsObject = prop.GetValue(settingsModel);
                         // Null or empty values are written as commented-out entries, or left out
                         // entirely, depending on ForceIncludeAsComment.
                         if (valAsObject == null)
@@ -111,7 +110,7 @@ namespace DE.Zalritec.Torderel.Configuration
 
                         if (valAsObject is bool val2)
                         {
-                            configText += Tools.GetRegistryEntry(attr.RegistryKey, (bool?)val2);
+                            configText += Tools.GetRegistryEntry(attr.RegistryKey, val2);
                             continue;
                         }
 
