@@ -108,15 +108,15 @@ namespace DE.Zalritec.Torderel.Configuration
                             continue;
                         }
 
-                        if (valAsObject is bool val2)
+                        if (valAsObject is bool boolValue)
                         {
-                            configText += Tools.GetRegistryEntry(attr.RegistryKey, val2);
+                            configText += Tools.GetRegistryEntry(attr.RegistryKey, boolValue);
                             continue;
                         }
 
-                        if (valAsObject is int val3)
+                        if (valAsObject is int intValue)
                         {
-                            configText += Tools.GetRegistryEntry(attr.RegistryKey, (int?)val3);
+                            configText += Tools.GetRegistryEntry(attr.RegistryKey, (int?)intValue);
                             continue;
                         }
 
