@@ -45,11 +45,11 @@ namespace DE.Zalritec.Torderel.Configuration
                 return settings;
             }
 
-            var propertiesAndFields = AttributeTools.GetPropertiesAndAttributes<SettingsModel>();
-            foreach (var propsAndField in propertiesAndFields)
+            var propertiesAndAttributes = AttributeTools.GetPropertiesAndAttributes<SettingsModel>();
+            foreach (var propertyAndAttribute in propertiesAndAttributes)
             {
-                PropertyInfo prop = propsAndField.Key;
-                var attr = propsAndField.Value;
+                PropertyInfo prop = propertyAndAttribute.Key;
+                var attr = propertyAndAttribute.Value;
                 if (string.IsNullOrEmpty(attr.RegistryKey) || !attr.ReadFromRegistry)
                 {
                     log.Debug("skipping " + prop.Name);

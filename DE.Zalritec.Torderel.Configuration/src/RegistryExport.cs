@@ -40,9 +40,9 @@ namespace DE.Zalritec.Torderel.Configuration
                     configText += Tools.GetRegistryEntry("DefaultLogin", defaultLogin);
                 }
 
-                var propertiesAndFields = AttributeTools.GetPropertiesAndAttributes<SettingsModel>();
+                var propertiesAndAttributes = AttributeTools.GetPropertiesAndAttributes<SettingsModel>();
                 // Iterate groupwise
-                foreach (var config in propertiesAndFields.GroupBy(propsAndField => propsAndField.Value.SectionPropertyName))
+                foreach (var config in propertiesAndAttributes.GroupBy(propertyAndAttribute => propertyAndAttribute.Value.SectionPropertyName))
                 {
                     configText += "\r\n";
                     if (!string.IsNullOrEmpty(config.Key))
@@ -50,10 +50,10 @@ namespace DE.Zalritec.Torderel.Configuration
                         configText += "; " + config.Key + "\r\n";
                     }
 
-                    foreach (var propsAndField in config.OrderBy(x => x.Value.RegistryKey))
+                    foreach (var propertyAndAttribute in config.OrderBy(x => x.Value.RegistryKey))
                     {
-                        PropertyInfo prop = propsAndField.Key;
-                        RegistryAttribute attr = propsAndField.Value;
+                        PropertyInfo prop = propertyAndAttribute.Key;
+                        RegistryAttribute attr = propertyAndAttribute.Value;
                         if (!attr.WriteToRegistry)
                         {
                             log.Debug("skipping " + attr.SectionPropertyName);
