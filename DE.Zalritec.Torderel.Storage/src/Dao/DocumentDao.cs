@@ -210,8 +210,7 @@ public class DocumentDao
         // the first row.
         if (!res.HasRows)
             return null;
-        var info = ReadDocumentInformation(res);
-        return info;
+        return ReadDocumentInformation(res);
     }
 
     public List<Document> GetDocumentsForGroup(DocumentGroup dg)
@@ -285,7 +284,7 @@ public class DocumentDao
         {
             Id = rdr.GetInt32(rdr.GetOrdinal("Id")),
             ClientName = rdr.GetNullableString(rdr.GetOrdinal("ClientName")),
-            LorreTixGroupId = rdr.GetNullableString(rdr.GetOrdinal("LorreTixGroupId")) ?? null,
+            LorreTixGroupId = rdr.GetNullableString(rdr.GetOrdinal("LorreTixGroupId")),
             LorreTixToken = rdr.GetNullableString(rdr.GetOrdinal("LorreTixToken")),
             LorreTixTokenExpiry = rdr.GetDateTime(rdr.GetOrdinal("LorreTixTokenExpiry")),
             LorreTixAccount = rdr.GetNullableString(rdr.GetOrdinal("LorreTixAccount")),
@@ -328,7 +327,7 @@ public class DocumentDao
             StatusLastError = rdr.GetNullableString(rdr.GetOrdinal("StatusLastError")),
             LastUpdate = rdr.GetDateTime(rdr.GetOrdinal("LastUpdate")),
             GroupId = rdr.GetNullableInt32(rdr.GetOrdinal("GroupId")) ?? -1,
-            Failed = rdr.GetNullableDateTime(rdr.GetOrdinal("Failed")) ?? null,
+            Failed = rdr.GetNullableDateTime(rdr.GetOrdinal("Failed")),
             DeletedInLorreTix = rdr.GetBoolean(rdr.GetOrdinal("DeletedInLorreTix")),
             ErrorCount = rdr.GetInt32(rdr.GetOrdinal("ErrorCount")),
             LorreTixTag = rdr.GetNullableString(rdr.GetOrdinal("LorreTixTag"))
@@ -346,7 +345,7 @@ public class DocumentDao
         if (!rdr.Read())
             return null;
         
-        var docInfo = new DocumentInformation()
+        return new DocumentInformation()
         {
             DocumentId = rdr.GetInt32(rdr.GetOrdinal("DocumentId")),
             DocumentName = rdr.GetNullableString(rdr.GetOrdinal("DocumentName")),
@@ -355,7 +354,6 @@ public class DocumentDao
             LastModificationDate = rdr.GetNullableString(rdr.GetOrdinal("LastModificationDate")),
             FileSize = rdr.GetNullableInt32(rdr.GetOrdinal("FileSize"))
         };
-        return docInfo;
     }
 
     private static DateTime? SpecifyUtcZone(DateTime? dateTime)
@@ -383,7 +381,7 @@ public class DocumentDao
         // The account is lowercased to match lower(dg.LorreTixAccount) and the lowercased value
         // written by PopulateCommand. A null account becomes DBNull, so the parameter is bound
         // even when the query text never uses it.
-        cmd.Parameters.AddWithValue("@LorreTixAccount", (object?)lorreTixAccount?.ToLower() ?? (object)DBNull.Value);
+        cmd.Parameters.AddWithValue("@LorreTixAccount", (object?)lorreTixAccount?.ToLower() ?? DBNull.Value);
     }
 
     public void Delete(DocumentGroup dg)
