@@ -15,14 +15,13 @@ namespace DE.Zalritec.Torderel.Configuration
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(RegistryExport));
 
-        public string GetRegistryExport(SettingsModel settingsModel, string DefaultLogin, bool? DisableProxy)
+        public string GetRegistryExport(SettingsModel settingsModel, string defaultLogin, bool? disableProxy)
         {
             // ProxyDisabled is overridden only for the export and restored afterwards. On an
             // exception it is not restored.
-            var ProxyDisabled = settingsModel.ProxyDisabled;
-            settingsModel.ProxyDisabled = DisableProxy ?? settingsModel.ProxyDisabled;
+            var proxyDisabled = settingsModel.ProxyDisabled;
+            settingsModel.ProxyDisabled = disableProxy ?? settingsModel.ProxyDisabled;
 
-            var target = settingsModel;
             var configText = string.Empty;
             try
             {
@@ -36,14 +35,14 @@ namespace DE.Zalritec.Torderel.Configuration
                 // Add Registry Key and process reg file
                 configText += "[HKEY_LOCAL_MACHINE\\SOFTWARE\\Zalritec\\FP Sign TORDEREL Connector]\r\n\r\n";
 
-                if (!string.IsNullOrEmpty(DefaultLogin))
+                if (!string.IsNullOrEmpty(defaultLogin))
                 {
-                    configText += Tools.GetRegistryEntry("DefaultLogin", DefaultLogin);
+                    configText += Tools.GetRegistryEntry("DefaultLogin", defaultLogin);
                 }
 
-                var propertiesAndFields = AttributeTools.GetPropertiesAndAttributes<SettingsModel>();
+                var propertiesAndAttributes = AttributeTools.GetPropertiesAndAttributes<SettingsModel>();
                 // Iterate groupwise
-                foreach (var config in propertiesAndFields.GroupBy(propsAndField => propsAndField.Value.SectionPropertyName))
+                foreach (var config in propertiesAndAttributes.GroupBy(propertyAndAttribute => propertyAndAttribute.Value.SectionPropertyName))
                 {
                     configText += "\r\n";
                     if (!string.IsNullOrEmpty(config.Key))
@@ -51,10 +50,10 @@ namespace DE.Zalritec.Torderel.Configuration
                         configText += "; " + config.Key + "\r\n";
                     }
 
-                    foreach (var propsAndField in config.OrderBy(x => x.Value.RegistryKey))
+                    foreach (var propertyAndAttribute in config.OrderBy(x => x.Value.RegistryKey))
                     {
-                        PropertyInfo prop = propsAndField.Key;
-                        RegistryAttribute attr = propsAndField.Value;
+                        PropertyInfo prop = propertyAndAttribute.Key;
+                        RegistryAttribute attr = propertyAndAttribute.Value;
                         if (!attr.WriteToRegistry)
                         {
                             log.Debug("skipping " + attr.SectionPropertyName);
@@ -64,7 +63,7 @@ namespace DE.Zalritec.Torderel.Configuration
                         var configItemType = prop.PropertyType;
                         var innerTypeOfNullable = Nullable.GetUnderlyingType(configItemType);
 
-                        object valAsObject = prop.GetValue(target);
+                        object valAsObject = prop.GetValue(settingsModel);
                         // Null or empty values are written as commented-out entries, or left out
                         // entirely, depending on ForceIncludeAsComment.
                         if (valAsObject == null)
@@ -109,15 +108,15 @@ namespace DE.Zalritec.Torderel.Configuration
                             continue;
                         }
 
-                        if (valAsObject is bool val2)
+                        if (valAsObject is bool boolValue)
                         {
-                            configText += Tools.GetRegistryEntry(attr.RegistryKey, (bool?)val2);
+                            configText += Tools.GetRegistryEntry(attr.RegistryKey, boolValue);
                             continue;
                         }
 
-                        if (valAsObject is int val3)
+                        if (valAsObject is int intValue)
                         {
-                            configText += Tools.GetRegistryEntry(attr.RegistryKey, (int?)val3);
+                            configText += Tools.GetRegistryEntry(attr.RegistryKey, (int?)intValue);
                             continue;
                         }
 
@@ -142,7 +141,7 @@ namespace DE.Zalritec.Torderel.Configuration
                     }
                 }
 
-                settingsModel.ProxyDisabled = ProxyDisabled;
+                settingsModel.ProxyDisabled = proxyDisabled;
             }
             catch (Exception e)
             {

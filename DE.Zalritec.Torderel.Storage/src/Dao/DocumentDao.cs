@@ -49,7 +49,7 @@ public class DocumentDao
     public virtual List<DocumentGroup> ListDocGroupsWithoutLorreTixWorkflow(string? lorreTixAccount = null)
    {
         // An explicit argument takes precedence over the LorreTixAccount property.
-        string? faid = lorreTixAccount ?? this.LorreTixAccount;
+        string? account = lorreTixAccount ?? this.LorreTixAccount;
         using var conn = dbConnector.Connect();
         var cmd = conn.CreateCommand();
         cmd.CommandText = $@"
@@ -65,7 +65,7 @@ public class DocumentDao
 
         // The account clause is added only for a non-empty account. Groups with no account always
         // match.
-        if (! string.IsNullOrEmpty(faid))
+        if (! string.IsNullOrEmpty(account))
         {
             cmd.CommandText += @"
  OR dg.LorreTixAccount = @LorreTixAccount";
@@ -75,7 +75,7 @@ public class DocumentDao
 
 
         cmd.CommandText += ";";
-        PopulateAccountForDocumentGroup(cmd, faid);
+        PopulateAccountForDocumentGroup(cmd, account);
         return ToDocumentGroups(cmd.ExecuteReader());
     }
 
@@ -86,14 +86,14 @@ public class DocumentDao
 
     public IEnumerable<DocumentGroup> ListAllDocumentGroups(string? lorreTixAccount, DateTime? after)
     {
-        string? faid = lorreTixAccount ?? this.LorreTixAccount;
+        string? account = lorreTixAccount ?? this.LorreTixAccount;
 
         using var conn = dbConnector.Connect();
         var cmd = conn.CreateCommand();
         cmd.CommandText = @"
                     SELECT * FROM document_group dg WHERE (dg.LorreTixAccount is NULL";
 
-        if (! string.IsNullOrEmpty(faid))
+        if (! string.IsNullOrEmpty(account))
         {
             cmd.CommandText += " OR lower(dg.LorreTixAccount) = @LorreTixAccount";
         }
@@ -101,7 +101,7 @@ public class DocumentDao
         cmd.CommandText += ")";
         cmd.CommandText = cmd.CommandText ?? "";
 
-        PopulateAccountForDocumentGroup(cmd, faid);
+        PopulateAccountForDocumentGroup(cmd, account);
 
         // This is appended after the parameter is bound. That works because parameters do not
         // depend on the command text.
@@ -127,17 +127,17 @@ public class DocumentDao
 
     public List<DocumentGroupWithDocuments> ListAllDocumentGroupsAfter(DocumentGroup dg)
     {
-        string? faid = dg?.LorreTixAccount;
+        string? account = dg?.LorreTixAccount;
         DateTime? after = dg?.Created;
 
         // Returns an empty list when the reference group has no account or no creation time,
         // instead of listing everything.
-        if (faid == null || after == null)
+        if (account == null || after == null)
         {
             return new List<DocumentGroupWithDocuments>();
         }
 
-        return this.ListAllDocumentGroups(faid, after).Select(dgrp => this.PopulateDocuments(dgrp)).ToList();
+        return this.ListAllDocumentGroups(account, after).Select(dgrp => this.PopulateDocuments(dgrp)).ToList();
     }
 
     public DocumentGroupWithDocuments PopulateDocuments(DocumentGroup dg)
@@ -210,8 +210,7 @@ public class DocumentDao
         // the first row.
         if (!res.HasRows)
             return null;
-        var info = ReadDocumentInformation(res);
-        return info;
+        return ReadDocumentInformation(res);
     }
 
     public List<Document> GetDocumentsForGroup(DocumentGroup dg)
@@ -252,12 +251,12 @@ public class DocumentDao
         return ToDocumentGroups(cmd.ExecuteReader());
     }
 
-    protected static List<DocumentGroup> ToDocumentGroups(SqliteDataReader dataReaderList)
+    protected static List<DocumentGroup> ToDocumentGroups(SqliteDataReader reader)
     {
         var documentGroups = new List<DocumentGroup>();
-        while (dataReaderList.Read())
+        while (reader.Read())
         {
-            documentGroups.Add(ReadDocumentGroup(dataReaderList));
+            documentGroups.Add(ReadDocumentGroup(reader));
         }
 
         // Queries that join documents return one row per document, so a group with three open
@@ -269,12 +268,12 @@ public class DocumentDao
             .ToList();
     }
     
-    private static List<Document> ToDocuments(SqliteDataReader dataReaderList)
+    private static List<Document> ToDocuments(SqliteDataReader reader)
     {
         var documents = new List<Document>();
-        while (dataReaderList.Read())
+        while (reader.Read())
         {
-            documents.Add(ReadDocument(dataReaderList));
+            documents.Add(ReadDocument(reader));
         }
         return documents;
     }
@@ -285,7 +284,7 @@ public class DocumentDao
         {
             Id = rdr.GetInt32(rdr.GetOrdinal("Id")),
             ClientName = rdr.GetNullableString(rdr.GetOrdinal("ClientName")),
-            LorreTixGroupId = rdr.GetNullableString(rdr.GetOrdinal("LorreTixGroupId")) ?? null,
+            LorreTixGroupId = rdr.GetNullableString(rdr.GetOrdinal("LorreTixGroupId")),
             LorreTixToken = rdr.GetNullableString(rdr.GetOrdinal("LorreTixToken")),
             LorreTixTokenExpiry = rdr.GetDateTime(rdr.GetOrdinal("LorreTixTokenExpiry")),
             LorreTixAccount = rdr.GetNullableString(rdr.GetOrdinal("LorreTixAccount")),
@@ -328,7 +327,7 @@ public class DocumentDao
             StatusLastError = rdr.GetNullableString(rdr.GetOrdinal("StatusLastError")),
             LastUpdate = rdr.GetDateTime(rdr.GetOrdinal("LastUpdate")),
             GroupId = rdr.GetNullableInt32(rdr.GetOrdinal("GroupId")) ?? -1,
-            Failed = rdr.GetNullableDateTime(rdr.GetOrdinal("Failed")) ?? null,
+            Failed = rdr.GetNullableDateTime(rdr.GetOrdinal("Failed")),
             DeletedInLorreTix = rdr.GetBoolean(rdr.GetOrdinal("DeletedInLorreTix")),
             ErrorCount = rdr.GetInt32(rdr.GetOrdinal("ErrorCount")),
             LorreTixTag = rdr.GetNullableString(rdr.GetOrdinal("LorreTixTag"))
@@ -346,7 +345,7 @@ public class DocumentDao
         if (!rdr.Read())
             return null;
         
-        var docInfo = new DocumentInformation()
+        return new DocumentInformation()
         {
             DocumentId = rdr.GetInt32(rdr.GetOrdinal("DocumentId")),
             DocumentName = rdr.GetNullableString(rdr.GetOrdinal("DocumentName")),
@@ -355,7 +354,6 @@ public class DocumentDao
             LastModificationDate = rdr.GetNullableString(rdr.GetOrdinal("LastModificationDate")),
             FileSize = rdr.GetNullableInt32(rdr.GetOrdinal("FileSize"))
         };
-        return docInfo;
     }
 
     private static DateTime? SpecifyUtcZone(DateTime? dateTime)
@@ -383,7 +381,7 @@ public class DocumentDao
         // The account is lowercased to match lower(dg.LorreTixAccount) and the lowercased value
         // written by PopulateCommand. A null account becomes DBNull, so the parameter is bound
         // even when the query text never uses it.
-        cmd.Parameters.AddWithValue("@LorreTixAccount", (object?)lorreTixAccount?.ToLower() ?? (object)DBNull.Value);
+        cmd.Parameters.AddWithValue("@LorreTixAccount", (object?)lorreTixAccount?.ToLower() ?? DBNull.Value);
     }
 
     public void Delete(DocumentGroup dg)
@@ -396,19 +394,19 @@ public class DocumentDao
         command.Parameters.AddWithValue("GroupId", dg.Id);
         command.ExecuteNonQuery();
 
-        using var sqlCommand2 = conn.CreateCommand();
-        sqlCommand2.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
-        sqlCommand2.Parameters.AddWithValue("GroupId", dg.Id);
-        sqlCommand2.ExecuteNonQuery();
+        using var groupCommand = conn.CreateCommand();
+        groupCommand.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
+        groupCommand.Parameters.AddWithValue("GroupId", dg.Id);
+        groupCommand.ExecuteNonQuery();
     }
 
     public void DeleteByDocumentId(int documentId)
     {
         using var conn = this.dbConnector.Connect();
-        using var sqlCommand1 = conn.CreateCommand();
-        sqlCommand1.CommandText = "SELECT COUNT(*) FROM document WHERE Id = @documentId;"; // no injection risk since the params are Int32
-        sqlCommand1.Parameters.AddWithValue("documentId", documentId);
-        var reader  = sqlCommand1.ExecuteReader();
+        using var countCommand = conn.CreateCommand();
+        countCommand.CommandText = "SELECT COUNT(*) FROM document WHERE Id = @documentId;"; // no injection risk since the params are Int32
+        countCommand.Parameters.AddWithValue("documentId", documentId);
+        var reader  = countCommand.ExecuteReader();
         reader.Read();
         var count = reader.GetInt32(0);
 
@@ -419,13 +417,13 @@ public class DocumentDao
             throw new ArgumentException($"{count} associated with id {documentId}");
         }
 
-        using var sqlCommand2 = conn.CreateCommand();
-        sqlCommand2.CommandText = @"SELECT id FROM document_group WHERE document_group.id 
+        using var groupIdCommand = conn.CreateCommand();
+        groupIdCommand.CommandText = @"SELECT id FROM document_group WHERE document_group.id 
                     IN (
                         SELECT document.GroupId FROM document WHERE document.id = @documentId
                     );";
-        sqlCommand2.Parameters.AddWithValue("documentId", documentId);
-        reader = sqlCommand2.ExecuteReader();
+        groupIdCommand.Parameters.AddWithValue("documentId", documentId);
+        reader = groupIdCommand.ExecuteReader();
         reader.Read();
         var documentGroupId= reader.GetInt32(0);
         // Deletes the whole group this document belongs to, including its sibling documents, and
@@ -446,10 +444,10 @@ public class DocumentDao
         command.Parameters.AddWithValue("GroupId", documentGroupId);
         command.ExecuteNonQuery();
 
-        using var sqlCommand2 = connection.CreateCommand();
-        sqlCommand2.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
-        sqlCommand2.Parameters.AddWithValue("GroupId", documentGroupId);
-        sqlCommand2.ExecuteNonQuery();
+        using var groupCommand = connection.CreateCommand();
+        groupCommand.CommandText = "DELETE FROM document_group WHERE Id = @GroupId;";
+        groupCommand.Parameters.AddWithValue("GroupId", documentGroupId);
+        groupCommand.ExecuteNonQuery();
     }
 
     public void Update(DocumentGroupWithDocuments dgWithDocs)
