@@ -105,12 +105,9 @@ namespace DE.Zalritec.Torderel.CommonLib
             {
                 return String.Empty;
             }
-            string entry = String.Empty;
-
             // Emits one .reg import line, "key"="value". Backslashes and quotes in the value are
             // escaped as regedit expects; the key is written as it is.
-            entry += "\"" + key + "\"" + "=\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" + "\r\n";
-            return entry;
+            return "\"" + key + "\"" + "=\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" + "\r\n";
         }
 
         public static string GetRegistryEntryFromEnumDescription(string key, Enum value)
@@ -133,12 +130,8 @@ namespace DE.Zalritec.Torderel.CommonLib
             {
                 return String.Empty;
             }
-            string entry = String.Empty;
-
             // Booleans become DWORD 1 or 0; a null bool produces no line.
-            entry += "\"" + key + "\"" + "=" + "dword:" + (value == true ? "00000001" : "00000000") + "\r\n";
-
-            return entry;
+            return "\"" + key + "\"" + "=" + "dword:" + (value == true ? "00000001" : "00000000") + "\r\n";
         }
 
         public static string GetCommentedOutRegistryEntry(string key, bool forceAddComment)
@@ -158,13 +151,9 @@ namespace DE.Zalritec.Torderel.CommonLib
             {
                 return String.Empty;
             }
-            string entry = String.Empty;
-
             // "X8" gives eight uppercase hex digits, as .reg dword lines need. For example, 255
             // becomes dword:000000FF, and -1 becomes dword:FFFFFFFF.
-            entry += "\"" + key + "\"" + "=" + "dword:" + value.Value.ToString("X8") + "\r\n";
-
-            return entry;
+            return "\"" + key + "\"" + "=" + "dword:" + value.Value.ToString("X8") + "\r\n";
         }
 
         public static string GetRegistryEntry(string key, IEnumerable<String> values)
@@ -186,13 +175,9 @@ namespace DE.Zalritec.Torderel.CommonLib
 
         public static string GetRegistryEntry(string key, int value)
         {
-            string entry = String.Empty;
-
             // Same output as the int? overload but for a non-nullable value, so it always writes a
             // line.
-            entry += "\"" + key + "\"" + "=" + "dword:" + string.Format("{0:X8}", value) + "\r\n";
-
-            return entry;
+            return "\"" + key + "\"" + "=" + "dword:" + string.Format("{0:X8}", value) + "\r\n";
         }
 
         public static string GetDescription(this object source)
