@@ -4,6 +4,7 @@ using License;
 using Update;
 using Converter;
 using TorderelAgent.Remote.Client;
+using TorderelAgent.Remote.Responses;
 using TorderelConnectorService;
 using TorderelConnectorService.Torderel;
 using TorderelConnectorService.Extensions;
