@@ -32,7 +32,7 @@ using Mode = PrivoLia.Tools.AgentCommandlineParser.AgentCommandlineMode;
 namespace Torderel.Tests
 {
     /// <summary>
-    /// 011's parts that run without WPF: the commands the running agent receives, the delete rule
+    /// PrivoLia's parts that run without WPF: the commands the running agent receives, the delete rule
     /// of its status window, the agent-service poll and AgentWorkerWrapper's choice of worker.
     /// </summary>
     public class AgentProgramTests : IDisposable

@@ -26,7 +26,7 @@ using Xunit;
 namespace Torderel.Tests
 {
     /// <summary>
-    /// 005's AgentWorker joined as 011 AgentMainWindow does, against the LorreTix and DMS stand-ins
+    /// AgentWorker joined as PrivoLia's AgentMainWindow does, against the LorreTix and DMS stand-ins
     /// and a fresh SQLite database; each pass is one round of StartWork, stopped when it finishes.
     /// </summary>
     public class AgentWorkerTests : IDisposable
@@ -87,7 +87,7 @@ namespace Torderel.Tests
             return errors;
         }
 
-        // A workflow of the DMS document as 001 starts it, and the group 001 stores for it.
+        // A workflow of the DMS document as the connector starts it, and the group the connector stores for it.
         private (string Workflow, Document Doc) Started(string dmsId = "d-1", string structureItem = "s-1", string token = null, int ageDays = 0)
         {
             var login = new LoginService(settings, credentials);

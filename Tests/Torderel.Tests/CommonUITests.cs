@@ -11,7 +11,7 @@ using Xunit;
 namespace Torderel.Tests
 {
     // The windows of CommonUI are WPF and do not load under Mono; the debug logging their
-    // settings window starts runs in every program through the activator of 008.
+    // settings window starts runs in every program through the activator of the configuration library.
     public class CommonUITests
     {
         private static bool WaitFor(Func<bool> condition)

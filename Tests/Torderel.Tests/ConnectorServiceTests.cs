@@ -32,8 +32,8 @@ using Xunit;
 namespace Torderel.Tests
 {
     /// <summary>
-    /// 003's LorreTix side (sign-in, signatures, workflows, signature levels, licence, update) against
-    /// the LorreTix stand-in, joined as 001 AppStartup and 011 do.
+    /// TorderelConnectorService's LorreTix side (sign-in, signatures, workflows, signature levels, licence, update) against
+    /// the LorreTix stand-in, joined as the connector's AppStartup and PrivoLia do.
     /// </summary>
     public class ConnectorServiceTests : IDisposable
     {

@@ -21,8 +21,8 @@ using Xunit;
 namespace Torderel.Tests
 {
     /// <summary>
-    /// 003's DMS side (documents, recipients, responsibilities, domains, connection check) against
-    /// the DMS stand-in with its seed, joined as 001 AppStartup and 005 do.
+    /// TorderelConnectorService's DMS side (documents, recipients, responsibilities, domains, connection check) against
+    /// the DMS stand-in with its seed, joined as the connector's AppStartup and AgentWorker do.
     /// </summary>
     public class DmsConnectorTests : IDisposable
     {

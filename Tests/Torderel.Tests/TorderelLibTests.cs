@@ -19,7 +19,7 @@ using Xunit;
 namespace Torderel.Tests
 {
     /// <summary>
-    /// TorderelLib (016) through TorderelConnectionFactory against the DMS stand-in.
+    /// TorderelLib through TorderelConnectionFactory against the DMS stand-in.
     /// </summary>
     public class TorderelLibTests : IDisposable
     {

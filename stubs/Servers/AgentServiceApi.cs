@@ -1,4 +1,4 @@
-// Stand-in for the agent service (the central REST service that TorderelAgent.Remote.Client (013)
+// Stand-in for the agent service (the central REST service that TorderelAgent.Remote.Client
 // talks to under /api), answering only the endpoints the client calls. It holds the document
 // groups it is sent in memory, per LorreTix account, and gives them ids as a store would. Bodies
 // arrive camelCase (the client's request serializer) and are answered with PascalCase names (the

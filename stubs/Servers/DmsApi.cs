@@ -1,6 +1,6 @@
 // Stand-in for the Torderel DMS API (master data, DMS v2, law and order management under
-// /torderel/api/...), answering only the endpoints that TorderelLib (016) and
-// TorderelConnectorService (003) call. Its state comes from a seed file (dms-seed.json) and from
+// /torderel/api/...), answering only the endpoints that TorderelLib and
+// TorderelConnectorService call. Its state comes from a seed file (dms-seed.json) and from
 // what clients send (uploads, structure items, states, notes, dispatcher information); every
 // answer is computed from that state. Errors carry a Request-Id header and an Error body
 // {error_description, additional_messages}. A request with a Basic Authorization header that

@@ -1,8 +1,8 @@
 // Stand-in for the LorreTix API v2, the e-signature service: its auth, user and workflow hosts
-// (all three under /api/v2 here), answering the calls of 003 LoginService, LorreTixService,
-// LorreTixDocFolderService and LorreTixSignatureChecker and of 005 AgentWorker. On the same
-// listener it also stands in for the licence server (GET /license, which 009 LicenseService calls:
-// it always refuses) and for the update host (GET …/<name>.json and .json.sig, which 007
+// (all three under /api/v2 here), answering the calls of LoginService, LorreTixService,
+// LorreTixDocFolderService and LorreTixSignatureChecker and of AgentWorker. On the same
+// listener it also stands in for the licence server (GET /license, which LicenseService calls:
+// it always refuses) and for the update host (GET …/<name>.json and .json.sig, which
 // UpdateDownloader calls: it serves the feed file given at start and its .sig if present).
 // Users and tenants come from a small built-in seed (see SeedUsers/SeedTenants). An intent creates
 // workflows holding the documents and recipients sent; a workflow's state changes only by request:
